@@ -1,0 +1,12 @@
+using System;
+
+namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
+{
+	/// <summary>
+	/// Implemented by Pulsar device models that report a 32-bit serial number.
+	/// </summary>
+	internal interface IPulsarSerialResponsable
+	{
+		UInt32 SerialNumber { get; }
+	}
+}

@@ -1,0 +1,84 @@
+using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuration;
+using Obbelix.Helpers.Model.View;
+
+namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVisualElement.Components.PppAuth
+{
+    /// <summary>
+    /// PPP login settings; the auth flag follows whether the last edited field is non-blank.
+    /// </summary>
+    internal sealed class PppAuthViewModel : BaseViewModel
+    {
+        #region Внутреннее состояние
+        private bool isPppAuthUsed;
+        private string pppUsername = string.Empty;
+        private string pppPassword = string.Empty;
+        #endregion
+
+        #region Внешний интерфейс
+        public bool IsPppAuthUsed
+        {
+            get
+            {
+                return isPppAuthUsed;
+            }
+            set
+            {
+                // Stored without raising the usual handlers, unlike the text fields.
+                this.Set(ref this.isPppAuthUsed, value, raiseHandlers: false);
+            }
+        }
+
+        public string PppUsername
+        {
+            get
+            {
+                return this.pppUsername;
+            }
+            set
+            {
+                value = value ?? string.Empty;
+                value = value.Trim();
+
+                // The equality check comes before truncation, so re-entering the same trimmed text
+                // leaves IsPppAuthUsed unchanged.
+                if (this.pppUsername == value)
+                    return;
+
+                value = ConfigurationViewModel.StripText(value, 24);
+
+                if (!ConfigurationViewModel.ValidateText(value))
+                    return;
+
+                // Only the field being edited decides the flag: clearing the password sets it
+                // false even while a username is still filled in.
+                this.IsPppAuthUsed = !string.IsNullOrWhiteSpace(value);
+                this.Set(ref this.pppUsername, value);
+            }
+        }
+
+        public string PppPassword
+        {
+            get
+            {
+                return this.pppPassword;
+            }
+            set
+            {
+                value = value ?? string.Empty;
+                value = value.Trim();
+
+                if (this.pppPassword == value)
+                    return;
+
+                value = ConfigurationViewModel.StripText(value, 24);
+
+                if (!ConfigurationViewModel.ValidateText(value))
+                    return;
+
+                this.IsPppAuthUsed = !string.IsNullOrWhiteSpace(value);
+                this.Set(ref this.pppPassword, value);
+            }
+        }
+        #endregion
+    }
+}

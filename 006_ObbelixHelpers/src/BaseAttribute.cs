@@ -1,0 +1,14 @@
+using System;
+
+namespace Obbelix.Helpers
+{
+    /// <summary>
+    /// Common base for the library's attributes.
+    /// </summary>
+    public abstract class BaseAttribute : Attribute
+    {
+        protected BaseAttribute()
+        {
+        }
+    }
+}
