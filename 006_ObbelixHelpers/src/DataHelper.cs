@@ -13,50 +13,6 @@ namespace Obbelix.Helpers
 {
     public static class DataHelper
     {
-        public static HashSet<T> ToHashSet<T>(this IEnumerable<T> items)
-        {
-            var hashSet = new HashSet<T>();
-
-            foreach (var item in items)
-                hashSet.Add(item);
-
-            return hashSet;
-        }
-
-        public static TSource MinBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> selector)
-            => MinBy<TSource, TKey>(source, selector, Comparer<TKey>.Default);
-
-        public static TSource MinBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> selector, IComparer<TKey> comparer)
-        {
-            if (source == null)
-                throw new ArgumentNullException("source");
-            if (selector == null)
-                throw new ArgumentNullException("selector");
-            if (comparer == null)
-                throw new ArgumentNullException("comparer");
-
-            using (IEnumerator<TSource> sourceIterator = source.GetEnumerator())
-            {
-                if (!sourceIterator.MoveNext())
-                {
-                    throw new InvalidOperationException("Sequence contains no elements");
-                }
-                var tempItem = sourceIterator.Current;
-                var minKey = selector(tempItem);
-                while (sourceIterator.MoveNext())
-                {
-                    var currentItem = sourceIterator.Current;
-                    var current = selector(currentItem);
-                    if (comparer.Compare(current, minKey) < 0)
-                    {
-                        tempItem = currentItem;
-                        minKey = current;
-                    }
-                }
-                return tempItem;
-            }
-        }
-
         /// <summary>
         /// Contains is checked before each add, so duplicates within items are skipped as well.
         /// </summary>
@@ -161,7 +117,7 @@ namespace Obbelix.Helpers
             return true;
         }
 
-        public static bool ComapreLists<T>(IList<T> a, IList<T> b)
+        public static bool ComapreLists<T>(this IList<T> a, IList<T> b)
         {
             if (a == null)
                 throw new ArgumentNullException(nameof(a));
@@ -175,7 +131,7 @@ namespace Obbelix.Helpers
             return ComapreLists(a, 0, b, 0, a.Count);
         }
 
-        public static bool EqualsLists<T>(IList<T> a, IList<T> b) where T : IEquatable<T>
+        public static bool EqualsLists<T>(this IList<T> a, IList<T> b) where T : IEquatable<T>
         {
             if (a.Count != b.Count)
                 return false;
@@ -638,7 +594,7 @@ namespace Obbelix.Helpers
             return Convert.ChangeType(source, destType);
         }
 
-        public static T ChangeType<T>(object source)
+        public static T ChangeType<T>(this object source)
             => (T)ChangeType(source, typeof(T));
 
         private static object BcdInit(BCD bcd, byte[] data, int startIndex, int size)
@@ -901,13 +857,13 @@ namespace Obbelix.Helpers
             return resultArr;
         }
 
-        public static byte[] Md5FromAsciiString(string input)
+        public static byte[] Md5FromAsciiString(this string input)
         {
             using (var md5Hash = MD5.Create())
                 return md5Hash.ComputeHash(ASCIIEncoding.ASCII.GetBytes(input));
         }
 
-        public static string MultiByteToString(IList<byte> bytes, int @fixed = 8)
+        public static string MultiByteToString(this IList<byte> bytes, int @fixed = 8)
         {
             if (@fixed < 0)
                 throw new ArgumentOutOfRangeException(nameof(@fixed));
@@ -968,7 +924,7 @@ namespace Obbelix.Helpers
         /// A boxed value-type member arrives wrapped in a Convert node, so the member is taken from
         /// the operand.
         /// </summary>
-        public static string NameOf(System.Linq.Expressions.Expression<Func<object>> expr)
+        public static string NameOf(this System.Linq.Expressions.Expression<Func<object>> expr)
             => expr.Body is System.Linq.Expressions.UnaryExpression ue ?
                 ((System.Linq.Expressions.MemberExpression)ue.Operand).Member.Name :
                 ((System.Linq.Expressions.MemberExpression)expr.Body).Member.Name;

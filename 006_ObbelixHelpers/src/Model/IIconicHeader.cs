@@ -1,5 +1,3 @@
-using System.Windows.Input;
-
 namespace Obbelix.Helpers.Model
 {
 	/// <summary>
@@ -8,10 +6,9 @@ namespace Obbelix.Helpers.Model
 	public interface IIconicHeader
 	{
 		/// <summary>
-		/// Name and Description label the item an icon is bound to.
+		/// Content labels the item, IconKey names the icon bound to it.
 		/// </summary>
-		string Name { get; }
-		string Description { get; }
-		ICommand HelpCommand { get; }
+		object Content { get; }
+		string IconKey { get; }
 	}
 }

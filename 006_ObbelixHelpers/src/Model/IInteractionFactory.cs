@@ -6,9 +6,9 @@ namespace Obbelix.Helpers.Model
 	public interface IInteractionFactory
 	{
 		/// <summary>
-		/// Lists every instance and context type pair that Create accepts.
+		/// The instance and context type pair that Allocate accepts.
 		/// </summary>
-		IEnumerable<IInteractionInfo> Support();
-		IInteraction Create(Type instanceType, object context);
+		IInteractionInfo Info { get; }
+		IInteraction Allocate(params object[] context);
 	}
 }

@@ -267,7 +267,7 @@ namespace Obbelix.Helpers.Tasks
                             try
                             {
                                 result = task.Task.Execute();
-                                task.Task.Executed(result ? TaskResult.Successfully : TaskResult.Error);
+                                task.Task.Executed(result ? TaskResult.Success : TaskResult.Fail);
                             }
                             finally
                             {

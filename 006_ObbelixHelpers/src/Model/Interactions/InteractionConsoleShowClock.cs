@@ -1,6 +1,5 @@
 using System;
 
-using Obbelix.Helpers.Model.Forms;
 
 namespace Obbelix.Helpers.Model.Interactions
 {

@@ -1,0 +1,9 @@
+namespace Obbelix.Helpers.Model.Table
+{
+	/// <summary>
+	/// Marks a table column.
+	/// </summary>
+	public interface ITableColumn
+	{
+	}
+}
