@@ -13,12 +13,35 @@ namespace Obbelix.Helpers.Model
 		Info,
 		Success,
 		Warning,
-		Error
+		Error,
+		Debug,
+		Main,
+		Progress,
+		Information,
+		Steps,
+		Failure,
+		Critical,
+		OK,
+		DeviceToModel,
+		Good,
+		Hard,
+		Message,
+		Waiting,
+		Silence,
+		Trace,
+		Done,
+		Notice,
+		Notify,
+		Quiet
 	}
 
 	public enum LoggerScope
 	{
 		Global,
-		Local
+		Local,
+		/// <summary>
+		/// Kept with the global loggers.
+		/// </summary>
+		Previous
 	}
 }

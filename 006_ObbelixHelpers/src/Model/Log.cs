@@ -93,6 +93,14 @@ namespace Obbelix.Helpers.Model
         }
 
         /// <summary>
+        /// Журналирование сообщения с уровнем <see cref="LoggerLevel.Info"/>
+        /// </summary>
+        public static void Message(string message)
+        {
+            Message(message, LoggerLevel.Info);
+        }
+
+        /// <summary>
         /// Журналирование сообщения (<see cref="LocalLoggers"/> и <see cref="globalLoggers"/>)
         /// </summary>
         /// <param name="format">Формат сообщения</param>        
@@ -113,6 +121,7 @@ namespace Obbelix.Helpers.Model
             switch (scope)
             {
                 case LoggerScope.Global:
+                case LoggerScope.Previous:
                     // The global list is not locked; concurrent Push, Pop and Message from
                     // different threads can conflict.
                     globalLoggers.AddLast(logger);
@@ -133,6 +142,7 @@ namespace Obbelix.Helpers.Model
             switch (scope)
             {
                 case LoggerScope.Global:
+                case LoggerScope.Previous:
                     // Stack order: removes the logger added last. Pop on an empty list throws
                     // InvalidOperationException.
                     globalLoggers.RemoveLast();

@@ -71,5 +71,29 @@ namespace Obbelix.Helpers.Model.View
 
             return true;
         }
+
+        /// <summary>
+        /// Stores the value; PropertyChanged is raised only when notify is true.
+        /// </summary>
+        protected bool Set<T>(ref T field, T value, bool notify, [CallerMemberName] string propertyName = null, bool ignoreIfEquals = true)
+        {
+            if (notify)
+                return Set(ref field, value, propertyName, ignoreIfEquals);
+
+            if (ignoreIfEquals)
+                if (field?.Equals(value) == true)
+                    return false;
+
+            field = value;
+            return true;
+        }
+
+        /// <summary>
+        /// Same as Set with notify.
+        /// </summary>
+        protected bool Set<T>(ref T field, T value, bool raiseHandlers, bool ignoreIfEquals = true, [CallerMemberName] string propertyName = null)
+        {
+            return Set(ref field, value, notify: raiseHandlers, propertyName: propertyName, ignoreIfEquals: ignoreIfEquals);
+        }
     }
 }

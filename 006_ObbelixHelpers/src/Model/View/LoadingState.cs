@@ -7,6 +7,11 @@ namespace Obbelix.Helpers.Model.View
 		/// </summary>
 		Idle,
 		Read,
-		Write
+		Write,
+		None,
+		Reading,
+		Writing,
+		Updating,
+		Done
 	}
 }
