@@ -1,5 +1,8 @@
 namespace Obbelix.Connections.Model {
-	public enum TransferDirection { Read, Write }
+	/// <summary>
+	/// Incoming and Receive are other names of Read, Transmit of Write.
+	/// </summary>
+	public enum TransferDirection { Read, Write, Incoming = Read, Receive = Read, Transmit = Write }
 	public delegate void TransferEventHandler(byte[] data, TransferDirection transferDirection);
 
 	/// <summary>

@@ -4,13 +4,35 @@ namespace Obbelix.Connections.Model.Services {
 		NotConnected,
 		ReadTimeout,
 		WriteTimeout,
-		BadResponse
+		BadResponse,
+		/// <summary>
+		/// A value of its own because callers switch on it beside NoResponse; the packet service
+		/// never returns it.
+		/// </summary>
+		BadSize,
+		Cancel = Canceled,
+		ConnectionNotOpened = NotConnected,
+		InvalidConnection = NotConnected,
+		Interruption = NotConnected,
+		TimeoutRx = ReadTimeout,
+		NoResponse = ReadTimeout,
+		TimeoutTx = WriteTimeout,
+		ValidationFail = BadResponse,
+		BrokenPacket = BadResponse,
+		BadContent = BadResponse
 	}
 
 	public enum PacketTransferStatus {
 		Success,
 		More,
-		Error
+		Error,
+		Completed = Success,
+		Complete = Success,
+		LowerSize = More,
+		Pending = More,
+		Incomplete = More,
+		InvalidContent = Error,
+		Invalid = Error
 	}
 
 	/// <summary>
