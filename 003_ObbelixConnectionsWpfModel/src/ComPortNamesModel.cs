@@ -179,10 +179,9 @@ namespace Obbelix.Connections.Wpf.Model {
             }
             // With no prior selection, the first entry is picked, which is the placeholder when
             // one is present.
-            selectedItem=selectedItem??items.FirstOrDefault();
-            // A selection whose port disappeared is reset to null here, raising SelectedItem and
-            // SelectedChanged.
-            NormalizeSelected(selectedItem);
+            // A selection whose port disappeared is reset to null here; either change raises
+            // SelectedItem and SelectedChanged.
+            NormalizeSelected(selectedItem??items.FirstOrDefault());
         }
         #endregion
 
