@@ -14,11 +14,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         public enum GenerationType
         {
             Legacy = 0,
-            IoT = 1
+            Iot = 1
         }
 
         /// <summary>
-        /// Serialisable as "code:generation", e.g. "312:IoT"; Parse reverses ToString.
+        /// Serialisable as "code:generation", e.g. "312:Iot"; Parse reverses ToString.
         /// </summary>
         public sealed class DeviceInfo
         {
@@ -58,7 +58,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
                     return null;
                 }
 
-                // Empty entries are dropped, so "12::IoT" still yields two tokens.
+                // Empty entries are dropped, so "12::Iot" still yields two tokens.
                 var tokens = data.Split(DeviceInfo.STRING_SEPARATORS, StringSplitOptions.RemoveEmptyEntries);
 
                 if (tokens.Length != 2)

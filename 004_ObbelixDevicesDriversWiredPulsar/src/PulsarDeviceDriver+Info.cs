@@ -16,7 +16,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
             {
                 try
                 {
-                    return new DeviceInfo(this.NetReadParameter<ushort>(0), GenerationType.IoT);
+                    return new DeviceInfo(this.NetReadParameter<ushort>(0), GenerationType.Iot);
                 }
                 catch (PulsarDeviceProtocolException ex)
                 {

@@ -21,6 +21,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
             return DataHelper.ConvertFrom<T>(NetReadParameter(index), 0);
         }
 
+        public T NetReadParameter<T>(uint index)
+        {
+            return NetReadParameter<T>((int)index);
+        }
+
         /// <summary>
         /// The raw value is read as long and must be a defined member of T, otherwise the reply
         /// counts as bad content.
@@ -28,14 +33,14 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         public T NetReadParameterEnum<T>(int index)
             where T : struct
         {
-            var value = NetReadParameter<long>(index);
+            var value = Enum.ToObject(typeof(T), NetReadParameter<long>(index));
 
             if (!Enum.IsDefined(typeof(T), value))
             {
                 throw new NetworkDeviceBadContentException();
             }
 
-            return (T)(Object)value;
+            return (T)value;
         }
 
         /// <summary>
@@ -55,6 +60,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         protected void NetWriteParameter<T>(int index, T data)
         {
             NetWriteParameter(index, DataHelper.ConvertTo<T>(data));
+        }
+
+        protected void NetWriteParameter<T>(uint index, T data)
+        {
+            NetWriteParameter<T>((int)index, data);
         }
     }
 }

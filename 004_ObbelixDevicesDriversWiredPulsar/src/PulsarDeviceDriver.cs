@@ -12,6 +12,15 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
     public partial class PulsarDeviceDriver : PacketNetworkDeviceDriver
     {
         /// <summary>
+        /// Parameter strings (and the electricity meter adapter) use code page 1251, which .NET
+        /// only knows once the code pages provider is registered.
+        /// </summary>
+        static PulsarDeviceDriver()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
+        /// <summary>
         /// Default construction uses a fresh PulsarAdapter; the other constructor lets callers
         /// supply a configured one.
         /// </summary>

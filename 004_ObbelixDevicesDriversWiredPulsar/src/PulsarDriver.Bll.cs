@@ -24,7 +24,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 			[Description("Регистрация в сети")]
 			NetRegistering = 4,
 			[Description("Подключение PDP")]
-			PDPActivating = 5,
+			PdpActivating = 5,
 			[Description("Ожидание подключения")]
 			WaitConnection = 6,
 			[Description("Подключение")]
@@ -173,7 +173,24 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 			}
 		}
 
-		public sealed class GsmModemSettings
+		/// <summary>
+		/// The GSM modem settings an editor holds, the same members as GsmModemSettings.
+		/// </summary>
+		public interface IGsmModemSettings
+		{
+			string SimPin { get; set; }
+			string PdpApn { get; set; }
+			string PppUsername { get; set; }
+			string PppPassword { get; set; }
+			string ServerIp { get; set; }
+			ushort ServerPort { get; set; }
+			string ServerId { get; set; }
+			uint WorkPeriod { get; set; }
+			ushort WorkInactivity { get; set; }
+			ushort WorkCycle { get; set; }
+		}
+
+		public sealed class GsmModemSettings : IGsmModemSettings
 		{
 			public string SimPin { get; set; }
 			public string PdpApn { get; set; }

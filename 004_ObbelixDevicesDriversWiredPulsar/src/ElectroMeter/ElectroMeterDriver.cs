@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text;
 using Obbelix.Helpers;
 using Obbelix.Connections;
-using Obbelix.Connections.Models;
 using Obbelix.Devices;
 using Obbelix.Protocols.Adapters;
 using Obbelix.Protocols.Adapters.Generic.Pulsar;
@@ -17,6 +16,13 @@ using Obbelix.Protocols.Adapters.Devices;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model;
+// The legacy schedule is built on the Legacy copy of the model classes.
+using TariffScheduleModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.TariffScheduleModel;
+using TariffBlockModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.TariffBlockModel;
+using SeasonDaysModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.SeasonDaysModel;
+using SeasonDayModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.SeasonDayModel;
+using SeasonTimeModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.SeasonTimeModel;
+using DayKind = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.DayKind;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 {
@@ -221,11 +227,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 		public enum EepromCapacity
 		{
 			[Description("512k")]
-            Ee512k = 0,
+            Kilobyte512 = 0,
             [Description("1m")]
-            Ee1m,
+            Megabyte1,
             [Description("4m")]
-            Ee4m,
+            Megabyte4,
 		}
 
 		public EepromCapacity NetEepromCapacity
@@ -501,8 +507,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 		                // The device exposes only one temporary schedule area, so the block to
 		                // read is copied into it first and every following read in this iteration
 		                // refers to that block.
-		                case TariffBlockKind.Primary: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.CurrentToTemp; break;
-                        case TariffBlockKind.Next: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.NextToTemp; break;
+		                case TariffBlockKind.Active: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.CurrentToTemp; break;
+                        case TariffBlockKind.Passive: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.NextToTemp; break;
                         default: throw new ArgumentOutOfRangeException();
 		            }
 
@@ -647,8 +653,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 		            // or next block, so this copy must come after all season writes of the block.
 		            switch(block.Kind)
 		            {
-		                case TariffBlockKind.Primary: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.TempToCurrent; break;
-                        case TariffBlockKind.Next: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.TempToNext; break;
+		                case TariffBlockKind.Active: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.TempToCurrent; break;
+                        case TariffBlockKind.Passive: NetLegacyTariffScheduleCopy = LegacyTariffScheduleCopyCommand.TempToNext; break;
                         default: throw new ArgumentOutOfRangeException();
 		            }
                 }
@@ -728,8 +734,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 {
                     switch (block.Kind)
                     {
-                        case TariffBlockKind.Primary: NetDlmsScheduleSwitch(DlmsScheduleSwitch.Primary); break;
-                        case TariffBlockKind.Next: NetDlmsScheduleSwitch(DlmsScheduleSwitch.Next); break;
+                        case TariffBlockKind.Active: NetDlmsScheduleSwitch(DlmsScheduleSwitch.Primary); break;
+                        case TariffBlockKind.Passive: NetDlmsScheduleSwitch(DlmsScheduleSwitch.Next); break;
                         default: throw new ArgumentOutOfRangeException();
                     }
 
@@ -893,8 +899,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                         // A primary block is written into the next slot and then activated, so
                         // after the first iteration the following block again writes into the next
                         // slot.
-                        case TariffBlockKind.Primary: NetDlmsScheduleSwitch(DlmsScheduleSwitch.ActivateNext); break;
-                        case TariffBlockKind.Next: break;
+                        case TariffBlockKind.Active: NetDlmsScheduleSwitch(DlmsScheduleSwitch.ActivateNext); break;
+                        case TariffBlockKind.Passive: break;
                         default: throw new ArgumentOutOfRangeException();
                     }
                 }
@@ -992,7 +998,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             [Description("Потребленная энергия")]
 			ConsumedEnergy,
             [Description("Потребленная и выданная энергия")]
-			ConsumedAndOutputEnergy,
+			Bidirectional,
+            [Description("Потребленная и выданная энергия")]
+			DualDirection = Bidirectional,
         }
 
 		public EnergyRegistrationType NetEnergyRegistrationType

@@ -4,13 +4,6 @@ using System.Text;
 using Obbelix.Connections;
 using Obbelix.Helpers;
 using Obbelix.Protocols.Adapters.Devices;
-using Obbelix.Protocols.Generic;
-using Obbelix.Protocols.Generic.Checksum;
-using Obbelix.Protocols.Generic.FrameBorders;
-using Obbelix.Protocols.Generic.Registers;
-using Obbelix.Protocols.Instances.Crc;
-using Obbelix.Protocols.Instances.Modbus;
-using Obbelix.Protocols.Instances.Modbus.Addressing;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 {
@@ -141,8 +134,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             public bool Relay { get; private set; }
 
             /// <summary>
-            /// Builds the catalogue name from the decoded fields, e.g. FourTariff,
-            /// OneActiveOneReactive, C5_80, Rs485, L40_60, relay, Universal gives
+            /// Builds the catalogue name from the decoded fields, e.g. WireWithoutControl,
+            /// Reactive, Base5Max80, Rs485, MinusForty_Plus60, relay, Universal gives
             /// "1Тш-1/1-5/80-1-2-1У". It throws ArgumentOutOfRangeException for enum values that
             /// Parse never produces.
             /// </summary>
@@ -154,10 +147,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     //Вернет модификацию = Название прибора
                     switch (Meter)
                     {
-                        case MeterType.FourTariff:
+                        case MeterType.WireWithoutControl:
                             builder.Append("1Тш-");
                             break;
-                        case MeterType.FourTariffNetural:
+                        case MeterType.WireWithControl:
                             builder.Append("1Ттш-");
                             break;
                         default:
@@ -166,13 +159,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     switch (Accuracy)
                     {
-                        case AccuracyType.OneActive:
+                        case AccuracyType.Active:
                             builder.Append("1-");
                             break;
-                        case AccuracyType.OneActiveOneReactive:
+                        case AccuracyType.Reactive:
                             builder.Append("1/1-");
                             break;
-                        case AccuracyType.OneActiveTwoReactive:
+                        case AccuracyType.ActiveReactiveBy2:
                             builder.Append("1/2-");
                             break;
                         default:
@@ -181,19 +174,19 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     switch (CurrentLimit)
                     {
-                        case CurrentLimitType.C5_60:
+                        case CurrentLimitType.Base5Max60:
                             builder.Append("5/60-");
                             break;
-                        case CurrentLimitType.C5_80:
+                        case CurrentLimitType.Base5Max80:
                             builder.Append("5/80-");
                             break;
-                        case CurrentLimitType.C10_80:
+                        case CurrentLimitType.Base10Max80:
                             builder.Append("10/80-");
                             break;
-                        case CurrentLimitType.C10_100:
+                        case CurrentLimitType.Base10Max100:
                             builder.Append("10/100-");
                             break;
-                        case CurrentLimitType.C5_100:
+                        case CurrentLimitType.Base5Max100:
                             builder.Append("5/100-");
                             break;
                         default:
@@ -202,7 +195,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     // Interface and Lcd are written as their numeric codes, so their enum values
                     // must stay equal to the codes read in Parse; for example an RS-485 meter with
-                    // an L40_60 display and a relay gives "1-2-1".
+                    // an MinusForty_Plus60 display and a relay gives "1-2-1".
                     builder.AppendFormat("{0}-", (int) Interface);
                     builder.AppendFormat("{0}-", (int) Lcd);
                     builder.AppendFormat("{0}", Relay ? 1 : 0);
@@ -265,10 +258,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     switch (bytes[0])
                     {
                         case 1:
-                            info.Meter = MeterType.FourTariff;
+                            info.Meter = MeterType.WireWithoutControl;
                             break;
                         case 3:
-                            info.Meter = MeterType.FourTariffNetural;
+                            info.Meter = MeterType.WireWithControl;
                             break;
                         default:
                             return null;
@@ -277,13 +270,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     switch (bytes[1])
                     {
                         case 0:
-                            info.Accuracy = AccuracyType.OneActive;
+                            info.Accuracy = AccuracyType.Active;
                             break;
                         case 1:
-                            info.Accuracy = AccuracyType.OneActiveOneReactive;
+                            info.Accuracy = AccuracyType.Reactive;
                             break;
                         case 2:
-                            info.Accuracy = AccuracyType.OneActiveTwoReactive;
+                            info.Accuracy = AccuracyType.ActiveReactiveBy2;
                             break;
                         default:
                             return null;
@@ -292,19 +285,19 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     switch (bytes[2])
                     {
                         case 0:
-                            info.CurrentLimit = CurrentLimitType.C5_60;
+                            info.CurrentLimit = CurrentLimitType.Base5Max60;
                             break;
                         case 1:
-                            info.CurrentLimit = CurrentLimitType.C5_80;
+                            info.CurrentLimit = CurrentLimitType.Base5Max80;
                             break;
                         case 2:
-                            info.CurrentLimit = CurrentLimitType.C10_80;
+                            info.CurrentLimit = CurrentLimitType.Base10Max80;
                             break;
                         case 3:
-                            info.CurrentLimit = CurrentLimitType.C10_100;
+                            info.CurrentLimit = CurrentLimitType.Base10Max100;
                             break;
                         case 4:
-                            info.CurrentLimit = CurrentLimitType.C5_100;
+                            info.CurrentLimit = CurrentLimitType.Base5Max100;
                             break;
                         default:
                             return null;
@@ -313,10 +306,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     switch (bytes[3])
                     {
                         case 0:
-                            info.Interface = InterfaceType.None;
+                            info.Interface = InterfaceType.NoInterface;
                             break;
                         case 1:
-                            info.Interface = InterfaceType.Rs485;
+                            info.Interface = InterfaceType.RS485;
                             break;
                         case 2:
                             info.Interface = InterfaceType.MBus;
@@ -328,13 +321,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                             info.Interface = InterfaceType.PLC;
                             break;
                         case 5:
-                            info.Interface = InterfaceType.Opto;
+                            info.Interface = InterfaceType.Optical;
                             break;
                         case 6:
-                            info.Interface = InterfaceType.GSM;
+                            info.Interface = InterfaceType.GsmGprs;
                             break;
                         case 7:
-                            info.Interface = InterfaceType.Lora;
+                            info.Interface = InterfaceType.LoRaWAN;
                             break;
                         default:
                             return null;
@@ -343,10 +336,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     switch (bytes[4])
                     {
                         case 2:
-                            info.Lcd = LcdType.L40_60;
+                            info.Lcd = LcdType.MinusForty_Plus60;
                             break;
                         case 3:
-                            info.Lcd = LcdType.L20_60;
+                            info.Lcd = LcdType.MinusTwenty_Plus60;
                             break;
                         default:
                             return null;
@@ -394,9 +387,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             public enum AccuracyType
             {
                 //Класс точности активной энергии
-                OneActive, //1 - Класс точности активной энергии
-                OneActiveOneReactive, //1/1 - первый класс точности активной и реактивной энергии
-                OneActiveTwoReactive //1/2 - второй класс точности активной и реактивной энергии
+                Active, //1 - Класс точности активной энергии
+                Reactive, //1/1 - первый класс точности активной и реактивной энергии
+                ActiveReactiveBy2 //1/2 - второй класс точности активной и реактивной энергии
             }
 
             public enum CaseType
@@ -412,38 +405,38 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             public enum CurrentLimitType
             {
                 //Измерительный ток
-                C5_60, //5(60А)
-                C5_80, //5(80А)
-                C10_80, //10(80А)
-                C10_100, //10(100А)
-                C5_100 //5(100А)
+                Base5Max60, //5(60А)
+                Base5Max80, //5(80А)
+                Base10Max80, //10(80А)
+                Base10Max100, //10(100А)
+                Base5Max100 //5(100А)
             }
 
             public enum InterfaceType
             {
                 //Тип интерфейса
-                None, //0 - связь отсутствует
-                Rs485, //1 - интерфейс RS-485
+                NoInterface, //0 - связь отсутствует
+                RS485, //1 - интерфейс RS-485
                 MBus, //2 – интерфейс M-Busr
                 IoT, //3 - интерфейс IoT
                 PLC, //4 - интерфейс PLC
-                Opto, // 5 - оптопорт
-                GSM, // 6 - интерфейс GSM
-                Lora // 7 - интерфейс Lora
+                Optical, // 5 - оптопорт
+                GsmGprs, // 6 - интерфейс GSM
+                LoRaWAN // 7 - интерфейс Lora
             }
 
             public enum LcdType
             {
                 //Тип индикатора
-                L40_60 = 2, //2 - 4x0,60
-                L20_60 = 3 //3 - 2x0,60
+                MinusForty_Plus60 = 2, //2 - 4x0,60
+                MinusTwenty_Plus60 = 3 //3 - 2x0,60
             }
 
             public enum MeterType
             {
                 //Тип счетчика
-                FourTariff = 1, //1 – четырехтарифный
-                FourTariffNetural = 3 //3 – четырехтарифный с контролем по току в нулевом проводе
+                WireWithoutControl = 1, //1 – четырехтарифный
+                WireWithControl = 3 //3 – четырехтарифный с контролем по току в нулевом проводе
             }
         }
 

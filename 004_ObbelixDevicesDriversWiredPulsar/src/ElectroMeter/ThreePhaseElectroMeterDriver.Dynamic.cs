@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Text;
-using Obbelix.Devices.Drivers.Wired.Pulsar.Connections;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Parameters;
 using Obbelix.Helpers;
 using Obbelix.Protocols.Adapters.Devices;
-using IdsDateTime = Obbelix.Devices.Drivers.Wired.Pulsar.Helper.IdsDateTime;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 {
@@ -85,8 +83,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             /// </summary>
             public string FriendlyName
             {
-                // Builds the model string from the decoded fields. For example, FourTariffV220,
-                // active C0_5, reactive C1_0, CurrentLimit C5_60, Rs485External, L20_60, relay
+                // Builds the model string from the decoded fields. For example, R,
+                // active S05, reactive L10, CurrentLimit Is5Imax60, Rs485, WideTemperatureWithDag, relay
                 // present and a Universal case give "3/3Т-05/1К-5/60-1-3-ОУ".
                 get
                 {
@@ -94,10 +92,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     switch (Meter)
                     {
-                        case MeterType.FourTariffV220:
+                        case MeterType.R:
                             result.Append("3/3Т-");
                             break;
-                        case MeterType.FourTariffV57:
+                        case MeterType.Rt:
                             result.Append("3/1Т-");
                             break;
                         // Any meter type without a prefix here makes the getter throw, so a new
@@ -108,13 +106,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     switch (ActiveAccuracy)
                     {
-                        case ActiveAccuracyType.C0_2:
+                        case ActiveAccuracyType.S02:
                             result.Append("02/");
                             break;
-                        case ActiveAccuracyType.C0_5:
+                        case ActiveAccuracyType.S05:
                             result.Append("05/");
                             break;
-                        case ActiveAccuracyType.C1_0:
+                        case ActiveAccuracyType.S10:
                             result.Append("1/");
                             break;
                         default:
@@ -123,13 +121,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     switch (ReactiveAccuracy)
                     {
-                        case ReactiveAccuracyType.C0_5:
+                        case ReactiveAccuracyType.L05:
                             result.Append("05");
                             break;
-                        case ReactiveAccuracyType.C1_0:
+                        case ReactiveAccuracyType.L10:
                             result.Append("1");
                             break;
-                        case ReactiveAccuracyType.C2_0:
+                        case ReactiveAccuracyType.L20:
                             result.Append("2");
                             break;
                         default:
@@ -140,34 +138,34 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
                     switch (CurrentLimit)
                     {
-                        case CurrentLimitType.C1_1_5:
+                        case CurrentLimitType.Is1Imax1p5:
                             result.Append("1/1,5");
                             break;
-                        case CurrentLimitType.C1_7_5:
+                        case CurrentLimitType.Is1Imax7p5:
                             result.Append("1/7,5");
                             break;
-                        case CurrentLimitType.C1_10:
+                        case CurrentLimitType.Is1Imax10:
                             result.Append("1/10");
                             break;
-                        case CurrentLimitType.C5_7_5:
+                        case CurrentLimitType.Is5Imax7p5:
                             result.Append("5/7,5");
                             break;
-                        case CurrentLimitType.C5_10:
+                        case CurrentLimitType.Is5Imax10:
                             result.Append("5/10");
                             break;
-                        case CurrentLimitType.C5_60:
+                        case CurrentLimitType.Is5Imax60:
                             result.Append("5/60");
                             break;
-                        case CurrentLimitType.C5_80:
+                        case CurrentLimitType.Is5Imax80:
                             result.Append("5/80");
                             break;
-                        case CurrentLimitType.C5_100:
+                        case CurrentLimitType.Is5Imax100:
                             result.Append("5/100");
                             break;
-                        case CurrentLimitType.C10_80:
+                        case CurrentLimitType.Is10Imax80:
                             result.Append("10/80");
                             break;
-                        case CurrentLimitType.C10_100:
+                        case CurrentLimitType.Is10Imax100:
                             result.Append("10/100");
                             break;
                         default:
@@ -175,7 +173,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     }
 
                     // Interface and Lcd are written as their numeric enum values, not as names.
-                    // Rs485External gives "1" and L20_60 gives "3".
+                    // Rs485 gives "1" and WideTemperatureWithDag gives "3".
                     result.AppendFormat("-{0}-", (int)Interface);
 
                     result.AppendFormat("{0}", (int)Lcd);
@@ -245,10 +243,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 switch (bytes[0])
                 {
                     case 1:
-                        result.Meter = MeterType.FourTariffV220;
+                        result.Meter = MeterType.R;
                         break;
                     case 3:
-                        result.Meter = MeterType.FourTariffV57;
+                        result.Meter = MeterType.Rt;
                         break;
                     default:
                         return null;
@@ -259,13 +257,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 switch (bytes[1] & 3)
                 {
                     case 0:
-                        result.ActiveAccuracy = ActiveAccuracyType.C0_2;
+                        result.ActiveAccuracy = ActiveAccuracyType.S02;
                         break;
                     case 1:
-                        result.ActiveAccuracy = ActiveAccuracyType.C0_5;
+                        result.ActiveAccuracy = ActiveAccuracyType.S05;
                         break;
                     case 2:
-                        result.ActiveAccuracy = ActiveAccuracyType.C1_0;
+                        result.ActiveAccuracy = ActiveAccuracyType.S10;
                         break;
                     default:
                         return null;
@@ -274,13 +272,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 switch ((bytes[1] >> 2) & 3)
                 {
                     case 0:
-                        result.ReactiveAccuracy = ReactiveAccuracyType.C0_5;
+                        result.ReactiveAccuracy = ReactiveAccuracyType.L05;
                         break;
                     case 1:
-                        result.ReactiveAccuracy = ReactiveAccuracyType.C1_0;
+                        result.ReactiveAccuracy = ReactiveAccuracyType.L10;
                         break;
                     case 2:
-                        result.ReactiveAccuracy = ReactiveAccuracyType.C2_0;
+                        result.ReactiveAccuracy = ReactiveAccuracyType.L20;
                         break;
                     default:
                         return null;
@@ -289,34 +287,34 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 switch (bytes[2])
                 {
                     case 0:
-                        result.CurrentLimit = CurrentLimitType.C1_1_5;
+                        result.CurrentLimit = CurrentLimitType.Is1Imax1p5;
                         break;
                     case 1:
-                        result.CurrentLimit = CurrentLimitType.C1_7_5;
+                        result.CurrentLimit = CurrentLimitType.Is1Imax7p5;
                         break;
                     case 2:
-                        result.CurrentLimit = CurrentLimitType.C1_10;
+                        result.CurrentLimit = CurrentLimitType.Is1Imax10;
                         break;
                     case 3:
-                        result.CurrentLimit = CurrentLimitType.C5_7_5;
+                        result.CurrentLimit = CurrentLimitType.Is5Imax7p5;
                         break;
                     case 4:
-                        result.CurrentLimit = CurrentLimitType.C5_10;
+                        result.CurrentLimit = CurrentLimitType.Is5Imax10;
                         break;
                     case 5:
-                        result.CurrentLimit = CurrentLimitType.C5_60;
+                        result.CurrentLimit = CurrentLimitType.Is5Imax60;
                         break;
                     case 6:
-                        result.CurrentLimit = CurrentLimitType.C5_80;
+                        result.CurrentLimit = CurrentLimitType.Is5Imax80;
                         break;
                     case 7:
-                        result.CurrentLimit = CurrentLimitType.C5_100;
+                        result.CurrentLimit = CurrentLimitType.Is5Imax100;
                         break;
                     case 8:
-                        result.CurrentLimit = CurrentLimitType.C10_80;
+                        result.CurrentLimit = CurrentLimitType.Is10Imax80;
                         break;
                     case 9:
-                        result.CurrentLimit = CurrentLimitType.C10_100;
+                        result.CurrentLimit = CurrentLimitType.Is10Imax100;
                         break;
                     default:
                         return null;
@@ -325,40 +323,40 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 switch (bytes[3])
                 {
                     case 0:
-                        result.Interface = InterfaceType.None;
+                        result.Interface = InterfaceType.No;
                         break;
                     case 1:
-                        result.Interface = InterfaceType.Rs485External;
+                        result.Interface = InterfaceType.Rs485;
                         break;
                     case 2:
                         result.Interface = InterfaceType.MBus;
                         break;
                     case 3:
-                        result.Interface = InterfaceType.IoT;
+                        result.Interface = InterfaceType.Iot;
                         break;
                     case 4:
-                        result.Interface = InterfaceType.PLC;
+                        result.Interface = InterfaceType.Plc;
                         break;
                     case 5:
-                        result.Interface = InterfaceType.Opto;
+                        result.Interface = InterfaceType.Optical;
                         break;
                     case 6:
-                        result.Interface = InterfaceType.GSM;
+                        result.Interface = InterfaceType.GsmGprs;
                         break;
                     case 7:
                         result.Interface = InterfaceType.Ethernet;
                         break;
                     case 8:
-                        result.Interface = InterfaceType.ComModule;
+                        result.Interface = InterfaceType.Module;
                         break;
                     case 9:
-                        result.Interface = InterfaceType.PulseOut;
+                        result.Interface = InterfaceType.PulseOutput;
                         break;
                     case 10:
-                        result.Interface = InterfaceType.Rs485Internal;
+                        result.Interface = InterfaceType.Rs485Integrated;
                         break;
                     case 11:
-                        result.Interface = InterfaceType.Lora;
+                        result.Interface = InterfaceType.LoRaWan;
                         break;
                     default:
                         return null;
@@ -368,10 +366,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 switch (bytes[4])
                 {
                     case 2:
-                        result.Lcd = LcdType.L40_60;
+                        result.Lcd = LcdType.WideTemperature;
                         break;
                     case 3:
-                        result.Lcd = LcdType.L20_60;
+                        result.Lcd = LcdType.WideTemperatureWithDag;
                         break;
                     default:
                         return null;
@@ -424,12 +422,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Трехфазный 3/3Т, 220В
                 /// </summary>
-                FourTariffV220 = 1,
+                R = 1,
 
                 /// <summary>
                 /// Трехфазный 3/1Т, 57.7В
                 /// </summary>
-                FourTariffV57 = 3,
+                Rt = 3,
             }
 
             /// <summary>
@@ -440,17 +438,17 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Класс точности: прямое включение - 0.2  Трансформаторное включение - 0.2/0.5S 
                 /// </summary>
-                C0_2 = 0,
+                S02 = 0,
 
                 /// <summary>
                 /// Класс точности: прямое включение - 0.5  Трансформаторное включение - 0.5/0.5S 
                 /// </summary>
-                C0_5 = 1,
+                S05 = 1,
 
                 /// <summary>
                 /// Класс точности: прямое включение - 1  Трансформаторное включение - 1/1S 
                 /// </summary>
-                C1_0 = 2,
+                S10 = 2,
             }
 
             /// <summary>
@@ -461,17 +459,17 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Класс точности: прямое включение - 0.5  Трансформаторное включение - 0.5/1S
                 /// </summary>
-                C0_5 = 0,
+                L05 = 0,
 
                 /// <summary>
                 /// Класс точности: прямое включение - 1  Трансформаторное включение - 1/1S 
                 /// </summary>
-                C1_0 = 1,
+                L10 = 1,
 
                 /// <summary>
                 /// Класс точности: прямое включение - 2  Трансформаторное включение - 2/1S
                 /// </summary>
-                C2_0 = 2,
+                L20 = 2,
             }
 
             /// <summary>
@@ -482,52 +480,52 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// 1/1.5А
                 /// </summary>
-                C1_1_5 = 0,
+                Is1Imax1p5 = 0,
 
                 /// <summary>
                 /// 1/7.5А
                 /// </summary>
-                C1_7_5 = 1,
+                Is1Imax7p5 = 1,
 
                 /// <summary>
                 /// 1/10А
                 /// </summary>
-                C1_10 = 2,
+                Is1Imax10 = 2,
 
                 /// <summary>
                 /// 5/7.5А
                 /// </summary>
-                C5_7_5 = 3,
+                Is5Imax7p5 = 3,
 
                 /// <summary>
                 /// 5/10А
                 /// </summary>
-                C5_10 = 4,
+                Is5Imax10 = 4,
 
                 /// <summary>
                 /// 5/60А
                 /// </summary>
-                C5_60 = 5,
+                Is5Imax60 = 5,
 
                 /// <summary>
                 /// 5/80А
                 /// </summary>
-                C5_80 = 6,
+                Is5Imax80 = 6,
 
                 /// <summary>
                 /// 5/100А
                 /// </summary>
-                C5_100 = 7,
+                Is5Imax100 = 7,
 
                 /// <summary>
                 /// 10/80А
                 /// </summary>
-                C10_80 = 8,
+                Is10Imax80 = 8,
 
                 /// <summary>
                 /// 10/100А
                 /// </summary>
-                C10_100 = 9,
+                Is10Imax100 = 9,
             }
 
             /// <summary>
@@ -538,12 +536,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Отсутствует
                 /// </summary>
-                None = 0,
+                No = 0,
 
                 /// <summary>
                 /// Внешний интерфейс RS485
                 /// </summary>
-                Rs485External = 1,
+                Rs485 = 1,
 
                 /// <summary>
                 /// Интерфейс M-BUS
@@ -553,22 +551,22 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Интерфейс Iot (гибридный интерфейс NB-IoT (БЕТОН))
                 /// </summary>
-                IoT = 3,
+                Iot = 3,
 
                 /// <summary>
                 /// Выносной PLC модем
                 /// </summary>
-                PLC = 4,
+                Plc = 4,
 
                 /// <summary>
                 /// Интерфейс оптопорта
                 /// </summary>
-                Opto = 5,
+                Optical = 5,
 
                 /// <summary>
                 /// Выносной GSM модем
                 /// </summary>
-                GSM = 6,
+                GsmGprs = 6,
 
                 /// <summary>
                 /// Выносной Ethernet модем
@@ -578,22 +576,22 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Интерфейс входа/выхода внешнего коммуникационного модуля
                 /// </summary>
-                ComModule = 8,
+                Module = 8,
 
                 /// <summary>
                 /// Телеметрический выход (импульсный)
                 /// </summary>
-                PulseOut = 9,
+                PulseOutput = 9,
 
                 /// <summary>
                 /// Внутренний RS485 (сетевой вариант прибора)
                 /// </summary>
-                Rs485Internal = 10,
+                Rs485Integrated = 10,
 
                 /// <summary>
                 /// LoRa для комфортной передачи данных по радиоканалу
                 /// </summary>
-                Lora = 11,
+                LoRaWan = 11,
             }
 
             /// <summary>
@@ -604,12 +602,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                 /// <summary>
                 /// Модификация Индикатора Прибора ЖКИ 40/60
                 /// </summary>
-                L40_60 = 2,
+                WideTemperature = 2,
 
                 /// <summary>
                 /// Модификация Индикатора Прибора ЖКИ 20/60
                 /// </summary>
-                L20_60 = 3,
+                WideTemperatureWithDag = 3,
             }
 
             /// <summary>

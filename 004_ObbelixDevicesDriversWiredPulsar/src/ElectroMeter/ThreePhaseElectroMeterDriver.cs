@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Obbelix.Devices.Drivers.Wired.Pulsar.Connections;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Parameters;
 using Obbelix.Helpers;
 using Obbelix.Protocols.Adapters.Devices;
-using IdsDateTime = Obbelix.Devices.Drivers.Wired.Pulsar.Helper.IdsDateTime;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 {

@@ -57,10 +57,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter
 		/// boundaries. The list is padded with null entries for periods before the device's first
 		/// record, and empty records also yield null values.
 		/// </summary>
-		public System.Collections.Generic.IList<System.Tuple<System.DateTime, object>> NetReadArchive(ChannelInfo channelInfo, System.DateTime startDateTime, System.DateTime endDateTime, Helpers.ArchiveType archiveType)
+		public System.Collections.Generic.IList<System.Tuple<System.DateTime, object>> NetReadArchive(ChannelInfo channelInfo, System.DateTime startDateTime, System.DateTime endDateTime, global::Obbelix.Helpers.ArchiveType archiveType)
 		{
-			startDateTime = Helpers.ArchiveTypeHelper.Celling(archiveType, startDateTime);
-			endDateTime = Helpers.ArchiveTypeHelper.Celling(archiveType, endDateTime);
+			startDateTime = global::Obbelix.Helpers.ArchiveTypeHelper.Celling(archiveType, startDateTime);
+			endDateTime = global::Obbelix.Helpers.ArchiveTypeHelper.Celling(archiveType, endDateTime);
 			// One bit per channel index; index 31 or above overflows the int shift, so only low
 			// indices are usable.
 			uint channelMask = (uint)(1 << channelInfo.Index);
@@ -84,7 +84,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter
 			// Fills every period from the requested start up to the device's first record with a
 			// null value, so the list starts at the requested time. For example, hourly from 10:00
 			// with data from 13:00 gives 10:00, 11:00 and 12:00 as null.
-			for (; startDateTime < deviceStartDateTime; startDateTime = Helpers.ArchiveTypeHelper.Increment(archiveType, startDateTime))
+			for (; startDateTime < deviceStartDateTime; startDateTime = global::Obbelix.Helpers.ArchiveTypeHelper.Increment(archiveType, startDateTime))
 			{
 				archiveValues.Add(new System.Tuple<System.DateTime, object>(startDateTime, null)); // null значения архива
 			}
@@ -104,11 +104,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter
 					// Hour offsets are applied only for Hour and coarser archive types, day
 					// offsets only for Day and coarser; this relies on the enum order of
 					// ArchiveType.
-					if (archiveType >= Helpers.ArchiveType.Hour)
+					if (archiveType >= global::Obbelix.Helpers.ArchiveType.Hour)
 					{
 						value = value.AddHours(item.Hour);
 					}
-					if (archiveType >= Helpers.ArchiveType.Day)
+					if (archiveType >= global::Obbelix.Helpers.ArchiveType.Day)
 					{
 						// The day field counts from 1, so day 1 adds nothing.
 						value = value.AddDays(item.Day - 1);
@@ -118,7 +118,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter
 				// matches the number of records.
 				var archiveItem = new System.Tuple<System.DateTime, object>(value, isEmpty ? null : channelInfo.ConvertFromRaw(data, 0));
 				archiveValues.Add(archiveItem);
-				deviceStartDateTime = Helpers.ArchiveTypeHelper.Increment(archiveType, deviceStartDateTime);
+				deviceStartDateTime = global::Obbelix.Helpers.ArchiveTypeHelper.Increment(archiveType, deviceStartDateTime);
 			}
 
 			return archiveValues;

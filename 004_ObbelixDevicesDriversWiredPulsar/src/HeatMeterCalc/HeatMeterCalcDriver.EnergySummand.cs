@@ -33,7 +33,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             /// Value 4 marks an unused enthalpy slot.
             /// </summary>
             [Description("Не исп.")]
-            None = 4
+            None = 4,
+            /// <summary>
+            /// The name newer callers give the unused slot.
+            /// </summary>
+            [Description("Не исп.")]
+            NotInscribed = None
         }
     }
 }

@@ -17,7 +17,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             [Description("➖")]
             Minus = 1,
             [Description("➕")]
-            Plus = 2
+            Plus = 2,
+            /// <summary>
+            /// The name newer callers give the plus sign.
+            /// </summary>
+            [Description("➕")]
+            Excess = Plus
         }
     }
 }

@@ -24,7 +24,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             [Description("100П")]
             P100 = 3,
             [Description("500П")]
-            P500 = 4
+            P500 = 4,
+            /// <summary>
+            /// The default newer callers start from: the first device code.
+            /// </summary>
+            [Description("Pt100")]
+            E = Pt100
         }
     }
 }

@@ -1,6 +1,3 @@
-using Obbelix.Connections.Connections;
-using Obbelix.Protocols.Protocols;
-
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.Modem4G2G
 {
 	/// <summary>

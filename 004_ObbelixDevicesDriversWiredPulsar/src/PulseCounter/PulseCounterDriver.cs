@@ -1,5 +1,3 @@
-using Obbelix.Connections.Connections;
-
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.PulseCounter
 {
     /// <summary>

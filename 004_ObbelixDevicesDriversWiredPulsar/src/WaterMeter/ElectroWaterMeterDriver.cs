@@ -1,5 +1,4 @@
 using Obbelix.Connections;
-using Obbelix.Helpers.Utilities;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter
 {

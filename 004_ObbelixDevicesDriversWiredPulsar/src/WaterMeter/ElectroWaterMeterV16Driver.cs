@@ -1,4 +1,3 @@
-using Obbelix.Connections.Channels;
 using Obbelix.Protocols;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter

@@ -1,5 +1,3 @@
-using Obbelix.Connections.Channels;
-using Obbelix.Helpers.Utilities;
 using Obbelix.Protocols;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter

@@ -8,8 +8,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model
     public enum TariffBlockKind
     {
         [Description("Текущий")]
-        Primary,
+        Active,
         [Description("Следующий")]
-        Next
+        Passive
     }
 }

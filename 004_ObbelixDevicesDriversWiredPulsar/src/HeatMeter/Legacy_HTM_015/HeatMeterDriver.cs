@@ -541,8 +541,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 			public byte DataBitsCount
 			{
-				// This is the masked bit left in place, so a set flag reads as 16, not 1.
-				get => _dataBitsCount = (byte)(GetActualMask() & 0b10000);
+				get => _dataBitsCount = (byte)((GetActualMask() >> 4) & 1);
 				set => ChangeParameter(ref _dataBitsCount, value);
 			}
 
@@ -550,8 +549,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 			public byte StopBitsCount
 			{
-				// A set flag reads as 32 here, not 1.
-				get => _stopBitsCount = (byte)(GetActualMask() & 0b100000);
+				get => _stopBitsCount = (byte)((GetActualMask() >> 5) & 1);
 				set => ChangeParameter(ref _stopBitsCount, value);
 			}
 
@@ -706,8 +704,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 						if (value == null || value.Length != 32)
 							return;
 						var bytes = GetBytes(value);
-						_driver.NetWriteParameter(0x1102, bytes.Skip(8).Take(8));
-						_driver.NetWriteParameter(0x1103, bytes.Take(8));
+						_driver.NetWriteParameter(0x1102, bytes.Skip(8).Take(8).ToArray());
+						_driver.NetWriteParameter(0x1103, bytes.Take(8).ToArray());
 					}
 				}
 
@@ -863,16 +861,16 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 				Heat,
 
 				[Description("Холод и тепло")]
-				ColdAndHeat,
+				Mixed,
 
 				[Description("Тепло с одним расходомером")]
-				HeatMeterWithOneFlowMeter,
+				Heating,
 
 				[Description("Тепло с двумя расходомерами")]
-				HeatMeterWithTwoFlowMeters,
+				Flowmeter2,
 
 				[Description("Тепло с тремя расходомерами")]
-				HeatMeterWithThreeFlowMeters
+				Flowmeter3
 			}
 
 			private EnergyAccountingType energyAccountingType;
@@ -895,9 +893,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 			public byte NetInputThermometerIsVirtual
 			{
-				// Like the other byte flags here, this returns the masked bit, so a set input flag
-				// reads as 16 and a set output flag as 32. CreateMask packs only bit 0 of each.
-				get => inputThermometerIsVirtual = (byte)(GetActualMask() & 0b10000);
+				// Bit 4 is the input flag and bit 5 the output flag; CreateMask packs bit 0 of each
+				// back into place.
+				get => inputThermometerIsVirtual = (byte)((GetActualMask() >> 4) & 1);
 				set => ChangeParameter(ref inputThermometerIsVirtual, value);
 			}
 
@@ -905,7 +903,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 			public byte NetOutputThermometerIsVirtual
 			{
-				get => outputThermometerIsVirtual = (byte)(GetActualMask() & 0b100000);
+				get => outputThermometerIsVirtual = (byte)((GetActualMask() >> 5) & 1);
 				set => ChangeParameter(ref outputThermometerIsVirtual, value);
 			}
 

@@ -22,8 +22,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS
         public static readonly TariffDate Default = new TariffDate
         {
             Month = TariffMonth.January,
-            DayOfWeek = TariffDayOfWeek.Any,
-            DayOfMonth = TariffDayOfMonth.Day1
+            DayOfWeek = TariffDayOfWeek.Every,
+            DayOfMonth = TariffDayOfMonth.DayOne
         };
         public bool Equals(TariffDate other)
         {

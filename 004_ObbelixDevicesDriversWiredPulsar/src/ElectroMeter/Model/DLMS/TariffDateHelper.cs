@@ -29,7 +29,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS
             (
                 (date.Year == TariffYear.Any)
                 && (date.Month == TariffMonth.Any)
-                && (date.DayOfWeek == TariffDayOfWeek.Any)
+                && (date.DayOfWeek == TariffDayOfWeek.Every)
                 && (date.DayOfMonth == TariffDayOfMonth.Any)
             );
         }
@@ -42,7 +42,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS
             return
             (
                 (date.Year == TariffYear.Any)
-                && (date.DayOfWeek == TariffDayOfWeek.Any)
+                && (date.DayOfWeek == TariffDayOfWeek.Every)
                 && (
                     (date.Month == TariffMonth.Any)
                     || (date.Month == TariffMonth.SummerTime)

@@ -13,7 +13,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS
         [Description("Любой")]
         Any = 0xFF,
         [Description("День 1")]
-        Day1 = 1,
+        DayOne = 1,
         [Description("День 2")]
         Day2 = 2,
         [Description("День 3")]

@@ -5,12 +5,12 @@ using System.ComponentModel;
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS
 {
     /// <summary>
-    /// Monday is 1 and Sunday is 7, unlike System.DayOfWeek, where Sunday is 0. Any is 0xFF.
+    /// Monday is 1 and Sunday is 7, unlike System.DayOfWeek, where Sunday is 0. Every is 0xFF.
     /// </summary>
     public enum TariffDayOfWeek
     {
         [Description("Любой")]
-        Any = 0xFF,
+        Every = 0xFF,
         [Description("Понедельник")]
         Monday = 1,
         [Description("Вторник")]

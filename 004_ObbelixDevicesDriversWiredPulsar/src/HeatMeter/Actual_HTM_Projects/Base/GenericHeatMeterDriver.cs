@@ -29,7 +29,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
 
         public byte NetMBusNetworkAddress { get => NetReadParameter<byte>(224); set => NetWriteParameter(224, value); }
 
-        public UartConfigurations NetUartConfig { get => (UartConfigurations)NetReadParameter<byte>(240); set => NetWriteParameter(240, value); }
+        public UartConfigurations NetUartConfig { get => (UartConfigurations)NetReadParameter<byte>(240); set => NetWriteParameter(240, (byte)value); }
 
         public float NetConsumption => NetReadParameter<float>(256);
 
@@ -210,7 +210,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
                     this.addressOffset = addressOffset;
                 }
 
-                public OutputMode Mode { get => (OutputMode)driver.NetReadParameter<byte>(addressOffset); set => driver.NetWriteParameter(addressOffset, value); }
+                public OutputMode Mode { get => (OutputMode)driver.NetReadParameter<byte>(addressOffset); set => driver.NetWriteParameter(addressOffset, (byte)value); }
 
                 /// <summary>
                 /// Вес импульса
@@ -222,7 +222,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
                 /// </summary>
                 public uint Duration { get => driver.NetReadParameter<uint>(addressOffset + 2); set => driver.NetWriteParameter(addressOffset + 2, value); }
 
-                public FlowDirection Direction { get => (FlowDirection)driver.NetReadParameter<byte>(addressOffset + 3); set => driver.NetWriteParameter(addressOffset + 3, value); }
+                public FlowDirection Direction { get => (FlowDirection)driver.NetReadParameter<byte>(addressOffset + 3); set => driver.NetWriteParameter(addressOffset + 3, (byte)value); }
 
                 public enum OutputMode
                 {

@@ -114,7 +114,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Ba
 			}
 			set
 			{
-				NetWriteParameter(240, value);
+				NetWriteParameter(240, (byte)value);
 			}
 		}
 
@@ -339,7 +339,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Ba
 				{
 					get { return (FlowDirection)driver.NetReadParameter<byte>((ushort)(addressOffset + 3)); }
 					// Values outside FlowDirection are read back as unnamed enum values.
-					set { driver.NetWriteParameter((ushort)(addressOffset + 3), value); }
+					set { driver.NetWriteParameter((ushort)(addressOffset + 3), (byte)value); }
 				}
 
 				public enum FlowDirection
