@@ -190,9 +190,8 @@ namespace Obbelix.Helpers
                     // and throw.
                     return new DateTime(datetime.Year, datetime.Month, datetime.Day / step * step, 0, 0, 0);
                 case ArchiveGroup.Months:
-                    // Integer division can give month 0 for steps above 1, e.g. Month3 in February
-                    // gives 2 / 3 * 3 = 0, which DateTime rejects.
-                    return new DateTime(datetime.Year, datetime.Month / step * step, 1, 0, 0, 0);
+                    // Periods start in January, e.g. Month3 in February gives 1 January.
+                    return new DateTime(datetime.Year, (datetime.Month - 1) / step * step + 1, 1, 0, 0, 0);
                 case ArchiveGroup.Years:
                     return new DateTime(datetime.Year / step * step, 1, 1, 0, 0, 0);
                 default:
@@ -228,7 +227,7 @@ namespace Obbelix.Helpers
                     }
                     break;
                 case ArchiveGroup.Months:
-                    if (datetime.Minute > 0 || datetime.Hour > 0 || datetime.Day > 1 || datetime.Month % step > 0)
+                    if (datetime.Minute > 0 || datetime.Hour > 0 || datetime.Day > 1 || (datetime.Month - 1) % step > 0)
                     {
                         up = true;
                     }
