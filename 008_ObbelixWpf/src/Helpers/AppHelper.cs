@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
+using Obbelix.Helpers;
 namespace Obbelix.Wpf.Helpers;
 /// <summary>
 /// Вспомогательные функции для работы с глобальным состоянием приложения
@@ -63,6 +65,34 @@ public static class AppHelper {
 		// Blocks here in a nested message loop until the queued callback sets Continue to false.
 		System.Windows.Threading.Dispatcher.PushFrame(frame);
 	}
+	/// <summary>
+	/// Выполнить действие асинхронно
+	/// </summary>
+	/// <param name="action">действие</param>
+	/// <param name="gui">true - выполнить в потоке интерфейса, false - в пуле потоков</param>
+	/// <returns>задача выполнения действия</returns>
+	public static Task AsyncCall(Action action, bool gui = true) =>
+		// The interface calls are queued to the dispatcher, so they run in the order they were
+		// made (e.g. a job's removal from a list after its addition).
+		gui ? Caller.GuiAsync(action) : Caller.Async(action);
+	/// <summary>
+	/// Выполнить действие в потоке интерфейса и дождаться его завершения
+	/// </summary>
+	/// <param name="action">действие</param>
+	public static void InvokeCall(Action action) => Caller.Gui(action);
+	/// <summary>
+	/// Повторять проверку в потоке интерфейса, пока она не вернет true
+	/// </summary>
+	/// <param name="check">проверка</param>
+	/// <returns>задача повторения проверки</returns>
+	public static Task PoolCall(Func<bool> check) =>
+		// The pause between tries lets the dispatcher do its layout work (e.g. create item
+		// containers) before the next try.
+		Caller.AsyncPool(check, true, POOL_CALL_DELAY);
+	/// <summary>
+	/// Пауза между повторами PoolCall, мс
+	/// </summary>
+	private const int POOL_CALL_DELAY = 50;
 	/// <summary>
 	/// Обработать все, что нужно, и перерисовать окно
 	/// </summary>

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model.View;
-using Obbelix.Wpf.Extras.ColorText.ControlHelpers;
 
 namespace Obbelix.Wpf.Extras.ColorText {
     public sealed class ColorTextSource : BaseViewModel {
