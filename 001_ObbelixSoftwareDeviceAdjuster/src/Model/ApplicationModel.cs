@@ -28,10 +28,10 @@ namespace Obbelix.Software.DeviceAdjuster.Model
 		/// </summary>
 		public ApplicationModel()
 		{
-			// The window model is built before the connection model, so it must not read
-			// Connection while it is being constructed; at that moment the property is still null.
-			Window = new WindowModel(this);
+			// The connection model is built before the window model, so the tools tree can hand
+			// the connection provider to the tools that need it.
 			Connection = new ConnectionModel();
+			Window = new WindowModel(this);
 		}
 
 	}

@@ -224,6 +224,7 @@ namespace Obbelix.Software.DeviceAdjuster.Model
                 if (kind == value)
                     return;
                 kind = value;
+                UpdateSwitchStateEnabled();
                 DoPropertyChanged("Kind");
             }
         }
@@ -353,7 +354,7 @@ namespace Obbelix.Software.DeviceAdjuster.Model
             private bool stopping = false;
             private readonly ConnectionModel parent;
             private readonly TaskFactory taskFactory;
-            private readonly LimitedThreadTasksSheduler taskSheduler;
+            private readonly LimitedThreadTasksScheduler taskSheduler;
 
             /// <summary>
             /// Создаёт предварительно сконфигурированный экземпляр типа
@@ -367,7 +368,7 @@ namespace Obbelix.Software.DeviceAdjuster.Model
 
                 // Создаём планировщик с такой политикой, чтобы параллельных
                 // активностей было одновременно только одна.
-                taskSheduler = new LimitedThreadTasksSheduler(1);
+                taskSheduler = new LimitedThreadTasksScheduler(1);
                 taskFactory = new TaskFactory(System.Threading.CancellationToken.None,
                     TaskCreationOptions.HideScheduler, TaskContinuationOptions.None, taskSheduler);
             }

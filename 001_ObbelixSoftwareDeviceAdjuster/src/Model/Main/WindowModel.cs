@@ -3,7 +3,6 @@ using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Model.View;
 using Obbelix.Software.DeviceAdjuster.Model.Main.Overlay;
 using Obbelix.Software.DeviceAdjuster.Model.Main.Tree;
-using Obbelix.Software.DeviceAdjuster.Resources;
 using Obbelix.Wpf.Helpers;
 using Obbelix.Wpf.View;
 

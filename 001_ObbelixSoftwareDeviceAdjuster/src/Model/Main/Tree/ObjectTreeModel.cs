@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Obbelix.Devices.Wpf.Model;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter.Tools;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -54,11 +56,17 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree {
 					"Инструменты",
 					"Application.Root.Tools",
 					new LoggerToolTreeNodeModel(),
+					new DefaultToolTreeNodeModel(
+						new PulsarGsmModemConfigTool(window.Parent.Connection.Provider)),
+					new DefaultToolTreeNodeModel(
+						new HeatMeterCalcCardArchivesTool()),
 					new ToolGroupTreeNodeModel(
 						"Электросчетчик Пульсар",
 						"Device.Pulsar.Electro.Basic",
 						new DefaultToolTreeNodeModel(
-							new ElectroMeterTariffScheduleTool())
+							new ElectroMeterTariffScheduleToolLegacy()),
+						new DefaultToolTreeNodeModel(
+							new ElectroMeterTariffScheduleToolDlms())
 					)
 				) { IsImportant = true });
 

@@ -11,7 +11,7 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree {
 		/// must leave only the parent that owns it.
 		/// </summary>
 		public static void ChildsTracking(this ITreeNodeContainer parent) {
-			INotifyCollectionChanged test = parent.Childs;
+			INotifyCollectionChanged test = (INotifyCollectionChanged)parent.Childs;
 			test.CollectionChanged += (s, e) => {
 				switch (e.Action) {
 					case NotifyCollectionChangedAction.Add:

@@ -72,6 +72,10 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes
             if (initialModel == null)
                 throw new ArgumentNullException("initialModel");
             model = initialModel;
+            // The model setter is not used here (it clears the selection), so the connection is
+            // handed to the first model directly, as the setter does for later ones.
+            if (model is NetworkDeviceModel networkModel)
+                networkModel.Connection = App.Model.Connection.Provider;
         }
 
         /// <summary>
@@ -176,9 +180,9 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes
             // Progress range equals the number of identifiable nodes; each callback adds one.
             TaskJobVisual taskJob = new TaskJobVisual(new IconicHeader("Определение устройств", null), identifiable.Length);
             IDictionary<NetworkDeviceModel, PropertyDeviceInfoStorage> result = await NetworkDeviceModel.IdentifyDevices(
-                identifiable.Select(m => m.Model).Cast<NetworkDeviceModel>(),
                 taskJob,
-                () => taskJob.ProgressBar.Progress += 1);
+                () => taskJob.ProgressBar.Progress += 1,
+                identifiable.Select(m => m.Model).Cast<NetworkDeviceModel>().ToArray());
             foreach (KeyValuePair<NetworkDeviceModel, PropertyDeviceInfoStorage> pair in result)
             {
                 // Results are matched by reference to the models created in the loop above; First

@@ -1,9 +1,6 @@
 using System;
 using Obbelix.Helpers.Model;
-using Obbelix.Helpers.Resources.Images;
-using Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes.Base;
 using Obbelix.Software.DeviceAdjuster.View.Main.Tree.Nodes;
-using Obbelix.TreeViewEx;
 using Obbelix.Wpf.Helpers;
 using Obbelix.Wpf.Model.Tools;
 
