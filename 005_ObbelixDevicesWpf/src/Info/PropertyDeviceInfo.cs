@@ -86,6 +86,10 @@ namespace Obbelix.Devices.Wpf.Info
         {
             DefaultValueGeneric = defaultValue;
         }
+
+        protected internal PropertyDeviceInfo(string id) : this(id, default!)
+        {
+        }
     }
 
     public class NullablePropertyDeviceInfo<TValue> : PropertyDeviceInfo<TValue?> where TValue : struct

@@ -6,7 +6,7 @@ namespace Obbelix.Devices.Wpf.Value
     /// Groups of metered values, one shared instance per type kind; shown in the current view.
     /// </summary>
     [NiceForCurrentView]
-    public sealed class AccountValueGroup : ValueGroup
+    public class AccountValueGroup : ValueGroup
     {
         public enum ValueType
         {

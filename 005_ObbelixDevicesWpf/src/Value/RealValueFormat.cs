@@ -35,6 +35,13 @@ namespace Obbelix.Devices.Wpf.Value
                 this.format += fractionRank.ToString();
             }
         }
+        /// <summary>
+        /// Range given as a pair of bounds, e.g. (0, 100).
+        /// </summary>
+        public RealValueFormat(int? fractionRank, (double Minimum, double Maximum) range)
+            : this(fractionRank, new ValueRange(ValueData.FromReal(range.Minimum), ValueData.FromReal(range.Maximum)))
+        {
+        }
         public int? FractionRank { get; private set; }
         public override string ToString(ValueData source)
         {

@@ -11,6 +11,11 @@ namespace Obbelix.Devices.Wpf.Value
         public static readonly ValueFormat Default = new SignedValueFormat();
         public static readonly ValueFormat Rank8 = new SignedValueFormat(8);
         public SignedValueFormat(int? integerRank = default(int?), ValueRange range = null) : base(integerRank, range, "D") { }
+        /// <summary>
+        /// Range given as a pair of bounds, e.g. (5, 30).
+        /// </summary>
+        public SignedValueFormat(int? integerRank, (long Minimum, long Maximum) range)
+            : this(integerRank, new ValueRange(ValueData.FromSigned(range.Minimum), ValueData.FromSigned(range.Maximum))) { }
         public override string ToString(ValueData source)
         {
             // Values outside the range format as null rather than as text; callers must handle a

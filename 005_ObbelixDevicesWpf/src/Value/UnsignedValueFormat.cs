@@ -13,6 +13,11 @@ namespace Obbelix.Devices.Wpf.Value
         public static readonly ValueFormat Rank8 = new UnsignedValueFormat(8);
         public UnsignedValueFormat(int? integerRank = default(int?), ValueRange range = null, string format = "D") : base(integerRank, range, format) { }
         /// <summary>
+        /// Number format and range given as a pair of bounds, e.g. ("D", (1, 60)).
+        /// </summary>
+        public UnsignedValueFormat(string format, (ulong Minimum, ulong Maximum) range)
+            : this(null, new ValueRange(ValueData.FromUnsigned(range.Minimum), ValueData.FromUnsigned(range.Maximum)), format) { }
+        /// <summary>
         /// Unlike the signed format, no range check is made before formatting.
         /// </summary>
         public sealed override string ToString(ValueData source)

@@ -221,7 +221,7 @@ namespace Obbelix.Devices.Wpf.Value
             else if (value is UInt64) { UInt64 v = (UInt64)value; real = v; }
             else if (value is Single) { Single v = (Single)value; real = v; }
             else if (value is Double) { Double v = (Double)value; real = v; }
-            else if (value is Enum) { Enum v = value as Enum; real = Helpers.DataHelper.ChangeType<double>(Helpers.EnumHelper.ToNumber(v)); }
+            else if (value is Enum) { Enum v = value as Enum; real = global::Obbelix.Helpers.DataHelper.ChangeType<double>(global::Obbelix.Helpers.EnumHelper.ToNumber(v)); }
             else { dest = new ValueData(); return false; }
             dest = FromReal(real);
             return true;
@@ -250,7 +250,7 @@ namespace Obbelix.Devices.Wpf.Value
             else if (value is UInt16) { UInt16 v = (UInt16)value; unsigned = v; }
             else if (value is UInt32) { UInt32 v = (UInt32)value; unsigned = v; }
             else if (value is UInt64) { UInt64 v = (UInt64)value; unsigned = v; }
-            else { Enum v = value as Enum; if (v != null) return FromUnsigned(Helpers.EnumHelper.ToNumber(v), out dest); else dest = new ValueData(); return false; }
+            else { Enum v = value as Enum; if (v != null) return FromUnsigned(global::Obbelix.Helpers.EnumHelper.ToNumber(v), out dest); else dest = new ValueData(); return false; }
             dest = FromUnsigned(unsigned);
             return true;
         }
@@ -280,7 +280,7 @@ namespace Obbelix.Devices.Wpf.Value
             else if (value is Int32) { Int32 v = (Int32)value; signed = v; }
             else if (value is UInt32) { UInt32 v = (UInt32)value; signed = v; }
             else if (value is Int64) { Int64 v = (Int64)value; signed = v; }
-            else { Enum v = value as Enum; if (v != null) return FromSigned(Helpers.EnumHelper.ToNumber(v), out dest); else dest = new ValueData(); return false; }
+            else { Enum v = value as Enum; if (v != null) return FromSigned(global::Obbelix.Helpers.EnumHelper.ToNumber(v), out dest); else dest = new ValueData(); return false; }
             dest = FromSigned(signed);
             return true;
         }

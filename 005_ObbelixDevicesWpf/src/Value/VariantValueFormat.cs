@@ -12,6 +12,10 @@ namespace Obbelix.Devices.Wpf.Value
     {
         private readonly string[] names;
         private readonly ValueData[] values;
+        public VariantValueFormat(IDictionary<int, string> values)
+            : this(values.ToDictionary(p => (long)p.Key, p => p.Value))
+        {
+        }
         public VariantValueFormat(IDictionary<long, string> values)
         {
             // At least one variant is required because NewData returns the first.

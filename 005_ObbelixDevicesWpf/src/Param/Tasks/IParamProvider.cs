@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Obbelix.Devices.Data;
 using Obbelix.Protocols;
 
 namespace Obbelix.Devices.Wpf.Param.Tasks
@@ -18,6 +17,6 @@ namespace Obbelix.Devices.Wpf.Param.Tasks
         /// <summary>
         /// Создает задачу чтения/записи параметров
         /// </summary>
-        Task CreateParamTask(Helpers.Model.ITaskJobBase taskJob, params ParamTaskInfo[] taskInfo);
+        Task CreateParamTask(global::Obbelix.Helpers.Model.ITaskJobBase taskJob, params ParamTaskInfo[] taskInfo);
     } 
 }

@@ -1,6 +1,4 @@
-using Obbelix.Devices.Data;
 using Obbelix.Devices.Wpf.Param;
-using Obbelix.Helpers.Algorithms.ExecutionStatus;
 using Obbelix.Helpers.Model;
 using Obbelix.Protocols;
 

@@ -8,10 +8,10 @@ namespace Obbelix.Devices.Wpf.Param.Tasks
     /// </summary>
     public sealed class ParamTaskValue
     {
-        public ParamTaskValue(ValueData? data = null, DateTime? timestamp = null)
+        public ParamTaskValue(ValueData? value = null, DateTime? packDateTime = null)
         {
-            Data = data;
-            Timestamp = timestamp;
+            Data = value;
+            Timestamp = packDateTime;
         }
 
         public ValueData? Data { get; private set; }

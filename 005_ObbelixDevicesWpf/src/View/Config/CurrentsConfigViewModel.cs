@@ -512,10 +512,10 @@ namespace Obbelix.Devices.Wpf.View.Config
                 return;
             }
 
-            // Any state at or above Idle returns a panel to Idle only while it shows Running. A
+            // Any state at or above Initial returns a panel to Idle only while it shows Running. A
             // panel already marked Error by a result handler keeps that mark when a later state
             // change arrives.
-            if (state >= ParamTaskState.Idle && panel.State == ParameterPanelState.Running)
+            if (state >= ParamTaskState.Initial && panel.State == ParameterPanelState.Running)
             {
                 panel.State = ParameterPanelState.Idle;
                 return;

@@ -14,21 +14,21 @@ namespace Obbelix.Devices.Wpf.View.Internal
         /// Centres text and draws a border around the whole range; fill and font colour are applied
         /// only when given.
         /// </summary>
-        public static void SetCellStyle(ExcelRange range, ExcelBorderStyle border = ExcelBorderStyle.Thin, Color? background = null, Color? foreground = null)
+        public static void SetCellStyle(this ExcelRange range, ExcelBorderStyle border = ExcelBorderStyle.Thin, Color? backcolor = null, Color? color = null)
         {
             range.Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
             range.Style.VerticalAlignment = ExcelVerticalAlignment.Center;
             range.Style.Border.BorderAround(border);
 
-            if (background != null)
+            if (backcolor != null)
             {
                 range.Style.Fill.PatternType = ExcelFillStyle.Solid;
-                range.Style.Fill.BackgroundColor.SetColor(background.Value);
+                range.Style.Fill.BackgroundColor.SetColor(backcolor.Value);
             }
 
-            if (foreground != null)
+            if (color != null)
             {
-                range.Style.Font.Color.SetColor(foreground.Value);
+                range.Style.Font.Color.SetColor(color.Value);
             }
         }
     }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
 using Obbelix.Helpers;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar
@@ -33,9 +35,9 @@ namespace Obbelix.Devices.Wpf.View.Pulsar
         {
             public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
             {
-                if (value is EventJournalViewModel.CategoryKind)
+                if (value is CategoryKind)
                 {
-                    EventJournalViewModel.CategoryKind categoryEnum = (EventJournalViewModel.CategoryKind)value;
+                    CategoryKind categoryEnum = (CategoryKind)value;
                     return EnumHelper.FriendlyName(categoryEnum);
                 }
                 // Values other than CategoryKind pass through unchanged as the group name.

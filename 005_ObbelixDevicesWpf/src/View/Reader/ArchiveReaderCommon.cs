@@ -6,22 +6,15 @@ using System.Windows;
 using System.Windows.Controls;
 using Obbelix.Connections;
 using Obbelix.Devices.Drivers;
-using Obbelix.Devices.Properties;
-using Obbelix.Devices.Resources;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.View.Internal;
 using Obbelix.Devices.Wpf.View.Reader.Internal;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
-using Obbelix.Helpers.MVVM;
 using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Model.Table;
-using Obbelix.Protocols.External;
 using Obbelix.Wpf;
-using Obbelix.Wpf.Converters;
-using Obbelix.Wpf.Expanders;
-using Obbelix.Wpf.ViewModel;
 
 namespace Obbelix.Devices.Wpf.View.Reader
 {

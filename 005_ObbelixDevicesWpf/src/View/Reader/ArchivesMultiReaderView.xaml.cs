@@ -12,19 +12,13 @@ using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model.Table;
 using Obbelix.Wpf;
-using Obbelix.Wpf.Converters;
-using Obbelix.Wpf.Expanders;
-using Obbelix.Wpf.ViewModel;
 
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Drivers;
 
-using Obbelix.Devices.Properties;
 using Obbelix.Devices.Wpf.View.Internal;
-using Obbelix.Devices.Resources;
 using Obbelix.Devices.Wpf.View.Reader.Internal;
-using Obbelix.Protocols.External;
 
 namespace Obbelix.Devices.Wpf.View.Reader
 {

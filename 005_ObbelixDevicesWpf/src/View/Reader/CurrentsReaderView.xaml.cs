@@ -8,14 +8,10 @@ using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Devices.Wpf.View.Reader.Internal;
-using Obbelix.Devices.Wpf.View.Table;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
 
-using MoreCollection = Obbelix.Wpf.View.MoreCollection;
-using MoreComboBox = Obbelix.Wpf.View.MoreComboBox;
-using MoreDataGridCell = Obbelix.Wpf.View.MoreDataGridCell;
 using System.Threading.Tasks;
 
 namespace Obbelix.Devices.Wpf.View.Reader {

@@ -10,7 +10,6 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.ParametrJournal;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
-using Obbelix.Devices.Wpf.Protocols.Generic;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Devices.Wpf.View.Pulsar.Password;
 using Obbelix.Helpers;
@@ -103,8 +102,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 			/// <param name="group">Группа.</param>
 			/// <param name="format">Формат значения.</param>
 			/// <param name="unit">Единица измерения.</param>
-			/// <param name="visualInfo">Отображаемая информация о параметре.</param>
-			/// <param name="channelInfo">Информация о канале.</param>
+			/// <param name="visual">Отображаемая информация о параметре.</param>
+			/// <param name="channel">Информация о канале.</param>
 			/// <exception cref="ArgumentNullException">
 			/// <paramref name="id"/> — <see langword="null"/>.
 			/// <para>— или —</para>
@@ -116,9 +115,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 			/// <para>— или —</para>
 			/// <para><paramref name="unit"/> — <see langword="null"/>.</para>
 			/// <para>— или —</para>
-			/// <para><paramref name="visualInfo"/> — <see langword="null"/>.</para>
+			/// <para><paramref name="visual"/> — <see langword="null"/>.</para>
 			/// <para>— или —</para>
-			/// <para><paramref name="channelInfo"/> — <see langword="null"/>.</para>
+			/// <para><paramref name="channel"/> — <see langword="null"/>.</para>
 			/// </exception>
 			public ChannelParamDataInfo(
 				string id,
@@ -126,15 +125,15 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 				ValueGroup group,
 				ValueFormat format,
 				ValueUnit unit,
-				ParamVisualInfo visualInfo,
-				PulsarDeviceDriver.ChannelInfo channelInfo) : base(id, name, group, format, unit, visualInfo)
+				ParamVisualInfo visual,
+				PulsarDeviceDriver.ChannelInfo channel) : base(id, name, group, format, unit, visual)
 			{
-				if (channelInfo is null)
+				if (channel is null)
 				{
-					throw new ArgumentNullException(nameof(channelInfo));
+					throw new ArgumentNullException(nameof(channel));
 				}
 
-				ChannelInfo = channelInfo;
+				ChannelInfo = channel;
 			}
 
 			#endregion
@@ -298,9 +297,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 							else
 							{
 								badCount++;
-								if (device.State != StateKind.Error)
+								if (device.State != DataStateEnum.Error)
 								{
-									device.State = StateKind.Error;
+									device.State = DataStateEnum.Error;
 									device.StateMessage = "Неверный пароль";
 								}
 							}
@@ -376,9 +375,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 							else
 							{
 								badCount++;
-								if (device.State != StateKind.Error)
+								if (device.State != DataStateEnum.Error)
 								{
-									device.State = StateKind.Error;
+									device.State = DataStateEnum.Error;
 									device.StateMessage = "Неверный пароль";
 								}
 							}

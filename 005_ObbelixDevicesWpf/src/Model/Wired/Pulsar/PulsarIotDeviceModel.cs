@@ -1,18 +1,18 @@
 using System;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Info;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
+//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
 
@@ -58,19 +58,19 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
         /// so a new IoT model type has to be listed here to be found.
         /// </summary>
         public static readonly ClassDeviceInfo Info = new PrivateDeviceInfoNode("e54eb7d6-9dd6-4293-8b2c-af519a1f83bb",
-            ElectroMeterModel.Info,
-            ElectroWaterMeterModel.Info,
-            GenericWaterMeterModel.Info,
-            HeatMeterModel.Info,
-            GenericHeatMeterModel.Info,
-            GasMeterModel.Info,
-            GasMeterSmartModel.Info,
-            HeatMeterCalcModel.Info,
-            GsmDin3kModemModel.Info,
-            WHM_62_ElectromagneticFlowMeterModel.Info,
-            WaterMeterModuleModel.Info,
-            Modem4G2GModel.Info,
-            PulseCounterModel.Info,
+            //waits for families: ElectroMeterModel.Info,
+            //waits for families: ElectroWaterMeterModel.Info,
+            //waits for families: GenericWaterMeterModel.Info,
+            //waits for families: HeatMeterModel.Info,
+            //waits for families: GenericHeatMeterModel.Info,
+            //waits for families: GasMeterModel.Info,
+            //waits for families: GasMeterSmartModel.Info,
+            //waits for families: HeatMeterCalcModel.Info,
+            //waits for families: GsmDin3kModemModel.Info,
+            //waits for families: WHM_62_ElectromagneticFlowMeterModel.Info,
+            //waits for families: WaterMeterModuleModel.Info,
+            //waits for families: Modem4G2GModel.Info,
+            //waits for families: PulseCounterModel.Info,
             VersionProperty,
             FriendlyComplexNameProperty);
 

@@ -1,9 +1,6 @@
 using System;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Info;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Obbelix.Devices.Wpf.View.Table;
 
 namespace Obbelix.Devices.Wpf.View.Reader.Internal {
     internal sealed partial class ColumnSelectView: UserControl {

@@ -1,16 +1,9 @@
-using Obbelix.Wpf.Controls;
 using Obbelix.Devices;
-using Obbelix.Protocols.FrontRearController;
 using System.Windows;
 using System.Windows.Controls;
 using Obbelix.Devices;
 using System.Windows;
-using Obbelix.Devices.Reader;
-using Obbelix.Wpf.Base;
-using Obbelix.Wpf.Controls.DatagridEditor;
 using System.Windows.Threading;
-using Obbelix.Windows.Converters;
-using Obbelix.Desks.Barcode;
 
 namespace Obbelix.Devices.Wpf.View.Reader.Internal
 {

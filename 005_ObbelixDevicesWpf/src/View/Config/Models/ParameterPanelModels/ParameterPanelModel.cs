@@ -53,7 +53,7 @@ namespace Obbelix.Devices.Wpf.View.Config.Models.ParameterPanelModels
 
         public ParamKindInfo ParamKind { get; private set; }
 
-        public CurrentValueKind ValueKind => ParamKind.ValueKind;
+        public CurrentValueKind ValueKind => (CurrentValueKind)ParamKind.ValueKind;
 
         public new ParamDataInfo Info { get { return (ParamDataInfo)base.Info; } }
         private ValueFormat Format { get { return Info.Format; } }

@@ -32,7 +32,7 @@ internal sealed class ArchivesMultiDeviceReaderViewModel : BaseArchiveReader
         var paramGuids = paramSet.Select(kind => kind.Parent).Distinct().ToList();
         DataTable = new ArchivesMultiDevicesDataTableViewModel(paramGuids, providers);
         
-        Selector.SelectedParameters.CollectionChanged += Selector_SelectedParametersChanged;
+        ((System.Collections.Specialized.INotifyCollectionChanged)Selector.SelectedParameters).CollectionChanged += Selector_SelectedParametersChanged;
         Selector.ArchiveTypeChanged += Selector_SelectedArchiveTypeChanged;
         Selector_SelectedArchiveTypeChanged(Selector.SelectedArchiveType);
     }

@@ -247,17 +247,17 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
         }
     }
 
-    protected override Internal.Coord ExportRowsToExcel(Internal.Coord start, ExcelWorksheet page)
+    protected override View.Internal.Coord ExportRowsToExcel(View.Internal.Coord start, ExcelWorksheet page)
     {
         int columnStart = start.Column;
         var cells = page.Cells;
-        void DrawDataRow(DateRow row, Internal.Coord coord)
+        void DrawDataRow(DateRow row, View.Internal.Coord coord)
         {
             // The first column holds the timestamp with a two-digit year. The visible parameter
             // values follow in column order.
             var text = cells[coord.Row, coord.Column];
             text.Value = row.Date.ToString("dd.MM.yy HH:mm:ss");
-            Internal.ExcelHelper.SetCellStyle(text);
+            View.Internal.ExcelHelper.SetCellStyle(text);
             coord.Column++;
             foreach (var cell in row.ParametersCells.Where(r => r.Column.IsVisible))
             {
@@ -265,7 +265,7 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                 // Writes the displayed text, not the numeric value, so spreadsheet cells hold
                 // strings.
                 parameterValue.Value = cell.Text;
-                Internal.ExcelHelper.SetCellStyle(parameterValue);
+                View.Internal.ExcelHelper.SetCellStyle(parameterValue);
                 coord.Column++;
             }
         }

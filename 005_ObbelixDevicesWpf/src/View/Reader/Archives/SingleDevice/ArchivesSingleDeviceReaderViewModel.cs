@@ -34,7 +34,7 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
         var paramGuids = paramSet.Select(kind => kind.Parent).Distinct().ToList();
         DataTable = new ArchivesSingleDeviceDataTableViewModel(paramGuids);
         
-        Selector.SelectedParameters.CollectionChanged += Selector_SelectedParametersChanged;
+        ((System.Collections.Specialized.INotifyCollectionChanged)Selector.SelectedParameters).CollectionChanged += Selector_SelectedParametersChanged;
         Selector.ArchiveTypeChanged += Selector_SelectedArchiveTypeChanged;
         Selector_SelectedArchiveTypeChanged(Selector.SelectedArchiveType);
     }

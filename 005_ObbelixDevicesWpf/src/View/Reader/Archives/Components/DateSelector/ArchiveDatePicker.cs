@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obbelix.Helpers;
-using Obbelix.Helpers.Extension;
 using Obbelix.Helpers.Model.View;
 
 namespace Obbelix.Devices.Wpf.View.Reader.Archives.Components.DateSelector

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Obbelix.Devices.Wpf.Param;
-using Obbelix.Devices.Wpf.ReferencesController.ModuleFabric;
 using Obbelix.Devices.Wpf.View.Reader.Archives.Components.Selector.Components;
-using Obbelix.Devices.Wpf.View.Reader.Archives.Components.Selector.Components.JournalFilterController;
-using Obbelix.Devices.Wpf.View.Reader.Parameters;
-using Obbelix.Devices.Wpf.View.Reader.Parameters.Components.DateTime;
 using Obbelix.Helpers;
-using Obbelix.Helpers.Extension;
 using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Model.View;
-using ar = Obbelix.Devices.Wpf.Param.Archive;
 using Obbelix.Devices.Wpf.Value;
 
 namespace Obbelix.Devices.Wpf.View.Reader.Archives.Components.Selector

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using Obbelix.Devices.Wpf.Param;
-using Obbelix.Devices.Wpf.Settings;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Header.CrossedCells;
 using Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Rows.Cells;

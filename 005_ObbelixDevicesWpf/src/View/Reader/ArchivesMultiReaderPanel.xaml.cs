@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Obbelix.Devices.Wpf.View.Reader
+{
+	/// <summary>
+	/// Панель читателя; DataContext — модель читателя.
+	/// </summary>
+	internal sealed partial class ArchivesMultiReaderPanel : UserControl
+	{
+		public ArchivesMultiReaderPanel()
+		{
+			InitializeComponent();
+		}
+	}
+}
