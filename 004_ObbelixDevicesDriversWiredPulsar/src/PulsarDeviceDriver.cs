@@ -21,10 +21,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         }
 
         /// <summary>
-        /// Default construction uses a fresh PulsarAdapter; the other constructor lets callers
-        /// supply a configured one.
+        /// Default construction uses a fresh adapter that also knows the journal replies the
+        /// NetRead*Journal/History methods ask for; the other constructor lets callers supply a
+        /// configured one.
         /// </summary>
-        public PulsarDeviceDriver() : this(new PulsarAdapter())
+        public PulsarDeviceDriver() : this(new GenericEventJournalPulsarAdapter())
         {
         }
 

@@ -13,7 +13,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 		/// <summary>
 		/// The default constructor creates its own adapter.
 		/// </summary>
-		public PulsarIotDeviceDriver() : this(new PulsarAdapter())
+		public PulsarIotDeviceDriver() : this(new GenericEventJournalPulsarAdapter())
 		{
 		}
 

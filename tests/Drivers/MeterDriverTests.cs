@@ -1,0 +1,61 @@
+using System;
+using Obbelix.Devices.Drivers;
+using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
+using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Helpers;
+using Obbelix.Stubs.DeviceSimulator;
+using Xunit;
+
+namespace Obbelix.Tests.Drivers
+{
+    /// <summary>
+    /// The heat calculator's databases and the gas meter's archive through the real driver over TCP.
+    /// </summary>
+    public sealed class MeterDriverTests
+    {
+        [Fact]
+        public void WritesAndReadsAHeatCalculatorDatabase()
+        {
+            using (var line = new DriverLine<HeatMeterCalcDriver>(327))
+            {
+                // DB2 starts at 1280, its second heat input 256 further.
+                var input = line.Driver.NetDataBase2.HeatInput2.Parameters;
+                input.Use = HeatMeterCalcDriver.Access.Allowed;
+                input.PipelineConfiguration = HeatMeterCalcDriver.PipelineConfiguration.EnergyCalculation;
+                input.VolumeControlOption = HeatMeterCalcDriver.VolumeControlOption.ControlOutsideBordersAndSubstitution;
+                input.Pipe2.ContractualPressure = 0.6f;
+
+                Assert.Equal(0.6f, line.Device.GetParameter<float>(1536 + 17 + 8));
+                var read = line.Driver.NetDataBases[1].HeatInputs[1].Parameters;
+                Assert.Equal(HeatMeterCalcDriver.Access.Allowed, read.Use);
+                Assert.Equal(HeatMeterCalcDriver.PipelineConfiguration.EnergyCalculation, read.PipelineConfiguration);
+                Assert.Equal(HeatMeterCalcDriver.VolumeControlOption.ControlOutsideBordersAndSubstitution, read.VolumeControlOption);
+                Assert.Equal(0.6f, read.Pipe2.ContractualPressure);
+
+                // A value the enumeration doesn't hold is bad content, not a silent cast.
+                line.Device.SetParameter<byte>(1536, 7);
+                var ex = Assert.Throws<NetworkDeviceBadContentException>(() => read.Use);
+                Assert.Equal("Получено не корректное значение команды использования ТВ", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void ReadsTheGasMeterArchiveWithRecordTimes()
+        {
+            using (var line = new DriverLine<MembraneGasMeterDriver>(447, DeviceKind.GasMeter))
+            {
+                var archive = line.Device.Archive(MembraneGasMeterDriver.VolumeChannelInfo.Index, ArchiveType.Hour);
+                archive[new DateTime(2025, 3, 1, 11, 0, 0)] = BitConverter.GetBytes(10.25f);
+                archive[new DateTime(2025, 3, 1, 12, 40, 0)] = BitConverter.GetBytes(11.5f);
+
+                var values = line.Driver.NetReadArchive(MembraneGasMeterDriver.VolumeChannelInfo, new DateTime(2025, 3, 1, 10, 0, 0), new DateTime(2025, 3, 1, 13, 0, 0), ArchiveType.Hour);
+
+                Assert.Equal(4, values.Count);
+                Assert.Equal(Tuple.Create(new DateTime(2025, 3, 1, 10, 0, 0), (object)null), values[0]);
+                Assert.Equal(Tuple.Create(new DateTime(2025, 3, 1, 11, 0, 0), (object)10.25f), values[1]);
+                Assert.Equal(Tuple.Create(new DateTime(2025, 3, 1, 12, 40, 0), (object)11.5f), values[2]);
+                Assert.Null(values[3].Item2);
+            }
+        }
+    }
+}
