@@ -25,5 +25,25 @@ namespace Obbelix.Devices.Wpf.View.Reader
 	public static class ArchiveReaderCommon
 	{
 		public static readonly HashSet<Guid> DeselectedParams = new HashSet<Guid>();
+
+		/// <summary>
+		/// Keeps the set in step with a reader's selection: a parameter the user unchecks is
+		/// remembered, one he checks is forgotten.
+		/// </summary>
+		internal static void Remember(HashSet<Guid> deselected, System.Collections.Specialized.NotifyCollectionChangedEventArgs args)
+		{
+			foreach (ParamDataInfo parameter in args.NewItems ?? Array.Empty<ParamDataInfo>())
+				deselected.Remove(parameter.Id);
+			foreach (ParamDataInfo parameter in args.OldItems ?? Array.Empty<ParamDataInfo>())
+				deselected.Add(parameter.Id);
+		}
+	}
+
+	/// <summary>
+	/// Parameter ids the user unchecked in the currents reader (the program keeps them in its settings).
+	/// </summary>
+	public static class CurrentsReaderCommon
+	{
+		public static readonly HashSet<Guid> DeselectedParams = new HashSet<Guid>();
 	}
 }

@@ -17,6 +17,25 @@ namespace Obbelix.Devices.Wpf.View.Reader.Archives {
             Selector = new SelectorViewModel(paramSet);
         }
 
+        /// <summary>
+        /// Checks every parameter except those the user unchecked before; called once the table
+        /// follows the selection.
+        /// </summary>
+        protected void SelectRememberedParameters()
+        {
+            void select(Components.Selector.Components.SelectableGroup group)
+            {
+                foreach (var item in System.Linq.Enumerable.ToList(group.SelectableChilds))
+                {
+                    if (item is Components.Selector.Components.SelectableGroup subGroup)
+                        select(subGroup);
+                    else if (item is Components.Selector.Components.SelectableParameter parameter && !ArchiveReaderCommon.DeselectedParams.Contains(parameter.Parameter.Id))
+                        parameter.IsSelected = true;
+                }
+            }
+            select(Selector.RootTreeViewGroup);
+        }
+
         public IList<ParamKindInfo> ParamSet { get; }
         public SelectorViewModel Selector { get; }
     }

@@ -11,6 +11,7 @@ using Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Rows.Cells;
 using Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Rows.ProviderRow;
 using Obbelix.Devices.Wpf.View.Reader.Currents.Components;
 using Obbelix.Devices.Wpf.View.Reader.Currents.Components.Selector;
+using Obbelix.Devices.Wpf.View.Reader.Currents.Components.Selector.Components;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -40,6 +41,19 @@ namespace Obbelix.Devices.Wpf.View.Reader.Currents
             Selector = new SelectorViewModel(parameters);
             ((INotifyCollectionChanged)Selector.SelectedParameters).CollectionChanged += Selector_SelectedParametersChanged;
             DataTable = new CurrentsDataTableViewModel(parameters, providers);
+
+            // Every parameter starts checked except those the user unchecked before
+            void select(SelectableGroup group)
+            {
+                foreach (SelectableItem item in group.SelectableChilds.ToList())
+                {
+                    if (item is SelectableGroup subGroup)
+                        select(subGroup);
+                    else if (item is SelectableParameter parameter && !CurrentsReaderCommon.DeselectedParams.Contains(parameter.Parameter.Id))
+                        parameter.IsSelected = true;
+                }
+            }
+            select(Selector.RootTreeViewGroup);
         }
 
         public IList<ParamKindInfo> ParamSet { get; }
@@ -158,6 +172,7 @@ namespace Obbelix.Devices.Wpf.View.Reader.Currents
         {
             ReadCommand.DoCanExecuteChanged();
             DataTable.ChangeTableColumnsVisibility(args);
+            ArchiveReaderCommon.Remember(CurrentsReaderCommon.DeselectedParams, args);
         }
     }
 }

@@ -35,6 +35,7 @@ internal sealed class ArchivesMultiDeviceReaderViewModel : BaseArchiveReader
         ((System.Collections.Specialized.INotifyCollectionChanged)Selector.SelectedParameters).CollectionChanged += Selector_SelectedParametersChanged;
         Selector.ArchiveTypeChanged += Selector_SelectedArchiveTypeChanged;
         Selector_SelectedArchiveTypeChanged(Selector.SelectedArchiveType);
+        SelectRememberedParameters();
     }
     
     #endregion
@@ -160,6 +161,7 @@ internal sealed class ArchivesMultiDeviceReaderViewModel : BaseArchiveReader
     {
         ReadCommand.DoCanExecuteChanged();
         DataTable.ChangeTableColumnsVisibility(args);
+        ArchiveReaderCommon.Remember(ArchiveReaderCommon.DeselectedParams, args);
     }
     
     private void Selector_SelectedArchiveTypeChanged(ArchiveType archiveType)

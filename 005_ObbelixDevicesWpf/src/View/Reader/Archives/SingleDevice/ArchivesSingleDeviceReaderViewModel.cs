@@ -37,6 +37,7 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
         ((System.Collections.Specialized.INotifyCollectionChanged)Selector.SelectedParameters).CollectionChanged += Selector_SelectedParametersChanged;
         Selector.ArchiveTypeChanged += Selector_SelectedArchiveTypeChanged;
         Selector_SelectedArchiveTypeChanged(Selector.SelectedArchiveType);
+        SelectRememberedParameters();
     }
     
     #endregion
@@ -206,6 +207,7 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
     {
         ReadCommand.DoCanExecuteChanged();
         DataTable.ChangeTableColumnsVisibility(args);
+        ArchiveReaderCommon.Remember(ArchiveReaderCommon.DeselectedParams, args);
     }
     
     private void Selector_SelectedArchiveTypeChanged(ArchiveType archiveType)
