@@ -1,6 +1,7 @@
 using System;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
+using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Helpers;
 using Obbelix.Stubs.DeviceSimulator;
@@ -36,6 +37,25 @@ namespace Obbelix.Tests.Drivers
                 line.Device.SetParameter<byte>(1536, 7);
                 var ex = Assert.Throws<NetworkDeviceBadContentException>(() => read.Use);
                 Assert.Equal("Получено не корректное значение команды использования ТВ", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void HeatMeterWritesBackPackedSettingsWithoutLosingBits()
+        {
+            using (var line = new DriverLine<HeatMeterDriver>(280))
+            {
+                // RS-485 byte: speed 4, data bits flag (bit 4) set, stop bits flag (bit 5) clear.
+                line.Device.SetParameter<byte>(0x15, 0b0001_0100);
+                var rs485 = line.Driver.NetRS485Configuration;
+                Assert.Equal(new byte[] { 4, 1, 0, 0 }, new[] { rs485.ReceiveTransmitSpeed, rs485.DataBitsCount, rs485.StopBitsCount, rs485.EvenCheck });
+
+                rs485.StopBitsCount = 1;
+                Assert.Equal(0b0011_0100, line.Device.GetParameter<byte>(0x15));
+
+                line.Driver.NetLoraParameters.Keys.NetAppKey = "00112233445566778899AABBCCDDEEFF";
+                Assert.Equal(0x7766554433221100UL, line.Device.GetParameter<ulong>(0x1103));
+                Assert.Equal(0xFFEEDDCCBBAA9988UL, line.Device.GetParameter<ulong>(0x1102));
             }
         }
 

@@ -111,8 +111,13 @@ namespace Obbelix.Tests.Drivers
             }
         }
 
-        [Fact]
-        public void WritesAndReadsTheGsmModemSettings()
+        /// <summary>
+        /// Newer firmware adds the start delay and the transfer schedule (142 bytes instead of 132).
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void WritesAndReadsTheGsmModemSettings(bool schedule)
         {
             using (var line = new DriverLine<PulsarIotDeviceDriver>(312))
             {
@@ -121,15 +126,17 @@ namespace Obbelix.Tests.Drivers
                     SimPin = "1234", PdpApn = "internet", PppUsername = "user", PppPassword = "pass",
                     ServerIp = "10.0.0.1", ServerPort = 4001, ServerId = "node7",
                     WorkPeriod = 86400, WorkInactivity = 60, WorkCycle = 3,
-                    WorkDelay = 90, TransferDays = 0x15, TransferHour = 6, TransferMinute = 30,
+                    WorkDelay = schedule ? 90 : (uint?)null, TransferDays = schedule ? 0x15 : (uint?)null,
+                    TransferHour = schedule ? 6 : (byte?)null, TransferMinute = schedule ? 30 : (byte?)null,
                 };
 
                 var read = line.Driver.NetGsmModemSettings;
 
+                Assert.Equal(schedule ? 142 : 132, line.Device.GsmSettings.Length);
                 Assert.Equal(new object[] { "1234", "internet", "user", "pass", "10.0.0.1", (ushort)4001, "node7", 86400u, (ushort)60, (ushort)3 },
                     new object[] { read.SimPin, read.PdpApn, read.PppUsername, read.PppPassword, read.ServerIp, read.ServerPort, read.ServerId, read.WorkPeriod, read.WorkInactivity, read.WorkCycle });
-                Assert.Equal(new uint?[] { 90, 0x15 }, new[] { read.WorkDelay, read.TransferDays });
-                Assert.Equal(new byte?[] { 6, 30 }, new[] { read.TransferHour, read.TransferMinute });
+                Assert.Equal(schedule ? new uint?[] { 90, 0x15 } : new uint?[] { null, null }, new[] { read.WorkDelay, read.TransferDays });
+                Assert.Equal(schedule ? new byte?[] { 6, 30 } : new byte?[] { null, null }, new[] { read.TransferHour, read.TransferMinute });
             }
         }
 

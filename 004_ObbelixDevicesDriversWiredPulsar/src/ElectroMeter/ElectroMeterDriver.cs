@@ -259,7 +259,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             {
                 ArchiveType? result = PulsarAdapter.ArchiveTypeFromRaw(NetReadParameter<byte>(373));
                 if (result == null)
-                    throw new NetworkDeviceBadContentException("Не корректный ти архива");
+                    throw new NetworkDeviceBadContentException("Не корректный тип архива");
                 return result.Value;
             }
         }
