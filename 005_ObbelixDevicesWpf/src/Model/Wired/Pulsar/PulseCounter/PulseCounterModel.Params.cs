@@ -42,9 +42,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "91a79052-57fe-434f-bf1f-b27329508eff",
 					name: "Канал 1",
 					group: AccountValueGroup.Integral,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(0), to: ValueData.FromReal(9.99999936e+08))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(0), maximum: ValueData.FromReal(9.99999936e+08))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo (iconSpacingRatio: 1),
+					visual: new ParamVisualInfo (1),
 					channel: PulseCounterDriver.Channel1ChannelInfo);
 				channels.AddChilds(pulseInput1Data);
 				ChannelsC3.Add(new ParamKindInfo(pulseInput1Data, CurrentValueKind.ReadOnly));
@@ -56,9 +56,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "738081a3-a3a8-4dd6-9df0-b90551854921",
 					name: "Канал 2",
 					group: AccountValueGroup.Integral,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(0), to: ValueData.FromReal(9.99999936e+08))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(0), maximum: ValueData.FromReal(9.99999936e+08))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1),
+					visual: new ParamVisualInfo(1),
 					channel: PulseCounterDriver.Channel2ChannelInfo);
 				channels.AddChilds(pulseInput2Data);
 				ChannelsC3.Add(new ParamKindInfo(pulseInput2Data, CurrentValueKind.ReadOnly));
@@ -68,9 +68,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "25c8cb1d-a94e-466c-af66-0e25b8942a40",
 					name: "Канал 3",
 					group: AccountValueGroup.Integral,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(0), to: ValueData.FromReal(9.99999936e+08))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(0), maximum: ValueData.FromReal(9.99999936e+08))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1),
+					visual: new ParamVisualInfo(1),
 					channel: PulseCounterDriver.Channel3ChannelInfo);
 				channels.AddChilds(pulseInput3Data);
 				ChannelsC3.Add(new ParamKindInfo(pulseInput3Data, CurrentValueKind.ReadOnly));
@@ -81,9 +81,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "36d79bd4-4502-4919-b1fd-1c974e682ab3",
 					name: "Канал 4",
 					group: AccountValueGroup.Integral,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(0), to: ValueData.FromReal(9.99999936e+08))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(0), maximum: ValueData.FromReal(9.99999936e+08))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1),
+					visual: new ParamVisualInfo(1),
 					channel: PulseCounterDriver.Channel4ChannelInfo);
 				channels.AddChilds(pulseInput4Data);
 				ChannelsC6.Add(new ParamKindInfo(pulseInput4Data, CurrentValueKind.ReadOnly));
@@ -93,9 +93,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "0938500e-83fe-4171-894b-f26ceeefdc5d",
 					name: "Канал 5",
 					group: AccountValueGroup.Integral,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(0), to: ValueData.FromReal(9.99999936e+08))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(0), maximum: ValueData.FromReal(9.99999936e+08))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1),
+					visual: new ParamVisualInfo(1),
 					channel: PulseCounterDriver.Channel5ChannelInfo);
 				channels.AddChilds(pulseInput5Data);
 				ChannelsC6.Add(new ParamKindInfo(pulseInput5Data, CurrentValueKind.ReadOnly));
@@ -105,9 +105,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "bf4968a1-be89-4989-8475-9689a64ebb60",
 					name: "Канал 6",
 					group: AccountValueGroup.Integral,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(0), to: ValueData.FromReal(9.99999936e+08))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(0), maximum: ValueData.FromReal(9.99999936e+08))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1),
+					visual: new ParamVisualInfo(1),
 					channel: PulseCounterDriver.Channel6ChannelInfo);
 				channels.AddChilds(pulseInput6Data);
 				ChannelsC6.Add(new ParamKindInfo(pulseInput6Data, CurrentValueKind.ReadOnly));
@@ -120,7 +120,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					group: AccountValueGroup.Integral,
 					format: UnsignedValueFormat.Default,
 					unit: ValueUnit.Hour,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					channel: PulseCounterDriver.NormalOperationDurationChannelInfo);
 				TimersGroup.AddChilds(normalOperationDuration);
 				// In the C3 channel list, so it follows channels 1 to 3 and comes before channels
@@ -135,7 +135,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					group: InfoValueGroup.Default,
 					format: UnsignedValueFormat.Rank8,
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1.2));
+					visualInfo: new ParamVisualInfo(1.2));
 
 				// Placed in the group shared by all Pulsar models, not in this model's own groups.
 				PulsarDeviceModel.SharedParamGroup.AddChilds(sn);
@@ -150,7 +150,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					group: AccountValueGroup.Instant,
 					format: UnsignedValueFormat.Default,
 					unit: ValueUnit.Millivolt,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1.7),
+					visual: new ParamVisualInfo(1.7),
 					driverPropertyName: "NetBatteryVoltage"
 					);
 				ParametersC3.Add(new ParamKindInfo(voltage, CurrentValueKind.ReadOnly));
@@ -159,9 +159,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "f0df7d56-7246-46ee-8d4b-6ada7fa9fc0e",
 					name: "Общее время работы",
 					group: AccountValueGroup.Integral,
-					format: new UnsignedValueFormat(formatString: "D"),
+					format: new UnsignedValueFormat(format: "D"),
 					unit: ValueUnit.Hour,
-					visual: new ParamVisualInfo(iconSpacingRatio: 1.7),
+					visual: new ParamVisualInfo(1.7),
 					driverPropertyName: "NetWorkingDuration"
 					);
 				TimersGroup.AddChilds(currentWorkModeTime);
@@ -173,10 +173,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					name: "Время работы с ошибками",
 					group: AccountValueGroup.Integral,
 					format: new UnsignedValueFormat(
-						validRange: new ValueRange(from: ValueData.FromUnsigned(0), to: ValueData.FromUnsigned(999999)),
-						formatString: "D"),
+						range: new ValueRange(minimum: ValueData.FromUnsigned(0), maximum: ValueData.FromUnsigned(999999)),
+						format: "D"),
 					unit: ValueUnit.Hour,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetWorkingDurationWithErrors"
 					);
 				TimersGroup.AddChilds(deviationRead);
@@ -187,9 +187,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "94f99951-59eb-4735-a9d7-6d4ea4bfdfc3",
 					name: "Время работы 2G/NBIOT модуля",
 					group: AccountValueGroup.Integral,
-					format: new UnsignedValueFormat(formatString: "D"),
+					format: new UnsignedValueFormat(format: "D"),
 					unit: ValueUnit.Second,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2.5),
+					visual: new ParamVisualInfo(2.5),
 					driverPropertyName: "NetGsmWorkingDuration"
 					);
 				TimersGroup.AddChilds(GsmGetWorkingDuration);
@@ -204,10 +204,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					name: "Минимальная длительность\nнизкого уровня импульса",
 					group: ConfigValueGroup.Default,
 					format: new UnsignedValueFormat(
-						validRange: new ValueRange(from: ValueData.FromUnsigned(1), to: ValueData.FromReal(65535)),
-						formatString: "D"),
+						range: new ValueRange(minimum: ValueData.FromUnsigned(1), maximum: ValueData.FromReal(65535)),
+						format: "D"),
 					unit: new ValueUnit("мС"),
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetMinDurationOfLowLevelPulse"
 					);
 				TsPulse.AddChilds(TsLPulse);
@@ -218,10 +218,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					name: "Минимальная длительность\nвысокого уровня импульса",
 					group: ConfigValueGroup.Default,
 					format: new UnsignedValueFormat(
-						validRange: new ValueRange(from: ValueData.FromUnsigned(1), to: ValueData.FromReal(65535)),
-						formatString: "D"),
+						range: new ValueRange(minimum: ValueData.FromUnsigned(1), maximum: ValueData.FromReal(65535)),
+						format: "D"),
 					unit: new ValueUnit("мС"),
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetMinDurationOfHighLevelPulse"
 					);
 				TsPulse.AddChilds(THPulse);
@@ -233,9 +233,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "47123308-c44f-4b7d-9a3b-da585bfe25ec",
 					name: "Вес импульса канала 1",
 					group: ConfigValueGroup.Default,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(1e-06), to: ValueData.FromReal(10000))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(1e-06), maximum: ValueData.FromReal(10000))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetChannel1PulseWeight"
 					);
 				TsPulse.AddChilds(pulseInput1Value);
@@ -245,9 +245,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "2636ea81-abab-4d6b-89a7-d7dcddafbb29",
 					name: "Вес импульса канала 2",
 					group: ConfigValueGroup.Default,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(1e-06), to: ValueData.FromReal(10000))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(1e-06), maximum: ValueData.FromReal(10000))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetChannel2PulseWeight"
 					);
 				TsPulse.AddChilds(pulseInput2Value);
@@ -257,9 +257,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "8671e02f-234e-4eee-8eee-8cbed9442806",
 					name: "Вес импульса канала 3",
 					group: ConfigValueGroup.Default,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(1e-06), to: ValueData.FromReal(10000))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(1e-06), maximum: ValueData.FromReal(10000))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetChannel3PulseWeight"
 					);
 				TsPulse.AddChilds(pulseInput3Value);
@@ -271,9 +271,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "4211970b-e2cb-4303-bccf-9268ed20e234",
 					name: "Вес импульса канала 4",
 					group: ConfigValueGroup.Default,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(1e-06), to: ValueData.FromReal(10000))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(1e-06), maximum: ValueData.FromReal(10000))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetChannel4PulseWeight"
 					);
 				TsPulse.AddChilds(pulseInput4Value);
@@ -283,9 +283,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "9ad45683-78d3-45cb-988f-6bc2991b362d",
 					name: "Вес импульса канала 5",
 					group: ConfigValueGroup.Default,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(1e-06), to: ValueData.FromReal(10000))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(1e-06), maximum: ValueData.FromReal(10000))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetChannel5PulseWeight"
 					);
 				TsPulse.AddChilds(pulseInput5Value);
@@ -295,9 +295,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 					id: "72e483c4-2beb-45e3-8f7d-f4dfdaba9d5e",
 					name: "Вес импульса канала 6",
 					group: ConfigValueGroup.Default,
-					format: new RealValueFormat(validRange: new ValueRange(from: ValueData.FromReal(1e-06), to: ValueData.FromReal(10000))),
+					format: new RealValueFormat(range: new ValueRange(minimum: ValueData.FromReal(1e-06), maximum: ValueData.FromReal(10000))),
 					unit: ValueUnit.Empty,
-					visual: new ParamVisualInfo(iconSpacingRatio: 2),
+					visual: new ParamVisualInfo(2),
 					driverPropertyName: "NetChannel6PulseWeight"
 					);
 				TsPulse.AddChilds(pulseInput6Value);

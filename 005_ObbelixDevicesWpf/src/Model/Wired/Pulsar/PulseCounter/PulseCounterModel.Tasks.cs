@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.PulseCounter;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
 

@@ -8,7 +8,7 @@ using Obbelix.Devices.Wpf.Meta;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -26,14 +26,14 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 		/// when the serial reads as 0; 0 is also the default when nothing is stored.
 		/// </summary>
 		protected static readonly UintPropertyDeviceInfo serialNumberProperty = new UintPropertyDeviceInfo(
-			id: "009943eb-12f8-494b-b611-eafe802c6c16", defaultValueAccessor: 0);
+			id: "009943eb-12f8-494b-b611-eafe802c6c16", defaultValue: 0);
 
 		/// <summary>
 		/// Defaults to three channels, so a stored model without this property builds only the
 		/// channel 1 to 3 parameters and dashboard rows.
 		/// </summary>
 		protected static readonly EnumPropertyDeviceInfo<ChannelsCount> channelsCountProperty = new EnumPropertyDeviceInfo<Wpf.Model.Wired.Pulsar.PulseCounter.ChannelsCount>(
-			id: "e88f8fcb-5901-421b-8287-8dee59aa8e21", defaultValueAccessor: ChannelsCount.C3);
+			id: "e88f8fcb-5901-421b-8287-8dee59aa8e21", defaultValue: ChannelsCount.C3);
 
 		/// <summary>
 		/// Factory node that creates and identifies this model; its two child properties are the
@@ -82,7 +82,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 		public uint SerialNumber { get; private set; }
 
 		public string ParamProviderName => ToString();
-		public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(iconSpacingRatio: 2.2);
+		public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.2);
 
 		/// <summary>
 		/// Fixed for the model's lifetime. The dashboard rows, commands, parameter set and driver
