@@ -10,6 +10,16 @@ using Xunit;
 namespace Obbelix.Tests.Drivers
 {
     /// <summary>
+    /// The driver tests hold TCP lines with fixed read timeouts: they run by themselves, after the
+    /// tests that run in parallel, so neither side's timing is upset by the other.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public sealed class DriverCollection
+    {
+        public const string Name = "Drivers";
+    }
+
+    /// <summary>
     /// One simulated device on 127.0.0.1 and a driver talking to it over TCP, as the program
     /// joins them: TCP connection, packet service, driver.
     /// </summary>

@@ -15,6 +15,7 @@ namespace Obbelix.Tests.Drivers
     /// <summary>
     /// The electricity meter's own jobs through the real driver over TCP.
     /// </summary>
+    [Collection(DriverCollection.Name)]
     public sealed class ElectroMeterDriverTests
     {
         [Fact]

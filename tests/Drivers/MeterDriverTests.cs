@@ -12,6 +12,7 @@ namespace Obbelix.Tests.Drivers
     /// <summary>
     /// The heat calculator's databases and the gas meter's archive through the real driver over TCP.
     /// </summary>
+    [Collection(DriverCollection.Name)]
     public sealed class MeterDriverTests
     {
         [Fact]

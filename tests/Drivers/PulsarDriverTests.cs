@@ -15,6 +15,7 @@ namespace Obbelix.Tests.Drivers
     /// <summary>
     /// The jobs every Pulsar driver shares, through the real driver over TCP.
     /// </summary>
+    [Collection(DriverCollection.Name)]
     public sealed class PulsarDriverTests
     {
         [Fact]
