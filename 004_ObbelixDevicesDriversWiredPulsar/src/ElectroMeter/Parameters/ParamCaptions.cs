@@ -17,13 +17,17 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Parameters
         public const UInt32 PhaseB = 276;
         public const UInt32 PhaseC = 286;
 
-        public const UInt32 NeturalCurrent = 296;
-        public const UInt32 ActivePowerSumm = 297;
-        public const UInt32 ReactivePowerSumm = 298;
-        public const UInt32 FullPowerSumm = 299;
-        public const UInt32 CoeffPowerSumm = 300;
-        public const UInt32 CoeffReactPower = 301;
-        public const UInt32 CoeffAsymmetriesVoltage = 302;
+        /// <summary>
+        /// The one-phase meter reads its neutral current here too (its neutral block starts at 299).
+        /// </summary>
+        public const UInt32 NeturalCurrent = 300;
+
+        public const UInt32 ActivePowerSumm = 307;
+        public const UInt32 ReactivePowerSumm = 308;
+        public const UInt32 FullPowerSumm = 309;
+        public const UInt32 CoeffPowerSumm = 310;
+        public const UInt32 CoeffReactPower = 311;
+        public const UInt32 CoeffAsymmetriesVoltage = 312;
 
         public const UInt32 ModificationInfo = 364;
 
