@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Obbelix.Connections;
 using Obbelix.Connections.Model;
 using Obbelix.Connections.Model.Services;
 using Obbelix.Helpers;
+using Obbelix.Helpers.Hash;
 using Obbelix.Protocols.Adapters;
 using Obbelix.Protocols.Adapters.Generic.Pulsar;
 using Obbelix.Stubs.DeviceSimulator;
@@ -12,8 +17,18 @@ using Xunit;
 namespace Obbelix.Tests.Protocol
 {
     /// <summary>
+    /// Runs alone: its exchanges wait on timeouts, and the timing of the other line tests suffers
+    /// when they share the machine with them.
+    /// </summary>
+    [CollectionDefinition(nameof(ProtocolLine), DisableParallelization = true)]
+    public sealed class ProtocolLine
+    {
+    }
+
+    /// <summary>
     /// The real TCP connection, packet service and PulsarAdapter against the simulated devices.
     /// </summary>
+    [Collection(nameof(ProtocolLine))]
     public sealed class PulsarAdapterTests : IDisposable
     {
         const uint Address = 12345678;
@@ -114,6 +129,55 @@ namespace Obbelix.Tests.Protocol
         {
             adapter.Address = 87654321;
             Assert.Equal(PacketTransferError.ReadTimeout, Exchange<PacketAdapter.NetworkErrorPacket>(new PulsarAdapter.ReadDateTimeOutgoingPacket()).Error);
+        }
+
+        /// <summary>
+        /// A device that answers the clock read with one byte of its reply changed (before the
+        /// checksum is made, unless the change is in the checksum).
+        /// </summary>
+        [Theory]
+        [InlineData(-1, false, true)]
+        [InlineData(0, false, false)]
+        [InlineData(4, false, false)]
+        [InlineData(12, false, false)]
+        [InlineData(14, true, false)]
+        public async Task OnlyTheReplyToTheRequestIsTaken(int changed, bool afterChecksum, bool taken)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var line = Task.Factory.StartNew(() =>
+            {
+                using (listener.Server)
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var request = new byte[10];
+                    client.GetStream().ReadExactly(request, 0, request.Length);
+                    var reply = request.Take(5).Concat(new byte[] { 16, 24, 3, 1, 10, 0, 0 }).Concat(request.Skip(6).Take(2)).ToList();
+                    if (changed >= 0 && !afterChecksum)
+                        reply[changed] ^= 1;
+                    reply.AddRange(BitConverter.GetBytes(Crc16.Pulsar(reply, reply.Count)));
+                    if (afterChecksum)
+                        reply[changed] ^= 1;
+                    client.GetStream().Write(reply.ToArray(), 0, reply.Count);
+                    client.GetStream().ReadByte();
+                }
+            }, TaskCreationOptions.LongRunning);
+
+            using (var raw = new TcpClientConnection { HostName = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port })
+            {
+                raw.Stream.ReadTimeout = 1000;
+                Assert.True(raw.Connect());
+                var service = ConnectionPacketServiceFactory.Create(raw);
+                service.RepeatCount = 1;
+                adapter.Connection = raw.AppendService(service);
+
+                var reply = adapter.Transaction(new PulsarAdapter.ReadDateTimeOutgoingPacket());
+                if (taken)
+                    Assert.Equal(new DateTime(2024, 3, 1, 10, 0, 0), Assert.IsType<PulsarAdapter.ReadDateTimeIncomingPacket>(reply).DateTime);
+                else
+                    Assert.Equal(PacketTransferError.BadResponse, Assert.IsType<PacketAdapter.NetworkErrorPacket>(reply).Error);
+            }
+            await line;
         }
 
         [Theory]

@@ -138,8 +138,7 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
                 return PacketTransferStatus.Error;
 
             // A request to address 0 or to the search address may be answered by any device.
-            var sendAddress = (uint)(send[0] << 24 | send[1] << 16 | send[2] << 8 | send[3]);
-            if (sendAddress != 0 && sendAddress <= ADDRESS_MAXIMUM
+            if (IsAddressNormal(Address)
                 && !DataHelper.ComapreLists(send, 0, recv, 0, FIELD_SIZE_ADDRESS))
                 return PacketTransferStatus.Error;
 
