@@ -429,7 +429,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 				}
 				foreach (PulsarDeviceModel device in context.Cast<PulsarDeviceModel>())
 				{
-					Log.Message("Задание нового адреса для устройства «{0}»...", LoggerLevel.Failure, device);
+					Log.Message("Задание нового адреса для устройства «{0}»...", LoggerLevel.Progress, device);
 					// This action writes nothing to the device. It only renames the model's
 					// address according to the file.
 					uint? next = FindNextAddress(device, pairs);
