@@ -3,16 +3,16 @@ using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Info;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
 
@@ -63,14 +63,14 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
             //waits for families: GenericWaterMeterModel.Info,
             //waits for families: HeatMeterModel.Info,
             //waits for families: GenericHeatMeterModel.Info,
-            //waits for families: GasMeterModel.Info,
-            //waits for families: GasMeterSmartModel.Info,
+            GasMeterModel.Info,
+            GasMeterSmartModel.Info,
             //waits for families: HeatMeterCalcModel.Info,
-            //waits for families: GsmDin3kModemModel.Info,
+            GsmDin3kModemModel.Info,
             //waits for families: WHM_62_ElectromagneticFlowMeterModel.Info,
-            //waits for families: WaterMeterModuleModel.Info,
-            //waits for families: Modem4G2GModel.Info,
-            //waits for families: PulseCounterModel.Info,
+            WaterMeterModuleModel.Info,
+            Modem4G2GModel.Info,
+            PulseCounterModel.Info,
             VersionProperty,
             FriendlyComplexNameProperty);
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Obbelix.Devices.Connections;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
-using Obbelix.Devices.Protocols.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
@@ -144,7 +142,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter
 
                 // Each mask entry's key is a bit index turned into a single-bit flag, so key 3
                 // becomes 8. Keys of 31 or more overflow the int shift before the cast to uint.
-                var maskValues = GasMeterModelBase.ChangedSettingsMask.ToDictionary(em => (uint)(1 << em.Key), em => em.Value);
+                var maskValues = GasMeterModelBase.ChangedSettingsMask.ToDictionary(em => (ulong)(1 << em.Key), em => em.Value);
 
                 var changedSettings = new PulsarDeviceModel.ChannelParamDataInfo(
                         "da872648-4cf0-493e-eefd-d962fe7924b3",

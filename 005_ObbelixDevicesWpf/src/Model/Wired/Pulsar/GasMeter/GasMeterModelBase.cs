@@ -13,7 +13,7 @@ using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Devices.Wpf.Value.Format.Logical;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
 
@@ -254,7 +254,7 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
                     {
                         // Hours with errors are limited to 0..999999 for display.
                         BaseDeviceModel.DriverPropertyParamDataInfo info = new BaseDeviceModel.DriverPropertyParamDataInfo("23b9cdfc-4f5e-4e34-8b8f-eda8c7c8d7f4", "Время работы с ошибками", AccountValueGroup.Integral,
-                            new UnsignedValueFormat(format: new ValueRange(ValueData.FromUnsigned(0), ValueData.FromUnsigned(999999)), defaultNumberFormatInfo: "D"), ValueUnit.Hour, new ParamVisualInfo(2), "NetWorkingDurationWithErrors");
+                            new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(0), ValueData.FromUnsigned(999999)), format: "D"), ValueUnit.Hour, new ParamVisualInfo(2), "NetWorkingDurationWithErrors");
                         subgroup.AddChilds(info);
                         Parameters.Add(new ParamKindInfo(info, CurrentValueKind.ReadOnly));
                     }
@@ -284,7 +284,7 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
                     {
                         // The optical port shutdown time accepts 20 to 120 seconds.
                         BaseDeviceModel.DriverPropertyParamDataInfo info = new BaseDeviceModel.DriverPropertyParamDataInfo("5e20c86d-4458-41a4-849f-1380d5ebf430", "Время отключения оптопорта", ConfigValueGroup.Default,
-                            new UnsignedValueFormat(format: new ValueRange(ValueData.FromUnsigned(20), ValueData.FromUnsigned(120)), defaultNumberFormatInfo: "D"), ValueUnit.Second, new ParamVisualInfo(1), "NetOpticalPortShutdownTime");
+                            new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(20), ValueData.FromUnsigned(120)), format: "D"), ValueUnit.Second, new ParamVisualInfo(1), "NetOpticalPortShutdownTime");
                         subgroup.AddChilds(info);
                         Parameters.Add(new ParamKindInfo(info, CurrentValueKind.ReadWrite));
                     }
@@ -292,7 +292,7 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
                     {
                         // The upper limit of 5270400 minutes is the same as 3660 days.
                         BaseDeviceModel.DriverPropertyParamDataInfo info = new BaseDeviceModel.DriverPropertyParamDataInfo("658123c4-d4cd-4b1c-b897-1be79fe9ea4c", "Время определения ошибки предельного расхода", ConfigValueGroup.Default,
-                            new UnsignedValueFormat(format: new ValueRange(ValueData.FromUnsigned(1), ValueData.FromUnsigned(5270400)), defaultNumberFormatInfo: "D"), ValueUnit.Minute, new ParamVisualInfo(1), "NetDetectIncreasedConsumptionErrorTime");
+                            new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(1), ValueData.FromUnsigned(5270400)), format: "D"), ValueUnit.Minute, new ParamVisualInfo(1), "NetDetectIncreasedConsumptionErrorTime");
                         subgroup.AddChilds(info);
                         May2024Parameters.Add(new ParamKindInfo(info, CurrentValueKind.ReadWrite));
                     }
@@ -301,7 +301,7 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
                         // The magnetic field detection time goes up to 604800 seconds, which is 7
                         // days; 0 is allowed.
                         BaseDeviceModel.DriverPropertyParamDataInfo info = new BaseDeviceModel.DriverPropertyParamDataInfo("2b6c7b30-4633-4e4a-a819-4258d20b7e37", "Время определения ошибки магнитного поля", ConfigValueGroup.Default,
-                            new UnsignedValueFormat(format: new ValueRange(ValueData.FromUnsigned(0), ValueData.FromUnsigned(604800)), defaultNumberFormatInfo: "D"), ValueUnit.Second, new ParamVisualInfo(1), "NetMagneticFieldErrorDetectionTime");
+                            new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(0), ValueData.FromUnsigned(604800)), format: "D"), ValueUnit.Second, new ParamVisualInfo(1), "NetMagneticFieldErrorDetectionTime");
                         subgroup.AddChilds(info);
                         MagneticFieldErrorDetectionTime = new ParamKindInfo(info, CurrentValueKind.ReadWrite);
                     }

@@ -362,32 +362,32 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter
         /// </summary>
         protected override IEnumerable<EventModel> GetVersionSpecificEvents()
         {
-            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 500U, "Использовать подстановочное значение минимального расхода", CategoryKind.Info, "У27");
-            yield return EventModel.CreateSingle("Радиоканал", "Неудачный сеанс связи", 59822U, "Сервер не успел получить все данные", CategoryKind.Info, "У46");
-            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 516U, "Время определения ошибки минимального расхода [мин]", CategoryKind.Info, "У49");
-            yield return EventModel.CreateSingle("Клапан", "Клапан закрылся", 59826U, "Сигнализатор загазованности зафиксировал предельную концентрацию газа", CategoryKind.Info, "У50");
-            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 517U, "Опция закрытия клапана при фиксации сигнализатором предельной концентрации газа", CategoryKind.Info, "У51");
-            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 518U, "Внеочередной сеанс связи при фиксации сигнализатором предельной концентрации газа", CategoryKind.Info, "У52");
-            yield return EventModel.CreateSingle("Сигнализатор", "Подача внешнего питания", 59852U, "Подача внешнего питания от сигнализатора загазованности", CategoryKind.Info, "У53");
-            yield return EventModel.CreateSingle("Сигнализатор", "Отключение внешнего питания", 59853U, "Отключение внешнего питания от сигнализатора загазованности", CategoryKind.Info, "У54");
-            yield return EventModel.CreateSingle("Сигнализатор", "CO — дежурный режим", 59854U, "Сигнализатор загазованности CO — переход в дежурный режим", CategoryKind.Info, "У55");
-            yield return EventModel.CreateSingle("Сигнализатор", "CO — превышение I порога", 59855U, "Сигнализатор загазованности CO — превышение I порога", CategoryKind.Info, "У56");
-            yield return EventModel.CreateSingle("Сигнализатор", "CO — превышение II порога", 59856U, "Сигнализатор загазованности CO — превышение II порога", CategoryKind.Info, "У57");
-            yield return EventModel.CreateSingle("Сигнализатор", "CO — неисправен", 59857U, "Сигнализатор загазованности CO — неисправен", CategoryKind.Info, "У58");
-            yield return EventModel.CreateSingle("Сигнализатор", "CO — нет связи", 59858U, "Сигнализатор загазованности CO — нет связи", CategoryKind.Info, "У59");
-            yield return EventModel.CreateSingle("Сигнализатор", "CH — дежурный режим", 59859U, "Сигнализатор загазованности CH — переход в дежурный режим", CategoryKind.Info, "У60");
-            yield return EventModel.CreateSingle("Сигнализатор", "CH — превышение I порога", 59860U, "Сигнализатор загазованности CH — превышение I порога", CategoryKind.Info, "У61");
-            yield return EventModel.CreateSingle("Сигнализатор", "CH — превышение II порога", 59861U, "Сигнализатор загазованности CH — превышение II порога", CategoryKind.Info, "У62");
-            yield return EventModel.CreateSingle("Сигнализатор", "CH — неисправен", 59862U, "Сигнализатор загазованности CH — неисправен", CategoryKind.Info, "У63");
-            yield return EventModel.CreateSingle("Сигнализатор", "CH — нет связи", 59863U, "Сигнализатор загазованности CH — нет связи", CategoryKind.Info, "У64");
-            yield return EventModel.CreateSingle("Клапан", "Клапан закрылся", 59832U, "Сигнализатор загазованности неисправен", CategoryKind.Info, "У65");
-            yield return EventModel.CreateSingle("Клапан", "Параметр изменён", 519U, "Опция закрытия клапана при неисправности сигнализатора", CategoryKind.Info, "У66");
-            yield return EventModel.CreateSingle("Клапан", "Параметр изменён", 520U, "Внеочередной сеанс связи при неисправности сигнализатора", CategoryKind.Info, "У67");
-            yield return EventModel.CreateSingle("Прибор", "Сброс ошибок системы сигнализаторов загазованности", 59864U, null, CategoryKind.Info, "У68");
-            yield return EventModel.CreateSingle("Прибор", "Произведено обновление программного обеспечения", 59865U, null, CategoryKind.Info, "У69");
-            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 254U, "Использовать подстановочное значение максимального расхода", CategoryKind.Info, "У70");
-            yield return EventModel.CreatePaired(CategoryKind.Alarm, "Сигнализатор", "Превышен II порог загазованности", 63496U, 64520U, "Сигнализатор загазованности — превышен II порог", "А9");
-            yield return EventModel.CreatePaired(CategoryKind.Alarm, "Сигнализатор", "Сигнализатор неисправен", 63519U, 64543U, "Сигнализатор загазованности — неисправность", "А10");
+            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 500, "Использовать подстановочное значение минимального расхода", CategoryKind.Info, "У27");
+            yield return EventModel.CreateSingle("Радиоканал", "Неудачный сеанс связи", 59822, "Сервер не успел получить все данные", CategoryKind.Info, "У46");
+            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 516, "Время определения ошибки минимального расхода [мин]", CategoryKind.Info, "У49");
+            yield return EventModel.CreateSingle("Клапан", "Клапан закрылся", 59826, "Сигнализатор загазованности зафиксировал предельную концентрацию газа", CategoryKind.Info, "У50");
+            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 517, "Опция закрытия клапана при фиксации сигнализатором предельной концентрации газа", CategoryKind.Info, "У51");
+            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 518, "Внеочередной сеанс связи при фиксации сигнализатором предельной концентрации газа", CategoryKind.Info, "У52");
+            yield return EventModel.CreateSingle("Сигнализатор", "Подача внешнего питания", 59852, "Подача внешнего питания от сигнализатора загазованности", CategoryKind.Info, "У53");
+            yield return EventModel.CreateSingle("Сигнализатор", "Отключение внешнего питания", 59853, "Отключение внешнего питания от сигнализатора загазованности", CategoryKind.Info, "У54");
+            yield return EventModel.CreateSingle("Сигнализатор", "CO — дежурный режим", 59854, "Сигнализатор загазованности CO — переход в дежурный режим", CategoryKind.Info, "У55");
+            yield return EventModel.CreateSingle("Сигнализатор", "CO — превышение I порога", 59855, "Сигнализатор загазованности CO — превышение I порога", CategoryKind.Info, "У56");
+            yield return EventModel.CreateSingle("Сигнализатор", "CO — превышение II порога", 59856, "Сигнализатор загазованности CO — превышение II порога", CategoryKind.Info, "У57");
+            yield return EventModel.CreateSingle("Сигнализатор", "CO — неисправен", 59857, "Сигнализатор загазованности CO — неисправен", CategoryKind.Info, "У58");
+            yield return EventModel.CreateSingle("Сигнализатор", "CO — нет связи", 59858, "Сигнализатор загазованности CO — нет связи", CategoryKind.Info, "У59");
+            yield return EventModel.CreateSingle("Сигнализатор", "CH — дежурный режим", 59859, "Сигнализатор загазованности CH — переход в дежурный режим", CategoryKind.Info, "У60");
+            yield return EventModel.CreateSingle("Сигнализатор", "CH — превышение I порога", 59860, "Сигнализатор загазованности CH — превышение I порога", CategoryKind.Info, "У61");
+            yield return EventModel.CreateSingle("Сигнализатор", "CH — превышение II порога", 59861, "Сигнализатор загазованности CH — превышение II порога", CategoryKind.Info, "У62");
+            yield return EventModel.CreateSingle("Сигнализатор", "CH — неисправен", 59862, "Сигнализатор загазованности CH — неисправен", CategoryKind.Info, "У63");
+            yield return EventModel.CreateSingle("Сигнализатор", "CH — нет связи", 59863, "Сигнализатор загазованности CH — нет связи", CategoryKind.Info, "У64");
+            yield return EventModel.CreateSingle("Клапан", "Клапан закрылся", 59832, "Сигнализатор загазованности неисправен", CategoryKind.Info, "У65");
+            yield return EventModel.CreateSingle("Клапан", "Параметр изменён", 519, "Опция закрытия клапана при неисправности сигнализатора", CategoryKind.Info, "У66");
+            yield return EventModel.CreateSingle("Клапан", "Параметр изменён", 520, "Внеочередной сеанс связи при неисправности сигнализатора", CategoryKind.Info, "У67");
+            yield return EventModel.CreateSingle("Прибор", "Сброс ошибок системы сигнализаторов загазованности", 59864, null, CategoryKind.Info, "У68");
+            yield return EventModel.CreateSingle("Прибор", "Произведено обновление программного обеспечения", 59865, null, CategoryKind.Info, "У69");
+            yield return EventModel.CreateSingle("Прибор", "Параметр изменён", 254, "Использовать подстановочное значение максимального расхода", CategoryKind.Info, "У70");
+            yield return EventModel.CreatePaired(CategoryKind.Alarm, "Сигнализатор", "Превышен II порог загазованности", 63496, 64520, "Сигнализатор загазованности — превышен II порог", "А9");
+            yield return EventModel.CreatePaired(CategoryKind.Alarm, "Сигнализатор", "Сигнализатор неисправен", 63519, 64543, "Сигнализатор загазованности — неисправность", "А10");
         }
 
         #endregion

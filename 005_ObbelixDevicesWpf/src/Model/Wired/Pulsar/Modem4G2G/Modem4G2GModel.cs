@@ -13,11 +13,10 @@ using Obbelix.Devices.Wpf.Meta;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
-using Obbelix.Protocols.Wired.Pulsar.Modem4G2G;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 {
@@ -252,7 +251,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 				// Parameters.Last() refers to the entry added just before this line. These group
 				// calls have to stay directly after their Add, or the wrong parameter will be
 				// placed in the group.
-				TimersGroup.AddChilds(Parameters.Last().Info);
+				TimersGroup.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"9572696f-559a-4e58-b094-bffc6b89e06f",
@@ -266,7 +265,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(2),
 						nameof(Modem4G2GDriver.NetWorkingDurationWithErrors)),
 					CurrentValueKind.ReadOnly));
-				TimersGroup.AddChilds(Parameters.Last().Info);
+				TimersGroup.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"94f99951-59eb-4735-a9d7-6d4ea4bfdfc3",
@@ -277,7 +276,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(2.5),
 						nameof(Modem4G2GDriver.NetGsmWorkingDuration)),
 					CurrentValueKind.ReadOnly));
-				TimersGroup.AddChilds(Parameters.Last().Info);
+				TimersGroup.AddChilds(Parameters.Last().Parent);
 
 
 
@@ -295,7 +294,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetRs485BusNumber)),
 					CurrentValueKind.ReadWrite));
-				routerGroup.AddChilds(Parameters.Last().Info);
+				routerGroup.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"5bbb8337-9970-46e9-992a-bdfabf0b15e7",
@@ -306,7 +305,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetUsbBusNumber)),
 					CurrentValueKind.ReadWrite));
-				routerGroup.AddChilds(Parameters.Last().Info);
+				routerGroup.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"c3d69fe5-4e1b-41e6-82aa-599ea882318e",
@@ -317,7 +316,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetGsmBusNumber)),
 					CurrentValueKind.ReadWrite));
-				routerGroup.AddChilds(Parameters.Last().Info);
+				routerGroup.AddChilds(Parameters.Last().Parent);
 
 
 
@@ -335,7 +334,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetRs485BaudRate)),
 					CurrentValueKind.ReadWrite));
-				rs485Group.AddChilds(Parameters.Last().Info);
+				rs485Group.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"4b9cc0be-93d5-4a89-a152-90908eb20e63",
@@ -346,7 +345,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetRs485DataBits)),
 					CurrentValueKind.ReadWrite));
-				rs485Group.AddChilds(Parameters.Last().Info);
+				rs485Group.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"4033d9d9-7531-4063-85a4-64c72939a0e9",
@@ -357,7 +356,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetRs485StopBits)),
 					CurrentValueKind.ReadWrite));
-				rs485Group.AddChilds(Parameters.Last().Info);
+				rs485Group.AddChilds(Parameters.Last().Parent);
 				Parameters.Add(new ParamKindInfo(
 					new DriverPropertyParamDataInfo(
 						"05d093a2-3377-45c1-8882-cc708ce566b9",
@@ -368,7 +367,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 						new ParamVisualInfo(1),
 						nameof(Modem4G2GDriver.NetRs485Parity)),
 					CurrentValueKind.ReadWrite));
-				rs485Group.AddChilds(Parameters.Last().Info);
+				rs485Group.AddChilds(Parameters.Last().Parent);
 				#endregion
 			}
 			#endregion

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using ParamSingleValue = Obbelix.Devices.Wpf.Param.ParamKindInfo;
 using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeterModule;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;

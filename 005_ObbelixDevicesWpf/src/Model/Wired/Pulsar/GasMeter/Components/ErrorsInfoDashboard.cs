@@ -6,12 +6,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
-using Obbelix.Devices.Wpf.View.Pulsar.GasMeter;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
-using Obbelix.Protocols.Wired.Pulsar;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter.Components
 {

@@ -6,7 +6,7 @@ using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeterModule;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule.Enums;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
