@@ -23,8 +23,8 @@ namespace Obbelix.Stubs.DeviceSimulator
     {
         public const int DEFAULT_PORT = 4000;
 
-        /// <summary>Legacy register read: ADDR4 03 REG(BE) CNT(BE) CRC2.</summary>
-        private const int LEGACY_FRAME_SIZE = 10;
+        /// <summary>Legacy register read: ADDR4 03 REG2(BE) CNT2(BE) CRC2.</summary>
+        private const int LEGACY_FRAME_SIZE = 11;
         private const int LEGACY_READ_REGISTERS = 3;
 
         /// <summary>The plain address search reads parameter 57600 + command at address 0.</summary>
