@@ -2,7 +2,7 @@ using System;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Info;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
@@ -10,8 +10,8 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
@@ -59,15 +59,15 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
         /// </summary>
         public static readonly ClassDeviceInfo Info = new PrivateDeviceInfoNode("e54eb7d6-9dd6-4293-8b2c-af519a1f83bb",
             //waits for families: ElectroMeterModel.Info,
-            //waits for families: ElectroWaterMeterModel.Info,
-            //waits for families: GenericWaterMeterModel.Info,
+            ElectroWaterMeterModel.Info,
+            GenericWaterMeterModel.Info,
             //waits for families: HeatMeterModel.Info,
             //waits for families: GenericHeatMeterModel.Info,
             GasMeterModel.Info,
             GasMeterSmartModel.Info,
             //waits for families: HeatMeterCalcModel.Info,
             GsmDin3kModemModel.Info,
-            //waits for families: WHM_62_ElectromagneticFlowMeterModel.Info,
+            WHM_62_ElectromagneticFlowMeterModel.Info,
             WaterMeterModuleModel.Info,
             Modem4G2GModel.Info,
             PulseCounterModel.Info,

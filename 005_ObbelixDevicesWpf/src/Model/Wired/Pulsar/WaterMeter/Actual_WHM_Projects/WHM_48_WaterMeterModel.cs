@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects;
+using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.Wpf.Value.Format.Arithmetic;
 using Obbelix.Helpers;
+using Obbelix.Helpers.Model;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
 {
@@ -69,7 +69,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
                 ReadStaticDeviceInformation(context, propertyScope);
 				// 129 is 0b10000001, bits 0 and 7, the same as AvailableChannelIndexes. Keep the
 				// two in step.
-				propertyScope.Set(GenericWaterMeterModel.archiveChannelsMaskProperty, 129);
+				propertyScope.Set(GenericWaterMeterModel.archiveChannelsMaskProperty, 129u);
 
                 return new SuccessIdentifyDeviceFeedback(Info);
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects;
+using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
@@ -8,7 +8,6 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.Wpf.Value.Format.Arithmetic;
 using Obbelix.Devices.Wpf.Value.Format.Logical;
 using Obbelix.Helpers;
 
@@ -104,8 +103,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
                 propsNames.Add(new[] { nameof(GenericWaterMeterDriver.NetBatteryVoltage) });
 				// Multi-part names lead from the pulse cable parameters to output 1 and then to
 				// its weight or duration.
-				propsNames.Add(new[] {nameof(GenericWaterMeterDriver.NetPusleCablesParameters), nameof(WaterMeterPulseParameter.Output1), nameof(WaterMeterPulseParameter.Weight)});
-				propsNames.Add(new[] {nameof(GenericWaterMeterDriver.NetPusleCablesParameters), nameof(WaterMeterPulseParameter.Output1), nameof(WaterMeterPulseParameter.Duration)});
+				propsNames.Add(new[] {nameof(GenericWaterMeterDriver.NetPusleCablesParameters), nameof(GenericWaterMeterDriver.PulseCablesParameters.Output1), nameof(GenericWaterMeterDriver.PulseCablesParameters.PulseOutput.Weight)});
+				propsNames.Add(new[] {nameof(GenericWaterMeterDriver.NetPusleCablesParameters), nameof(GenericWaterMeterDriver.PulseCablesParameters.Output1), nameof(GenericWaterMeterDriver.PulseCablesParameters.PulseOutput.Duration)});
                 propsNames.Add(new[] { nameof(GenericWaterMeterDriver.NetMBusNetworkAddress) });
                 propsNames.Add(new[] { nameof(GenericWaterMeterDriver.NetConsumption) });
                 propsNames.Add(new[] { nameof(GenericWaterMeterDriver.NetMicrocontrollerTemperature)});

@@ -8,13 +8,11 @@ using static Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Commands;
 using VersionInfo = Obbelix.Helpers.VersionInfo;
-using Colors = Obbelix.Helpers.Model.Log.Colors;
 
-using Obbelix.Devices.Wpf.Controls.ConfigureGrid;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
 {
@@ -75,8 +73,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
             get
             {
                 var result = new List<string[]>();
-                result.Add(new string[] { nameof(NetBatteryVoltage) });
-                result.Add(new string[] { nameof(NetConsumption) });
+                result.Add(new string[] { nameof(GenericWaterMeterDriver.NetBatteryVoltage) });
+                result.Add(new string[] { nameof(GenericWaterMeterDriver.NetConsumption) });
                 return result;
             }
         }

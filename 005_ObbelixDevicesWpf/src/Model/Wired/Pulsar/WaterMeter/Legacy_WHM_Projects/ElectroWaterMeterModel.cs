@@ -4,11 +4,12 @@ using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
 using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
+using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Meta;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 {
@@ -25,7 +26,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					group: AccountValueGroup.Integral,
 					format: RealValueFormat.Rank3,
 					unit: ValueUnit.CubicMeter,
-					visualInfo: new ParamVisualInfo(graphValueStep: 1),
+					visual: new ParamVisualInfo(1),
 					channel: ElectroWaterMeterDriver.VolumeChannelInfo);
 
 			ChannelParamDataInfo statWaterUsingVelocityParamData = new ChannelParamDataInfo(
@@ -34,7 +35,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					group: AccountValueGroup.Instant,
 					format: RealValueFormat.Default,
 					unit: ValueUnit.CubicMeterPerHour,
-					visualInfo: new ParamVisualInfo(graphValueStep: 1),
+					visual: new ParamVisualInfo(1),
 					channel: ElectroWaterMeterDriver.ConsumptionChannelInfo);
 
 
@@ -44,8 +45,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					group: AccountValueGroup.Instant,
 					format: UnsignedValueFormat.Default,
 					unit: ValueUnit.Millivolt,
-					visualInfo: new ParamVisualInfo(graphValueStep: 1.7),
-					driverPropertyNames: new string[] { nameof(ElectroWaterMeterDriver.NetBatteryVoltage) });
+					visual: new ParamVisualInfo(1.7),
+					driverPropertyName: new string[] { nameof(ElectroWaterMeterDriver.NetBatteryVoltage) });
 
 
 			ParamGroupInfo thresholdParamsGroup = new ParamGroupInfo(
@@ -57,16 +58,16 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					group: ConfigValueGroup.Default,
 					format: RealValueFormat.Default,
 					unit: ValueUnit.CubicMeterPerHour,
-					visualInfo: new ParamVisualInfo(graphValueStep: 1),
-					driverPropertyNames: new string[] { nameof(ElectroWaterMeterDriver.NetMinimumFlowControlThreshold) });
+					visual: new ParamVisualInfo(1),
+					driverPropertyName: new string[] { nameof(ElectroWaterMeterDriver.NetMinimumFlowControlThreshold) });
 			DriverPropertyParamDataInfo mxfctParamData = new DriverPropertyParamDataInfo(
 					id: "0803b502-9b2d-4682-a8e4-9d3054b365c5",
 					name: "Максимум",
 					group: ConfigValueGroup.Default,
 					format: RealValueFormat.Default,
 					unit: ValueUnit.CubicMeterPerHour,
-					visualInfo: new ParamVisualInfo(graphValueStep: 1),
-					driverPropertyNames: new string[] { nameof(ElectroWaterMeterDriver.NetMaximumFlowControlThreshold) });
+					visual: new ParamVisualInfo(1),
+					driverPropertyName: new string[] { nameof(ElectroWaterMeterDriver.NetMaximumFlowControlThreshold) });
 
 			thresholdParamsGroup.AddChilds(mfctParamData);
 			thresholdParamsGroup.AddChilds(mxfctParamData);
@@ -81,8 +82,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					group: ConfigValueGroup.Default,
 					format: UnsignedValueFormat.Default,
 					unit: ValueUnit.Empty,
-					visualInfo: new ParamVisualInfo(graphValueStep: 1),
-					driverPropertyNames: new string[] { nameof(ElectroWaterMeterDriver.NetMBusAddress) });
+					visual: new ParamVisualInfo(1),
+					driverPropertyName: new string[] { nameof(ElectroWaterMeterDriver.NetMBusAddress) });
 
 			interfaceParamsGroup.AddChilds(mBusAdressParamData);
 
@@ -184,7 +185,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 			}
 		}
 
-		public ParamVisualInfo ParamProviderVisualInfo { get { return new ParamVisualInfo(graphValueStep: 2); } }
+		public ParamVisualInfo ParamProviderVisualInfo { get { return new ParamVisualInfo(2); } }
 
 		public string ParamProviderName { get { return ToString(); } }
 

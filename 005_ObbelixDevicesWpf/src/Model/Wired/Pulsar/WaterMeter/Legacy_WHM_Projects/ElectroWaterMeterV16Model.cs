@@ -79,7 +79,7 @@ public sealed class ElectroWaterMeterV16Model : ElectroWaterMeterModel
 
 	static ElectroWaterMeterV16Model()
 	{
-		ParamGroupInfo errorGroup = new(id: "31dcd0d2-4635-493b-fa8f-211bc236ce36", displayName: "Ошибки");
+		ParamGroupInfo errorGroup = new(id: "31dcd0d2-4635-493b-fa8f-211bc236ce36", name: "Ошибки");
 		// Several bits share one label, such as flash, EEPROM and quartz as a hardware fault. The
 		// display then reads the same for any of them, while EncodeErrors still sees each bit.
 		Dictionary<byte, string> errorMask = new()
@@ -98,13 +98,13 @@ public sealed class ElectroWaterMeterV16Model : ElectroWaterMeterModel
 			{BIT_HIGH_CONSUMPTION, "высокий расход"}
 		};
 		
-		var currentErrors = new DriverPropertyParamDataInfo(id: "72ba57c7-f688-40a1-a0c6-f6ab80c37a6e", displayName: "Текущие", accountValueGroup: AccountValueGroup.Instant, valueFormat: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(order: 2), propertyName: new[] {nameof(ElectroWaterMeterV16Driver.NetCurrentErrors)});
+		var currentErrors = new DriverPropertyParamDataInfo(id: "72ba57c7-f688-40a1-a0c6-f6ab80c37a6e", name: "Текущие", group: AccountValueGroup.Instant, format: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(2), driverPropertyName: new[] {nameof(ElectroWaterMeterV16Driver.NetCurrentErrors)});
 		errorGroup.AddChilds(currentErrors);
 		ErrorParameters.Add(new ParamKindInfo(currentErrors, CurrentValueKind.ReadOnly));
 		
 		// Uses the same mask and display order as the current errors, so both parameters decode
 		// bits the same way.
-		var savedErrors = new DriverPropertyParamDataInfo(id: "55ab412d-5fc3-4442-bf25-da65f4b54092", displayName: "Накопленные", accountValueGroup: AccountValueGroup.Instant, valueFormat: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(order: 2), propertyName: new[] {nameof(ElectroWaterMeterV16Driver.NetSavedErrors)});
+		var savedErrors = new DriverPropertyParamDataInfo(id: "55ab412d-5fc3-4442-bf25-da65f4b54092", name: "Накопленные", group: AccountValueGroup.Instant, format: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(2), driverPropertyName: new[] {nameof(ElectroWaterMeterV16Driver.NetSavedErrors)});
 		errorGroup.AddChilds(savedErrors);
 		ErrorParameters.Add(new ParamKindInfo(savedErrors, CurrentValueKind.ReadOnly));
 	}

@@ -80,7 +80,7 @@ public sealed class ElectroWaterMeterV32Model : ElectroWaterMeterModel
 
 	static ElectroWaterMeterV32Model()
 	{
-		ParamGroupInfo errorGroup = new(id: "1c4f7df2-e157-4723-9bd5-e85ad01b5a88", displayName: "Ошибки");
+		ParamGroupInfo errorGroup = new(id: "1c4f7df2-e157-4723-9bd5-e85ad01b5a88", name: "Ошибки");
 		// Six flow-sensor bits share one label. The display shows them as one kind of fault, and
 		// EncodeErrors ORs them into FlowMeter.
 		Dictionary<byte, string> errorMask = new()
@@ -102,11 +102,11 @@ public sealed class ElectroWaterMeterV32Model : ElectroWaterMeterModel
 			{BIT_C_HIGH, "высокий расход"}
 		};
 		
-		var currentErrors = new DriverPropertyParamDataInfo(id: "434f5689-759a-4982-b758-0da78bbd07f1", displayName: "Текущие", accountValueGroup: AccountValueGroup.Instant, valueFormat: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(order: 2), propertyName: new[] {nameof(ElectroWaterMeterV32Driver.NetCurrentErrors)});
+		var currentErrors = new DriverPropertyParamDataInfo(id: "434f5689-759a-4982-b758-0da78bbd07f1", name: "Текущие", group: AccountValueGroup.Instant, format: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(2), driverPropertyName: new[] {nameof(ElectroWaterMeterV32Driver.NetCurrentErrors)});
 		errorGroup.AddChilds(currentErrors);
 		ErrorParameters.Add(new ParamKindInfo(currentErrors, CurrentValueKind.ReadOnly));
 		
-		var savedErrors = new DriverPropertyParamDataInfo(id: "842729f0-76e1-4b9b-bb1f-8ae5df9ff823", displayName: "Накопленные", accountValueGroup: AccountValueGroup.Instant, valueFormat: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(order: 2), propertyName: new[] {nameof(ElectroWaterMeterV32Driver.NetSavedErrors)});
+		var savedErrors = new DriverPropertyParamDataInfo(id: "842729f0-76e1-4b9b-bb1f-8ae5df9ff823", name: "Накопленные", group: AccountValueGroup.Instant, format: new ErrorMaskValueFormat(errorMask), unit: ValueUnit.Empty, visual: new ParamVisualInfo(2), driverPropertyName: new[] {nameof(ElectroWaterMeterV32Driver.NetSavedErrors)});
 		errorGroup.AddChilds(savedErrors);
 		ErrorParameters.Add(new ParamKindInfo(savedErrors, CurrentValueKind.ReadOnly));
 	}

@@ -4,8 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Obbelix.Devices.Drivers.Wired.Pulsar.Common;
-using Obbelix.Devices.Drivers.Wired.Pulsar.Common.EventJournal;
+using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Meta;
@@ -15,7 +14,7 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -571,7 +570,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
         /// </summary>
         IEnumerable<ParamKindInfo> GetArchiveChannels()
         {
-            var data = Storage.Get(archiveChannelsMaskProperty).Parse32();
+            var data = Bitmask.Parse32(Storage.Get(archiveChannelsMaskProperty));
 
             for (var i = 0; i < data.Length; i++)
             {
@@ -1203,7 +1202,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "f4b34311-892a-45ec-8674-0d7ed1e7d097",
                     "Общее время работы",
                     AccountValueGroup.Integral,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(0),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(0),
                         ValueData.FromUnsigned(999999))),
                     ValueUnit.Hour,
                     new ParamVisualInfo(1.7),
@@ -1215,7 +1214,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "9b7024cf-67a0-4a56-d419-148618df6c59",
                     "Время работы с ошибками",
                     AccountValueGroup.Integral,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(0),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(0),
                         ValueData.FromUnsigned(999999))),
                     ValueUnit.Hour,
                     new ParamVisualInfo(2),
@@ -1260,7 +1259,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "a919c04b-ca08-411c-cc94-463500f6adc0",
                     "Длительность импульса и паузы",
                     ConfigValueGroup.Default,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(14),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(14),
                         ValueData.FromUnsigned(1000))),
                     new ValueUnit("мС"),
                     new ParamVisualInfo(2),
@@ -1303,7 +1302,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "ab1ca9d1-3fc0-41eb-fa42-5bd2fcb87add",
                     "Минимальный импульс",
                     ConfigValueGroup.Default,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(1),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(1),
                         ValueData.FromUnsigned(2000))),
                     new ValueUnit("мс"),
                     new ParamVisualInfo(1.6),
@@ -1339,7 +1338,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "5264be14-c501-466f-9ab5-ee495e26bd87",
                     "Минимальный импульс",
                     ConfigValueGroup.Default,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(1),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(1),
                         ValueData.FromUnsigned(2000))),
                     new ValueUnit("мс"),
                     new ParamVisualInfo(1.6),
@@ -1375,7 +1374,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "d67a3944-d4b8-4f2e-8c1e-0a97e2c37c79",
                     "Минимальный импульс",
                     ConfigValueGroup.Default,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(1),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(1),
                         ValueData.FromUnsigned(2000))),
                     new ValueUnit("мс"),
                     new ParamVisualInfo(1.6),
@@ -1411,7 +1410,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "402e7485-81aa-4fe5-c272-82679ad04755",
                     "Минимальный импульс",
                     ConfigValueGroup.Default,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(1),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(1),
                         ValueData.FromUnsigned(2000))),
                     new ValueUnit("мс"),
                     new ParamVisualInfo(1.6),
@@ -1430,7 +1429,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                     "3e9441f4-c48f-4ad4-f4ba-f5fbb64ca32b",
                     "Сетевой адрес M-bus",
                     ConfigValueGroup.Default,
-                    new UnsignedValueFormat(valueRange: new ValueRange(ValueData.FromUnsigned(1),
+                    new UnsignedValueFormat(range: new ValueRange(ValueData.FromUnsigned(1),
                         ValueData.FromUnsigned(250))),
                     ValueUnit.Empty,
                     new ParamVisualInfo(1.6),
