@@ -35,6 +35,17 @@ namespace Obbelix.Tests.Drivers
         }
 
         [Fact]
+        public void OldDeviceIsIdentifiedByItsLegacyRegister()
+        {
+            using (var line = new DriverLine<PulsarDeviceDriver>(145, DeviceKind.Legacy))
+            {
+                var info = line.Driver.NetInfo;
+                Assert.Equal(145, info.LegacyTypeCode);
+                Assert.Equal(PulsarDeviceDriver.GenerationType.Legacy, info.Generation);
+            }
+        }
+
+        [Fact]
         public void SetsAndReadsTheClock()
         {
             using (var line = new DriverLine<PulsarIotDeviceDriver>(312))
