@@ -17,7 +17,6 @@ using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Model.Interactions;
 using Obbelix.Helpers.Model.View;
-using Obbelix.Wpf.Model.ViewModel.Commands;
 using Obbelix.Wpf.Themes.Controls.Dialogs.Message;
 using static Obbelix.Devices.Drivers.Wired.Pulsar.PulsarIotDeviceDriver;
 
