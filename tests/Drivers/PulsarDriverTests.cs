@@ -4,7 +4,7 @@ using Obbelix.Connections.Model;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
-using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter;
+using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
 using Obbelix.Helpers;
 using Obbelix.Protocols.Adapters.Generic.Pulsar;
 using Obbelix.Stubs.DeviceSimulator;

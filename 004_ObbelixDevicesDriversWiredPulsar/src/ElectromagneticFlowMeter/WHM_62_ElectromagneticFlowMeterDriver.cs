@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Text;
 using Obbelix.Devices.Drivers.Wired.Pulsar.Common;
+using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectromagneticFlowMeter
 {
@@ -110,7 +111,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectromagneticFlowMeter
         }
 
         /// <summary>
-        /// Unchecked byte cast. Code 0 maps to K16 by declaration order.
+        /// Unchecked byte cast. Code 0 maps to _16 by declaration order.
         /// </summary>
         public EepromSize NetEepromSize => (EepromSize) NetReadParameter<byte>(128);
 
