@@ -21,7 +21,7 @@ namespace Obbelix.Tests.Connections
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            device = Task.Run(() =>
+            device = Task.Factory.StartNew(() =>
             {
                 using (listener.Server)
                 using (var client = listener.AcceptTcpClient())
@@ -38,9 +38,10 @@ namespace Obbelix.Tests.Connections
                     }
                     Thread.Sleep(300);
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
             var connection = new TcpClientConnection { HostName = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port };
-            connection.Stream.ReadTimeout = 150;
+            // Long enough for a busy machine to deliver the answer; a test of silence shortens it.
+            connection.Stream.ReadTimeout = 1000;
             Assert.True(connection.Connect());
             return connection;
         }
@@ -84,6 +85,8 @@ namespace Obbelix.Tests.Connections
             Task device;
             using (var connection = Device(out device, answered == 0 ? new byte[0][] : new[] { answer.AsSpan(0, answered).ToArray() }))
             {
+                if (answered == 0)
+                    connection.Stream.ReadTimeout = 150;
                 var response = PacketService(connection).Transaction(Request, Checkup);
                 Assert.Null(response.Data);
                 Assert.Equal(error, response.Error);
