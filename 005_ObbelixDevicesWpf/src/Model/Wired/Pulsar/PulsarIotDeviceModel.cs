@@ -5,8 +5,8 @@ using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
 //waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
@@ -61,8 +61,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
             //waits for families: ElectroMeterModel.Info,
             ElectroWaterMeterModel.Info,
             GenericWaterMeterModel.Info,
-            //waits for families: HeatMeterModel.Info,
-            //waits for families: GenericHeatMeterModel.Info,
+            HeatMeterModel.Info,
+            GenericHeatMeterModel.Info,
             GasMeterModel.Info,
             GasMeterSmartModel.Info,
             //waits for families: HeatMeterCalcModel.Info,

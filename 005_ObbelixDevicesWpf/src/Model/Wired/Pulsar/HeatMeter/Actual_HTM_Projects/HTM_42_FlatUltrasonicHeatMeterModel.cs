@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects;
-using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Ultrasonic_HTM_42;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;

@@ -183,6 +183,11 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects
                 // Возвращаем информацию, которая точно идентифицирует прибор
                 return new SuccessIdentifyDeviceFeedback(Info);
             }
+
+            public IdentifyPropertyFeedback IdentifyProperty(BaseDeviceModel context, PropertyDeviceInfoScope propertyScope, PropertyDeviceInfo property)
+            {
+                throw new System.NotSupportedException();
+            }
         }
     }
 }

@@ -14,17 +14,9 @@ using Obbelix.Helpers.Model.Interactions;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultrasonic;
 using Obbelix.Helpers;
 using Obbelix.Devices.Wpf.Value.Format;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.MeteringCalibration;
-using Obbelix.Devices.Wpf.Param.Visibility;
 using Obbelix.Helpers.Commands;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Devices.WorkWithJournal;
-using Obbelix.Devices.Wpf.Stats;
-using Obbelix.Devices.WorkWithLog;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.DeviceConfigurationManager;
-using Obbelix.Devices.Wpf.View.Dialogs;
-using Obbelix.Helpers.MVVM.View.Dialogs;
 using Obbelix.Devices.Wpf.View;
 using EnergyAccountingType = Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015.HeatMeterDriver.EnergyAndTemperatureMeteringInfo.EnergyAccountingType;
 
@@ -563,7 +555,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "d8072a8d-350a-4c26-f199-1043f4e1dff5",
                     "Объём обратный",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
                     ValueUnit.CubicMeter,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnVolumeChannelInfo
@@ -578,7 +570,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "ed76de2e-579e-4bfc-91da-dbf23a0f0e66",
                     "Объём обратного потока",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
                     ValueUnit.CubicMeter,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnFlowVolumeChannelInfo
@@ -591,7 +583,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "2d493881-ccf0-4bd6-c440-4b0cac5c231c",
                     "Объём потерянной воды",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 3, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 3, range: new ValueRange(0, 99999.9999)),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.LostOrConsumedWaterVolumeChannelInfo
@@ -607,7 +599,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "053936b0-5a4b-4715-e157-527eb1eb191c",
                     "Энергия",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 9999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 9999.9999)),
                     ValueUnit.Empty,
                     new ParamVisualInfo(1.3),
                     UltrasonicHeatMeterDriver.EnergyChannelInfo
@@ -622,7 +614,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "e551f6bc-7147-4b3c-9c43-ca7f24f7b552",
                     "Энергия отопления (E1)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 9999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 9999.9999)),
                     ValueUnit.Empty,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.HeatingEnergyE1ChannelInfo
@@ -636,7 +628,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "ecba8b01-593a-4362-dc85-5c21eea182a0",
                     "Энергия потерянной воды (E2)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 4, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 4, range: new ValueRange(0, 99999.9999)),
                     ValueUnit.Empty,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.LostOrConsumedWaterEnergyChannelInfo
@@ -651,7 +643,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "8b9a1458-0784-470f-a803-85658f66f750",
                     "Масса прямая (m1)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.InputWeightChannelInfo
@@ -664,7 +656,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "07cbf5f4-9de8-40b9-d452-e3907fecceb6",
                     "Масса обратная (m2)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnWeightChannelInfo
@@ -677,7 +669,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "bae8811d-f357-4754-98aa-962c9141dcd1",
                     "Масса потерянной воды (m3)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 3, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 3, range: new ValueRange(0, 99999.9999)),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.LostOrConsumedWaterWeightChannelInfo
@@ -690,7 +682,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "170df195-4774-478a-aa68-3d4dd7759ae4",
                     "Масса обратного потока",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(precision: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnFlowWeightChannelInfo
