@@ -78,7 +78,7 @@ namespace Obbelix.Software.DeviceAdjuster
                 connection.ComPort.SelectedItem = settings.Connection.ComPort;
             connection.TcpClient.HostName = settings.Connection.TcpHost;
             connection.TcpClient.Port = settings.Connection.TcpPort;
-            CurrentsReaderView.DeselectedParams.UnionWith(settings.Pages.Currents.DeselectedParams);
+            CurrentsReaderCommon.DeselectedParams.UnionWith(settings.Pages.Currents.DeselectedParams);
             ArchiveReaderCommon.DeselectedParams.UnionWith(settings.Pages.Archives.DeselectedParams);
         }
 
@@ -93,7 +93,7 @@ namespace Obbelix.Software.DeviceAdjuster
             settings.Connection.ComPort = connection.ComPort.SelectedItem;
             settings.Connection.TcpHost = connection.TcpClient.HostName;
             settings.Connection.TcpPort = connection.TcpClient.Port;
-            settings.Pages.Currents.DeselectedParams.AddRange(CurrentsReaderView.DeselectedParams);
+            settings.Pages.Currents.DeselectedParams.AddRange(CurrentsReaderCommon.DeselectedParams);
             settings.Pages.Archives.DeselectedParams.AddRange(ArchiveReaderCommon.DeselectedParams);
             return settings;
         }

@@ -5,9 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Obbelix.Devices.Wpf.Model;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter.Tools;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -55,19 +52,7 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree {
 				new ToolGroupTreeNodeModel(
 					"Инструменты",
 					"Application.Root.Tools",
-					new LoggerToolTreeNodeModel(),
-					new DefaultToolTreeNodeModel(
-						new PulsarGsmModemConfigTool(window.Parent.Connection.Provider)),
-					new DefaultToolTreeNodeModel(
-						new HeatMeterCalcCardArchivesTool()),
-					new ToolGroupTreeNodeModel(
-						"Электросчетчик Пульсар",
-						"Device.Pulsar.Electro.Basic",
-						new DefaultToolTreeNodeModel(
-							new ElectroMeterTariffScheduleToolLegacy()),
-						new DefaultToolTreeNodeModel(
-							new ElectroMeterTariffScheduleToolDlms())
-					)
+					new LoggerToolTreeNodeModel()
 				) { IsImportant = true });
 
 			#endregion
