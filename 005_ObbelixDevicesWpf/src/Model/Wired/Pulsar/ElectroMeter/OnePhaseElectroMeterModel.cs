@@ -11,6 +11,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
     using Obbelix.Devices.Wpf.Value;
     using Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter;
     using Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig.Components;
+    using MenuConfigModel = Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig.Components.MenuConfigModel;
     using Obbelix.Helpers;
     using Obbelix.Helpers.Commands;
     using Obbelix.Helpers.Model;
@@ -1454,7 +1455,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                     Common.Add(new(power, CurrentValueKind.ReadWrite));
 
                     var ratedVoltage = new DriverPropertyParamDataInfo("f2934901-9a25-4ef6-9d8e-a70d8de37001", "Номинальное напряжение", ConfigValueGroup.Default,
-                        new UnsignedValueFormat(format: "D", range: new (ValueData.FromUnsigned(220), ValueData.FromUnsigned(230))),
+                        new UnsignedValueFormat(format: "D", range: new ValueRange(ValueData.FromUnsigned(220), ValueData.FromUnsigned(230))),
                         ValueUnit.Volt, new(1), "NetRatedVoltage");
                     commonGroup.AddChilds(ratedVoltage);
                     RatedVoltageKindInfo = new(ratedVoltage, CurrentValueKind.ReadWrite);
@@ -2001,7 +2002,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                     #region Время накопления средней мощности
                     {
                         var pparam = new DriverPropertyParamDataInfo("0abf7940-b866-4c9c-8a6e-dacd1bcffd00", "Время накопления средней мощности", ConfigValueGroup.Default,
-                            new UnsignedValueFormat(format: "D", range: new(ValueData.FromUnsigned(1), ValueData.FromUnsigned(600))), ValueUnit.Second, new(1), "NetAccumTimeAveragePower");
+                            new UnsignedValueFormat(format: "D", range: new ValueRange(ValueData.FromUnsigned(1), ValueData.FromUnsigned(600))), ValueUnit.Second, new(1), "NetAccumTimeAveragePower");
                         PulsarDeviceModel.SharedParamGroup.AddChilds(pparam);
 
                         AccumTimeAveragePowerKind = new(pparam, CurrentValueKind.ReadWrite);

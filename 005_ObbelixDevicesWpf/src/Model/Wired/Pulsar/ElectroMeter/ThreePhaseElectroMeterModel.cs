@@ -13,9 +13,10 @@ using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter;
 using Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig.Components;
-using Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.RelayConfigModel;
-using Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.VectorDiagramModel;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using MenuConfigModel = Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig.Components.MenuConfigModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.RelayConfigModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.VectorDiagramModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using EventJournalWpf = Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.EventJournalModel;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter

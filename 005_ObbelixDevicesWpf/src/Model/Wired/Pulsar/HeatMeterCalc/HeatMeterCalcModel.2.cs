@@ -1,17 +1,9 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Obbelix.Devices.Wpf.Info;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Constants;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Model;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal.Enums;
-using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Sections.HeatMeterComponents;
 using Obbelix.Devices.Wpf.Param.Tasks;
-using Obbelix.Devices.Wpf.Protocol.Wired.Wpf.Abstract;
-using Obbelix.Devices.Wpf.Sections.ViewModels;
-using Obbelix.Protocols.Wpf.Wired.Pulsar;
-using Obbelix.Wpf.Protocol.Api.Components;
-using Obbelix.Devices.Wpf.Sections.Tables.Enums;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 {

@@ -6,16 +6,10 @@ using System.Windows;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Drivers.Wired.Pulsar.IotDevice;
 using Obbelix.Devices.Wpf.Param;
 using Obbelix.Devices.Wpf.Param.Tasks;
-using Obbelix.Devices.Wpf.Report;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Helpers;
-using Obbelix.Measuring;
-using Obbelix.Protocols.WholeMessageAssembler;
-using Obbelix.Wpf.MessageBox;
-using static Obbelix.Devices.Wpf.Value.ValueInfo;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 {

@@ -13,10 +13,10 @@ using Obbelix.Helpers.Model.Interactions;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 {
-  [PulsarDeviceSupportPassword, PulsarDeviceSupportDateTime, PulsarDeviceSupportNetAddress]
+
   public sealed partial class HeatMeterCalcModel : PulsarIotDeviceModel, IPulsarSerialResponsible, IVisualParamProvider, INotifyPropertyChanged
   {
-    internal static class Params
+    internal static partial class Params
     {
       /// <summary>
       /// Flattens every factory's param kinds into a lookup keyed by the enum value mapped from the

@@ -4,34 +4,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc.Param;
-using Obbelix.Devices.Presenters.Wired.HeatMeterCalc;
-using Obbelix.Devices.Services.Wired;
-using Obbelix.Devices.Wpf.Attributes;
 using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
-using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.ViewModel;
-using Obbelix.Devices.Wpf.ViewModel.Wired.HeatMeterCalc;
-using Obbelix.Devices.Wpf.ViewModel.Wired.HeatMeterCalc.Commands;
 using Obbelix.Helpers;
-using Obbelix.Helpers.CommandLineArgs;
-using Obbelix.Helpers.Filesystem;
 using Obbelix.Helpers.Model.Interactions;
-using Obbelix.Helpers.MutexUtils;
-using Obbelix.Helpers.ProcessingResult;
-using Obbelix.Helpers.Task.Progress;
 using Obbelix.Protocols;
-using Obbelix.Protocols.Impl.Pulsar.Serial;
-using Obbelix.Protocols.Impl.Pulsar.Serial.Param;
-using Obbelix.Wpf.Commands;
-using Obbelix.Wpf.Controls.Dialogs;
-using Obbelix.Wpf.Controls.MessageBox;
-using Obbelix.Wpf.Dialogs;
-using Obbelix.Wpf.Excel;
-using Obbelix.Wpf.Excel.Model;
 using Obbelix.Wpf.Helpers;
-using Obbelix.Wpf.MVVM;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 {

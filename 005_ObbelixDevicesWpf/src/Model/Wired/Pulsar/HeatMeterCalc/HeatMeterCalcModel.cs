@@ -15,7 +15,7 @@ using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Devices.Wpf.View.Pulsar;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
+using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
 using static Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc.HeatMeterCalcDriver;
 
 namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
