@@ -116,18 +116,15 @@ namespace Obbelix.Devices.Wpf.Model
 			get
 			{
 				List<ParamKindInfo> paramSet = ParamSet.ToList();
-				if (this is IVisualParamProvider)
+				if (paramSet.Any(IsReadableCurrent))
 				{
-					if (paramSet.Any(IsReadableCurrent))
-					{
-						yield return currentsReaderFactory;
-					}
+					yield return currentsReaderFactory;
+				}
 
-					if (paramSet.Any(IsArchive))
-					{
-						yield return archivesReaderFactory;
-						yield return archivesMultiReaderFactory;
-					}
+				if (paramSet.Any(IsArchive))
+				{
+					yield return archivesReaderFactory;
+					yield return archivesMultiReaderFactory;
 				}
 
 				if (paramSet.Any(IsWriteableCurrent))

@@ -37,7 +37,7 @@ namespace Obbelix.Devices.Wpf.Model
 	/// <summary>
 	/// Базовая модель устройства.
 	/// </summary>
-	public abstract partial class BaseDeviceModel : BaseViewModel, IParamProvider, IComparable<BaseDeviceModel>
+	public abstract partial class BaseDeviceModel : BaseViewModel, IVisualParamProvider, IComparable<BaseDeviceModel>
 	{
 		#region Реестр
 
@@ -261,6 +261,16 @@ namespace Obbelix.Devices.Wpf.Model
 		#region Параметры
 
 		private bool isParamProviderAccessible = true;
+
+		/// <summary>
+		/// Имя устройства в заголовках читателей.
+		/// </summary>
+		public virtual string ParamProviderName => ToString();
+
+		/// <summary>
+		/// Отображение устройства в читателях.
+		/// </summary>
+		public virtual ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo();
 
 		/// <summary>
 		/// Устройство выбрано для чтения/записи.
