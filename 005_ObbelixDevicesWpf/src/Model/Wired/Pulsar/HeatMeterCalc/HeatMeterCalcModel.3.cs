@@ -1,4 +1,4 @@
-using Newtonsoft.Json;
+﻿using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
@@ -197,8 +197,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
             /// <summary>
             /// Flattens every factory into its parameter instances and groups them by the unit
             /// mapped from each instance's UnitType. The indexer on map throws KeyNotFoundException
-            /// for a unit with no entry, and the cast throws InvalidCastException for any instance
-            /// that is not a ValueParamKindInfo.
+            /// for a unit with no entry.
             /// </summary>
             private static ILookup<TEnum, ParamKindInfo> CreateLookup<TEnum>(
                 IEnumerable<PulsarDeviceModel.ChannelParamDataInfoFactory> parameters,
@@ -209,7 +208,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                             resultParameter => resultParameter.Instance),
                         (parameter, resultParameter) => new
                         {
-                            Unit = ((ValueParamKindInfo)resultParameter).UnitType,
+                            Unit = parameter.Unit,
                             Parameter = resultParameter
                         })
                     .ToLookup(parameter => map[parameter.Unit], parameter => parameter.Parameter);

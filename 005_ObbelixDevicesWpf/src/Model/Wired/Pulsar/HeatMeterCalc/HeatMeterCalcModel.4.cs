@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+﻿using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
@@ -52,6 +52,18 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 
       public sealed class HeatInput
       {
+        /// <summary>
+        /// Empty slot: no parameters until CreateHeatInput puts a built input in its place.
+        /// </summary>
+        public HeatInput()
+        {
+        }
+
+        /// <summary>
+        /// Current values of the pulse inputs; the calculator keeps them with the first input.
+        /// </summary>
+        public PulseInput PulseInput { get; set; }
+
         public HeatInput(
           ParamKindInfo thermalPowerHeating,
           ParamKindInfo thermalPowerGVS,

@@ -26,7 +26,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 // IDisposable.
                 var package = new ExcelPackage();
                 var wsSettings = package.Workbook.Worksheets.Add("1");
-                this.SetPrinterSettings(wsSettings);
+                SetPrinterSettings(wsSettings);
 
                 // Every sheet is set up with the same arguments except the last one, which follows
                 // the sheet order 1 to 5.
@@ -181,7 +181,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 
                 // The workbook's sheet order is the order these Add calls run: "1" to "5".
                 var wsDataBase1 = package.Workbook.Worksheets.Add("2");
-                this.SetPrinterSettings(wsDataBase1);
+                SetPrinterSettings(wsDataBase1);
 
                 SetDecorationSheet(wsDataBase1, 39, 52, 0.5m, 2);
 
@@ -198,7 +198,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 PrintSettingsSchem(wsDataBase1, "БД1/ТВ2 Настройки СИ»", 31, ti2bd1);
 
                 var wsDataBase1Piplines = package.Workbook.Worksheets.Add("3");
-                this.SetPrinterSettings(wsDataBase1Piplines);
+                SetPrinterSettings(wsDataBase1Piplines);
 
                 SetDecorationSheet(wsDataBase1Piplines, 39, 52, 0.5m, 3);
 
@@ -220,7 +220,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 PrintHeatInputs(wsDataBase1Piplines, "Общие БД2", 19, ti1bd2, ti2bd2);
 
                 var wsDataBase2 = package.Workbook.Worksheets.Add("4");
-                this.SetPrinterSettings(wsDataBase2);
+                SetPrinterSettings(wsDataBase2);
 
                 SetDecorationSheet(wsDataBase2, 39, 52, 0.5m, 4);
 
@@ -236,7 +236,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 
                 #region ИМП ВХОДЫ
                 var wsImpulse = package.Workbook.Worksheets.Add("5");
-                this.SetPrinterSettings(wsImpulse);
+                SetPrinterSettings(wsImpulse);
                 SetDecorationSheet(wsImpulse, 39, 52, 0.5m, 5);
 
                 // The sensors table starts at row 11, so the impulse-input block must stay within

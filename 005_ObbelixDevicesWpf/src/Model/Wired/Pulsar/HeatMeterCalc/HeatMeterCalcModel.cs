@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using Obbelix.Helpers;
@@ -424,7 +424,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 foreach (var param in Params.Pressures2[PressureUnit])
                     yield return param;
 
-                foreach (var heatInput in Params.HeatInputs)
+                // The slots the calculator has no heat input for stay empty and are skipped.
+                foreach (var heatInput in Params.HeatInputs.Where(h => h.ThermalPowerHeating != null))
                     foreach (var param in heatInput.Parameters())
                         yield return param;
 
