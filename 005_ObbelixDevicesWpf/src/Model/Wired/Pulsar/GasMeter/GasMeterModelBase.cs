@@ -30,9 +30,9 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
 
     private readonly DashboardModel specificationsDashboard = new DashboardModel() { Name = "Характеристики" };
 
-    public string ParamProviderName => ToString();
+    public override string ParamProviderName => ToString();
 
-    public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2);
+    public override ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2);
 
     internal GasMeterModelBase(PropertyDeviceInfoStorage storage)
         : base(storage) {

@@ -465,12 +465,12 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
         /// Предоставляет настройки отображения элемента, который использует
         /// данный экземпляр в качестве источника информации
         /// </summary>
-        public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(3.05);
+        public override ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(3.05);
 
         /// <summary>
         /// Предоставляет человекочитаемое название источника информации
         /// </summary>
-        public string ParamProviderName => ToString();
+        public override string ParamProviderName => ToString();
 
         #region Фабрики взаимодействия с устройством
 

@@ -420,9 +420,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 
 		#region IVisualParamProvider
 
-		public string ParamProviderName => ToString();
+		public override string ParamProviderName => ToString();
 
-		public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.2);
+		public override ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.2);
 		#endregion
 
 		#region BaseDeviceModel/DeviceModel Impelentation

@@ -81,8 +81,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 		/// </summary>
 		public uint SerialNumber { get; private set; }
 
-		public string ParamProviderName => ToString();
-		public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.2);
+		public override string ParamProviderName => ToString();
+		public override ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.2);
 
 		/// <summary>
 		/// Fixed for the model's lifetime. The dashboard rows, commands, parameter set and driver

@@ -497,9 +497,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter
             }
         }
 
-        public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2);
+        public override ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2);
 
-        public string ParamProviderName => ToString();
+        public override string ParamProviderName => ToString();
 
         #endregion
 

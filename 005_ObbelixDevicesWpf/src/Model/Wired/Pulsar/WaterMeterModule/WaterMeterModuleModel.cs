@@ -23,8 +23,8 @@ using Obbelix.Devices.Wpf.Value.Format.Logical;
 [PulsarDeviceSupportNetAddress]
 public class WaterMeterModuleModel : PulsarIotDeviceModel, IVisualParamProvider
 {
-    public string ParamProviderName => this.ToString();
-    public ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.5);
+    public override string ParamProviderName => this.ToString();
+    public override ParamVisualInfo ParamProviderVisualInfo => new ParamVisualInfo(2.5);
     private readonly ErrorsInfoDashboard errorsInfoDashboard;
 
     protected static class Params

@@ -185,9 +185,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 			}
 		}
 
-		public ParamVisualInfo ParamProviderVisualInfo { get { return new ParamVisualInfo(2); } }
+		public override ParamVisualInfo ParamProviderVisualInfo { get { return new ParamVisualInfo(2); } }
 
-		public string ParamProviderName { get { return ToString(); } }
+		public override string ParamProviderName { get { return ToString(); } }
 
 		/// <summary>
 		/// Converts a raw device mask into flags. Each model version defines its own bit layout.

@@ -408,9 +408,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
 
         public uint SerialNumber { get; private set; }
 
-        public string ParamProviderName => ToString();
+        public override string ParamProviderName => ToString();
 
-        public ParamVisualInfo ParamProviderVisualInfo =>
+        public override ParamVisualInfo ParamProviderVisualInfo =>
             new ParamVisualInfo(2.2);
 
         /// <summary>
