@@ -21,6 +21,14 @@ namespace tainicom.TreeViewEx
         private TreeViewEx parentTreeView;
         private object dataItem;
 
+        static TreeViewExItem()
+        {
+            // The tree view's own single selection is kept off: the selected items are those in
+            // TreeViewEx.SelectedItems, and only they are highlighted.
+            IsSelectedProperty.OverrideMetadata(typeof(TreeViewExItem),
+                new FrameworkPropertyMetadata(false, null, (d, value) => false));
+        }
+
         /// <summary>
         /// Whether the item's data is being edited.
         /// </summary>
