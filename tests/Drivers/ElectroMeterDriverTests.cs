@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Parameters;
 using Obbelix.Helpers;
+using Obbelix.Protocols.Adapters.Generic.Pulsar;
 using Obbelix.Stubs.DeviceSimulator;
 using Xunit;
 using LegacySchedule = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.TariffScheduleModel;
@@ -47,6 +50,34 @@ namespace Obbelix.Tests.Drivers
                 Assert.Equal(0x0000_0100_0000_0F0FUL, line.Driver.NetMenuAllowItemMask);
                 Assert.Equal(15, line.Driver.NetMenuSwitchDelay);
                 Assert.Throws<ArgumentOutOfRangeException>(() => line.Driver.NetMenuSwitchDelay = 256);
+            }
+        }
+
+        [Fact]
+        public void ReadsAndClearsItsEventJournal()
+        {
+            using (var line = new DriverLine<OnePhaseElectroMeterDriver>(399, DeviceKind.ElectroMeter))
+            {
+                // 16-byte records: start DT6, end DT6 (all 0xFF: still open), extension 4 (all 0xFF: none).
+                var open = new List<byte>();
+                PulsarAdapter.EncodeDateTime(new DateTime(2025, 5, 6, 7, 8, 9), open);
+                open.AddRange(Enumerable.Repeat((byte)0xFF, 10));
+                var closed = new List<byte>();
+                PulsarAdapter.EncodeDateTime(new DateTime(2025, 5, 1, 0, 0, 0), closed);
+                PulsarAdapter.EncodeDateTime(new DateTime(2025, 5, 2, 12, 0, 0), closed);
+                closed.AddRange(BitConverter.GetBytes(23050));
+                line.Device.MeterJournals[3] = new List<byte[]> { closed.ToArray(), open.ToArray() };
+
+                var records = line.Driver.NetReadEventJournal(3, 0, 2);
+
+                Assert.Equal(new DateTime(2025, 5, 2, 12, 0, 0), records[0].EndDateTime);
+                Assert.Equal(23050, BitConverter.ToInt32(records[0].Extension, 0));
+                Assert.Equal(new DateTime(2025, 5, 6, 7, 8, 9), records[1].StartDateTime);
+                Assert.Null(records[1].EndDateTime);
+                Assert.Null(records[1].Extension);
+
+                line.Driver.NetClearEventJournal(3);
+                Assert.Equal(3, line.Device.GetParameter<byte>(523));
             }
         }
 
