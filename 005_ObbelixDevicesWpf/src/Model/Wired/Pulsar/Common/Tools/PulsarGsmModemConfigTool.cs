@@ -8,6 +8,7 @@ using Obbelix.Connections.Model;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Data;
+using Obbelix.Devices.Wpf.View.Pulsar;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuration;

@@ -5,7 +5,6 @@ using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVis
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVisualElement.Components.PppAuth;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVisualElement.Components.ServerSettings;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVisualElement.Components.View.SimConfig;
-using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVisualElement.Visual;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model.View;
 

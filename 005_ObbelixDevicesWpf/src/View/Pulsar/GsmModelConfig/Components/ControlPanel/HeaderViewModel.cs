@@ -9,6 +9,7 @@ using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model.View;
 using Obbelix.Wpf.Helpers;
 
+using Obbelix.Wpf.Themes.Controls.Dialogs.Message;
 using static Obbelix.Wpf.Themes.Controls.Dialogs.Message.MessageDialog;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ControlPanel

@@ -72,7 +72,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.PasswordDial
         {
             if (!RememberPassword)
             {
-                Set(ref _password, 0, notify: true);
+                Set(ref _password, 0u, notify: true);
             }
 
             return base.ShowDialog();
