@@ -372,8 +372,10 @@ namespace Obbelix.Stubs.DeviceSimulator
 
             for (var period = first; period <= end && result.Count + size + extra <= PulsarAdapter.DATA_SIZE_MAXIMUM; period = type.Value.Increment(period))
             {
-                var next = type.Value.Increment(period);
-                var record = archive.Where(r => r.Key >= period && r.Key < next).Select(r => (KeyValuePair<DateTime, byte[]>?)r).FirstOrDefault();
+                // A month archive record made after a month mark belongs to the next mark.
+                var from = extra == 1 ? type.Value.Decrement(period) : period;
+                var next = extra == 1 ? period : type.Value.Increment(period);
+                var record = archive.Where(r => r.Key == period || (r.Key > from && r.Key < next)).OrderBy(r => r.Key != period).Select(r => (KeyValuePair<DateTime, byte[]>?)r).FirstOrDefault();
 
                 if (record == null)
                 {
@@ -385,7 +387,7 @@ namespace Obbelix.Stubs.DeviceSimulator
                 var offset = record.Value.Key - period;
 
                 if (extra == 1)
-                    result.Add((byte)(offset == TimeSpan.Zero ? 0 : record.Value.Key.Day));
+                    result.Add((byte)(record.Value.Key == period ? 0 : record.Value.Key.Day));
                 else if (extra == 3)
                     result.AddRange(new[] { (byte)(offset.Days + 1), (byte)offset.Hours, (byte)offset.Minutes });
             }
