@@ -1,7 +1,7 @@
 using System;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Info;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectromagneticFlowMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
@@ -58,7 +58,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
         /// so a new IoT model type has to be listed here to be found.
         /// </summary>
         public static readonly ClassDeviceInfo Info = new PrivateDeviceInfoNode("e54eb7d6-9dd6-4293-8b2c-af519a1f83bb",
-            //waits for families: ElectroMeterModel.Info,
+            ElectroMeterModel.Info,
             ElectroWaterMeterModel.Info,
             GenericWaterMeterModel.Info,
             HeatMeterModel.Info,

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model;
-using Obbelix.Devices.Wpf.Model.Pulsar.ElectroMeter;
 using Obbelix.Helpers;
 using Obbelix.Wpf.Helpers;
 

@@ -29,7 +29,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig
         /// </summary>
         private static readonly int[] delayValues = { 0, 3, 5, 10, 15, 20, 30 };
 
-        private MenuConfigModel selectedMenu;
+        private Components.MenuConfigModel selectedMenu;
         private int delay;
 
         public MenuConfigPageViewModel(ElectroMeterModel[] deviceModels)
@@ -54,7 +54,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig
 
         public ElectroMeterModel PrimaryDevice { get; }
 
-        public MenuConfigModel SelectedMenu
+        public Components.MenuConfigModel SelectedMenu
         {
             get => selectedMenu;
             set => Set(ref selectedMenu, value);
@@ -170,7 +170,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.MenuConfig
                 return;
             }
 
-            foreach (MenuConfigModel menu in PrimaryDevice.MenuConfigurations)
+            foreach (Components.MenuConfigModel menu in PrimaryDevice.MenuConfigurations)
             {
                 // Each configuration must show at least one required item.
                 if (menu.Items.Where(i => i.IsRequired).All(i => !i.IsVisible))

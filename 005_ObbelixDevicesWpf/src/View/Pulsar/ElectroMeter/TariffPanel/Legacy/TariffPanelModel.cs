@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Obbelix.Helpers;
+using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Model.View;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy;
 
@@ -227,7 +228,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.Legacy {
 
                 // Mirrors each change to the source seasons onto the pages, adding 1 to every
                 // index for the special page.
-                sourceBlock.Seasons.CollectionChanged += delegate(object s, NotifyCollectionChangedEventArgs e) {
+                ((INotifyCollectionChanged)sourceBlock.Seasons).CollectionChanged += delegate(object s, NotifyCollectionChangedEventArgs e) {
                     switch(e.Action) {
                         default: break;
 
