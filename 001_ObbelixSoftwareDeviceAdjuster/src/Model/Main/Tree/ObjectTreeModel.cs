@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Obbelix.Devices.Wpf.Model;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter.Tools;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -52,7 +54,17 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree {
 				new ToolGroupTreeNodeModel(
 					"Инструменты",
 					"Application.Root.Tools",
-					new LoggerToolTreeNodeModel()
+					new LoggerToolTreeNodeModel(),
+					new DefaultToolTreeNodeModel(
+						new PulsarGsmModemConfigTool(window.Parent.Connection.Provider)),
+					new ToolGroupTreeNodeModel(
+						"Электросчетчик Пульсар",
+						"Device.Pulsar.Electro.Basic",
+						new DefaultToolTreeNodeModel(
+							new ElectroMeterTariffScheduleToolLegacy()),
+						new DefaultToolTreeNodeModel(
+							new ElectroMeterTariffScheduleToolDlms())
+					)
 				) { IsImportant = true });
 
 			#endregion
