@@ -16,13 +16,6 @@ using Obbelix.Protocols.Adapters.Devices;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.DLMS;
 using Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model;
-// The legacy schedule is built on the Legacy copy of the model classes.
-using TariffScheduleModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.TariffScheduleModel;
-using TariffBlockModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.TariffBlockModel;
-using SeasonDaysModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.SeasonDaysModel;
-using SeasonDayModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.SeasonDayModel;
-using SeasonTimeModel = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.SeasonTimeModel;
-using DayKind = Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy.DayKind;
 
 namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 {
