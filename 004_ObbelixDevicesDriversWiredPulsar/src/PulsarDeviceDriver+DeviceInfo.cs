@@ -14,7 +14,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         public enum GenerationType
         {
             Legacy = 0,
-            Iot = 1
+            Iot = 1,
+            /// <summary>
+            /// The older name, so DeviceInfo strings saved as "312:IoT" still parse.
+            /// </summary>
+            IoT = Iot
         }
 
         /// <summary>
