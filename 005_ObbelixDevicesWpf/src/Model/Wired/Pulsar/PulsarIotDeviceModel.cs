@@ -7,7 +7,7 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.GsmDin3kModem;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
-//waits for families: using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.Base;
@@ -65,7 +65,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
             GenericHeatMeterModel.Info,
             GasMeterModel.Info,
             GasMeterSmartModel.Info,
-            //waits for families: HeatMeterCalcModel.Info,
+            HeatMeterCalcModel.Info,
             GsmDin3kModemModel.Info,
             WHM_62_ElectromagneticFlowMeterModel.Info,
             WaterMeterModuleModel.Info,

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using System.Xml.Serialization;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Wpf.Annotations;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Interfaces;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;

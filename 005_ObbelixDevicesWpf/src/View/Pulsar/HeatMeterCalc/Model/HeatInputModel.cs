@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Wpf.ViewModel;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
 {

@@ -8,13 +8,10 @@ using System.Reflection.Emit;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using Trace;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Devices.Wpf.Value;
-using Obbelix.Helpers.Extensions;
-using Obbelix.Helpers.Annotations;
 
 public class PressureSensor : SelectableParentViewModel,
 	ICopyTo<PressureSensor>

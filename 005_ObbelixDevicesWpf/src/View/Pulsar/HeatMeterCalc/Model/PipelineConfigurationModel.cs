@@ -7,7 +7,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
     /// <summary>
     ///     Конфигурация расчётного трубопровода
     /// </summary>
-    public class PipelineConfigurationModel : Helpers.Model.View.BaseViewModel, ICopyTo<PipelineConfigurationModel>
+    public class PipelineConfigurationModel : global::Obbelix.Helpers.Model.View.BaseViewModel, ICopyTo<PipelineConfigurationModel>
     {
         /// <summary>
         ///     Констурктор конфигурации расчётного трубопровода
@@ -93,7 +93,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Обозначение формул для расчёта тепловой энергии
         /// </summary>
-        [Helpers.XmlAllowNull]
+        [global::Obbelix.Helpers.XmlAllowNull]
         [System.Xml.Serialization.XmlArray]
         public HeatCalculationFormulaInfo[] HeatCalculationFormulas { get; set; }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Wpf.Calc.HeatMeter.PulsarM.Worker;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Helpers;
 

@@ -1,6 +1,5 @@
 using System.Globalization;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
-using Obbelix.Devices.Wpf.Calc.HeatMeter.PulsarM.Worker;
 using Obbelix.Devices.Wpf.Value;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
@@ -44,7 +43,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
 						ValueData.FromUnsigned(10),
 						null
 					),
-					primaryFormat: "D"
+					format: "D"
 				),
 				(v) => v.ToString(CultureInfo.InvariantCulture),
 				parent)

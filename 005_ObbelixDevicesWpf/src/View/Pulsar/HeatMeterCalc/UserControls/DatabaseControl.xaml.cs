@@ -9,13 +9,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Obbelix;
-using Obbelix.Helpers.Database;
-using Obbelix.HeatMeterCalc.Devices;
 using Obbelix.Devices.Wpf;
 using Obbelix.Wpf;
 using OfficeOpenXml;
 using static System.Net.Mime.MediaTypeNames;
-using Obbelix.Helpers.Tests;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.UserControls
 {

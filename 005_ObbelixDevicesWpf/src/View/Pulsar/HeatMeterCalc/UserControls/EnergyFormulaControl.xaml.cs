@@ -26,7 +26,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.UserControls
         public EnergyFormulaControl()
         {
             InitializeComponent();
-            none = Helpers.EnumHelper.FriendlyName(Drivers.Wired.Pulsar.HeatMeterCalc.HeatMeterCalcDriver.EnergySummand.None);
+            none = global::Obbelix.Helpers.EnumHelper.FriendlyName(Drivers.Wired.Pulsar.HeatMeterCalc.HeatMeterCalcDriver.EnergySummand.None);
         }
 
         /// <summary>
