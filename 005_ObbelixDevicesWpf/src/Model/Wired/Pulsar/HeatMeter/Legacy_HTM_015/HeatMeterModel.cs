@@ -32,13 +32,23 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 		protected static readonly EnumPropertyDeviceInfo<EnergyAccountingType> energyAccountingTypeProperty =
 			new EnumPropertyDeviceInfo<EnergyAccountingType>("5c2a9e17-0b4d-4f83-9e6a-7d1c8b3f2a09", EnergyAccountingType.Heat);
 
+		/// <summary>
+		/// Место установки (обратный трубопровод) и виртуальный термометр обратки: из той же маски учёта
+		/// энергии, что и тип учёта; читаются при определении.
+		/// </summary>
+		protected static readonly BoolPropertyDeviceInfo isInstallOnReturnPipeProperty = new BoolPropertyDeviceInfo("3d8b1f6a-2c4e-4a97-b05d-8e1f3a6c9d24", false);
+
+		protected static readonly BoolPropertyDeviceInfo outputThermometerIsVirtualProperty = new BoolPropertyDeviceInfo("6f0c3e8b-4a1d-4c52-9e7b-1a5d8c3f0e46", false);
+
 		public static readonly new ClassDeviceInfo Info = new ClassDeviceInfo(
 			"a7e3c5b1-9d2f-4e06-8b4a-1f6c0d9e3b72",
 			MechanicalHeatMeterModel.Info,
 			FlatUltrasonicHeatMeterModel.Info,
 			//waits for the views helper (House model out of the build): HouseUltrasonicHeatMeterModel.Info,
 			serialNumberProperty,
-			energyAccountingTypeProperty);
+			energyAccountingTypeProperty,
+			isInstallOnReturnPipeProperty,
+			outputThermometerIsVirtualProperty);
 
 		/// <summary>
 		/// Читает заводской номер и тип учёта энергии в область свойств; при ошибке чтения
@@ -63,6 +73,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 				var accounting = driver.NetEnergyAndTemperatureMeteringInfo.NetEnergyAccounting;
 				Log.Message("Успешно прочитан тип учёта энергии «{0}»", LoggerLevel.Success, accounting.FriendlyName());
 				propertyScope.Set(energyAccountingTypeProperty, accounting);
+				propertyScope.Set(isInstallOnReturnPipeProperty, driver.NetEnergyAndTemperatureMeteringInfo.NetIsInstallOnReturnPipe);
+				propertyScope.Set(outputThermometerIsVirtualProperty, driver.NetEnergyAndTemperatureMeteringInfo.NetOutputThermometerIsVirtual != 0);
 			});
 
 			return failure is null ? new SuccessIdentifyDeviceFeedback(info) : null;

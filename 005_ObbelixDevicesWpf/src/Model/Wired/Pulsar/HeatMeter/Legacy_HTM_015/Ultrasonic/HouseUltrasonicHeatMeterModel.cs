@@ -555,7 +555,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "d8072a8d-350a-4c26-f199-1043f4e1dff5",
                     "Объём обратный",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     ValueUnit.CubicMeter,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnVolumeChannelInfo
@@ -570,7 +570,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "ed76de2e-579e-4bfc-91da-dbf23a0f0e66",
                     "Объём обратного потока",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     ValueUnit.CubicMeter,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnFlowVolumeChannelInfo
@@ -583,7 +583,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "2d493881-ccf0-4bd6-c440-4b0cac5c231c",
                     "Объём потерянной воды",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 3, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 3, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.LostOrConsumedWaterVolumeChannelInfo
@@ -599,7 +599,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "053936b0-5a4b-4715-e157-527eb1eb191c",
                     "Энергия",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 9999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(9999.9999))),
                     ValueUnit.Empty,
                     new ParamVisualInfo(1.3),
                     UltrasonicHeatMeterDriver.EnergyChannelInfo
@@ -614,7 +614,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "e551f6bc-7147-4b3c-9c43-ca7f24f7b552",
                     "Энергия отопления (E1)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 9999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(9999.9999))),
                     ValueUnit.Empty,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.HeatingEnergyE1ChannelInfo
@@ -628,7 +628,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "ecba8b01-593a-4362-dc85-5c21eea182a0",
                     "Энергия потерянной воды (E2)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 4, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 4, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     ValueUnit.Empty,
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.LostOrConsumedWaterEnergyChannelInfo
@@ -643,7 +643,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "8b9a1458-0784-470f-a803-85658f66f750",
                     "Масса прямая (m1)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.InputWeightChannelInfo
@@ -656,7 +656,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "07cbf5f4-9de8-40b9-d452-e3907fecceb6",
                     "Масса обратная (m2)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnWeightChannelInfo
@@ -669,7 +669,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "bae8811d-f357-4754-98aa-962c9141dcd1",
                     "Масса потерянной воды (m3)",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 3, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 3, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.LostOrConsumedWaterWeightChannelInfo
@@ -682,7 +682,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                     "170df195-4774-478a-aa68-3d4dd7759ae4",
                     "Масса обратного потока",
                     AccountValueGroup.Integral,
-                    new RealValueFormat(fractionRank: 6, range: new ValueRange(0, 99999.9999)),
+                    new RealValueFormat(fractionRank: 6, range: new ValueRange(ValueData.FromReal(0), ValueData.FromReal(99999.9999))),
                     new ValueUnit("т"),
                     new ParamVisualInfo(2),
                     HouseUltrasonicHeatMeterDriver.ReturnFlowWeightChannelInfo
