@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Obbelix.Devices.Wpf.Model;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter.Tools;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -57,6 +58,8 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree {
 					new LoggerToolTreeNodeModel(),
 					new DefaultToolTreeNodeModel(
 						new PulsarGsmModemConfigTool(window.Parent.Connection.Provider)),
+					new DefaultToolTreeNodeModel(
+						new HeatMeterCalcCardArchivesTool()),
 					new ToolGroupTreeNodeModel(
 						"Электросчетчик Пульсар",
 						"Device.Pulsar.Electro.Basic",
