@@ -44,7 +44,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 			"a7e3c5b1-9d2f-4e06-8b4a-1f6c0d9e3b72",
 			MechanicalHeatMeterModel.Info,
 			FlatUltrasonicHeatMeterModel.Info,
-			//waits for the views helper (House model out of the build): HouseUltrasonicHeatMeterModel.Info,
+			HouseUltrasonicHeatMeterModel.Info,
 			serialNumberProperty,
 			energyAccountingTypeProperty,
 			isInstallOnReturnPipeProperty,
