@@ -18,8 +18,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
             private readonly HeatMeterCalcModel model;
 
             /// <summary>
-            /// The configurator works on the databases shown in the view: they can be saved to and
-            /// opened from an XML file, and printed as an Excel report.
+            /// The configurator works on the databases shown in the view: they are read from and
+            /// written to the device, saved to and opened from an XML file, and printed as an Excel
+            /// report.
             /// </summary>
             public DataBaseConfiguratorConsole(IInteractionFactory sourceFactory, HeatMeterCalcModel model)
                 : base(sourceFactory, new IconicHeader("Конфигуратор баз данных", "Device.Pulsar.HeatCalc.DataBase"))
@@ -30,6 +31,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 viewModel.SaveCommand = new RelayCommand(SaveDataBase);
                 viewModel.OpenCommand = new RelayCommand(OpenDataBase);
                 viewModel.GenerateReport = new RelayCommand(SaveReport);
+                viewModel.CancelReadingCommand = new RelayCommand(() => viewModel.TaskJob = null);
+                viewModel.CancelWritingCommand = new RelayCommand(() => viewModel.TaskJob = null);
+                viewModel.ReadCommand = new AsyncCommand(ReadDevice);
+                viewModel.WriteCommand = new AsyncCommand(WriteDevice);
 
                 view = new DataBaseConfiguratorView { DataContext = viewModel };
             }
