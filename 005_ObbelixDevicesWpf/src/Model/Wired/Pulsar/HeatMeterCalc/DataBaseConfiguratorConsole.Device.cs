@@ -40,6 +40,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                         for (int h = 0; h < target.HeatInputs.Length; h++)
                         {
                             ReadHeatInput(databases[d].HeatInputs[h].Parameters, target.HeatInputs[h], apply);
+                            ReadScheme(databases[d].HeatInputs[h].Scheme, target.HeatInputs[h], apply);
                         }
                     }
 
@@ -125,6 +126,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                     {
                         int input = h;
                         WriteHeatInput(source.HeatInputs[h], writes, driver => (index == 0 ? driver.NetDataBase1 : driver.NetDataBase2).HeatInputs[input].Parameters);
+                        WriteScheme(source.HeatInputs[h], writes, driver => (index == 0 ? driver.NetDataBase1 : driver.NetDataBase2).HeatInputs[input].Scheme);
                     }
                 }
 
@@ -342,6 +344,99 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                         connectors.PowerControlVolume = powerConnector;
                     });
                 }
+            }
+
+            /// <summary>
+            /// The user formulas of the selected measurement scheme (only schemes that have
+            /// settings): mass of each coolant, mass difference, heating and hot water energy.
+            /// </summary>
+            private static void ReadScheme(HeatMeterCalcDriver.HeatInput.CustomMeasurementScheme scheme, HeatInputModel target, List<Action> apply)
+            {
+                var masses = new[] { scheme.MassSummands1, scheme.MassSummands2, scheme.MassSummands3 }
+                    .Select(m => m.Summands.Select(x => (x.Sign, x.Volume, x.Density)).ToArray()).ToArray();
+                var difference = scheme.DifferenceMassSummands.Summands.Select(x => (x.Sign, x.Mass)).ToArray();
+                var energies = new[] { scheme.HeatingEnergySummands1.Summands, scheme.GVSEnergySummands1.Summands }
+                    .Select(e => e.Select(x => (x.Mass, x.Enthalpy1, x.Enthalpy2)).ToArray()).ToArray();
+                apply.Add(() =>
+                {
+                    var settings = target.SelectedMeasurementScheme?.SettingsMeasurementScheme;
+                    if (settings == null)
+                        return;
+                    var coolants = new[] { settings.MassFormula?.MassCoolant1, settings.MassFormula?.MassCoolant2, settings.MassFormula?.MassCoolant3 };
+                    for (int k = 0; k < coolants.Length; k++)
+                    {
+                        for (int j = 0; coolants[k] != null && j < coolants[k].MassSummands.Length && j < masses[k].Length; j++)
+                        {
+                            coolants[k].MassSummands[j].SignSummand.Value = masses[k][j].Sign;
+                            coolants[k].MassSummands[j].VolumeSummand.Value = masses[k][j].Volume;
+                            coolants[k].MassSummands[j].DensitySummand.Value = masses[k][j].Density;
+                        }
+                    }
+                    var differenceMass = settings.MassFormula?.DifferenceMass;
+                    for (int j = 0; differenceMass != null && j < differenceMass.DifferenceMassSummands.Length && j < difference.Length; j++)
+                    {
+                        differenceMass.DifferenceMassSummands[j].SignSummand.Value = difference[j].Sign;
+                        differenceMass.DifferenceMassSummands[j].MassSummand.Value = difference[j].Mass;
+                    }
+                    var thermal = settings.EnergyFormula?.ThermalEnergies;
+                    for (int k = 0; thermal != null && k < thermal.Length && k < energies.Length; k++)
+                    {
+                        var summands = new[] { thermal[k]?.Summand1, thermal[k]?.Summand2 };
+                        for (int j = 0; j < summands.Length && j < energies[k].Length; j++)
+                        {
+                            if (summands[j] == null)
+                                continue;
+                            summands[j].MassEnergySummand.Value = energies[k][j].Mass;
+                            summands[j].EnergySummand1.Value = energies[k][j].Enthalpy1;
+                            summands[j].EnergySummand2.Value = energies[k][j].Enthalpy2;
+                        }
+                    }
+                });
+            }
+
+            private static void WriteScheme(HeatInputModel source, List<Action<HeatMeterCalcDriver>> writes, Func<HeatMeterCalcDriver, HeatMeterCalcDriver.HeatInput.CustomMeasurementScheme> scheme)
+            {
+                var settings = source.SelectedMeasurementScheme?.SettingsMeasurementScheme;
+                if (settings == null)
+                    return;
+                var coolants = new[] { settings.MassFormula?.MassCoolant1, settings.MassFormula?.MassCoolant2, settings.MassFormula?.MassCoolant3 };
+                var masses = coolants.Select(c => c?.MassSummands.Select(x => (x.SignSummand.Value, x.VolumeSummand.Value, x.DensitySummand.Value)).ToArray()).ToArray();
+                var difference = settings.MassFormula?.DifferenceMass?.DifferenceMassSummands.Select(x => (x.SignSummand.Value, x.MassSummand.Value)).ToArray();
+                var thermal = settings.EnergyFormula?.ThermalEnergies;
+                var energies = thermal?.Select(t => new[] { t?.Summand1, t?.Summand2 }
+                    .Select(x => x == null ? ((HeatMeterCalcDriver.MassEnergySummand, HeatMeterCalcDriver.EnergySummand, HeatMeterCalcDriver.EnergySummand)?)null
+                        : (x.MassEnergySummand.Value, x.EnergySummand1.Value, x.EnergySummand2.Value)).ToArray()).ToArray();
+                writes.Add(driver =>
+                {
+                    var target = scheme(driver);
+                    var massTargets = new[] { target.MassSummands1, target.MassSummands2, target.MassSummands3 };
+                    for (int k = 0; k < massTargets.Length; k++)
+                    {
+                        for (int j = 0; masses[k] != null && j < masses[k].Length && j < massTargets[k].Summands.Count; j++)
+                        {
+                            massTargets[k].Summands[j].Sign = masses[k][j].Item1;
+                            massTargets[k].Summands[j].Volume = masses[k][j].Item2;
+                            massTargets[k].Summands[j].Density = masses[k][j].Item3;
+                        }
+                    }
+                    for (int j = 0; difference != null && j < difference.Length && j < target.DifferenceMassSummands.Summands.Count; j++)
+                    {
+                        target.DifferenceMassSummands.Summands[j].Sign = difference[j].Item1;
+                        target.DifferenceMassSummands.Summands[j].Mass = difference[j].Item2;
+                    }
+                    var energyTargets = new[] { target.HeatingEnergySummands1.Summands, target.GVSEnergySummands1.Summands };
+                    for (int k = 0; energies != null && k < energies.Length && k < energyTargets.Length; k++)
+                    {
+                        for (int j = 0; j < energies[k].Length && j < energyTargets[k].Count; j++)
+                        {
+                            if (energies[k][j] is not { } e)
+                                continue;
+                            energyTargets[k][j].Mass = e.Item1;
+                            energyTargets[k][j].Enthalpy1 = e.Item2;
+                            energyTargets[k][j].Enthalpy2 = e.Item3;
+                        }
+                    }
+                });
             }
 
             /// <summary>
