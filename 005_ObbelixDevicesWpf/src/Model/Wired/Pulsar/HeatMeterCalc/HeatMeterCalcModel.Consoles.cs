@@ -204,6 +204,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                     var limits = vm.PressureSensor.UpperLimitValues.Select(v => ToSingle(v.Value)).ToArray();
                     var volumes = vm.VolumeSensor.VolumeIncrements.Select(v => ToSingle(v.Value)).ToArray();
                     var weights = vm.VolumeSensor.PulseWeights.Select(v => ToSingle(v.Value)).ToArray();
+                    var counter = ushort.TryParse(vm.Counter, NumberStyles.Integer, CultureInfo.CurrentCulture, out var c) ? c : (ushort)0;
                     await model.CreateConnectionTask(() =>
                     {
                         model.DriverProcessingPrivileged(() =>
@@ -220,6 +221,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                             Store(simulated.Temperature, temperatures);
                             Store(simulated.Pressure, pressures);
                             Store(simulated.VolumeIncrement, volumes);
+                            driver.NetCounterValueCalculatorMode = counter;
                             Log.Message("Режим поверки успешно записан", LoggerLevel.Success);
                         });
                     });
