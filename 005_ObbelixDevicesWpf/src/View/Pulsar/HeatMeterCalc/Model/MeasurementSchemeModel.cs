@@ -83,7 +83,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         }
 
         /// <summary>
-        /// Выбрана ли схема на своём входе.
+        /// Выбрана ли схема на своём входе. Флаг, поднятый при загрузке из XML или из списка схем,
+        /// делает схему выбранной на её входе.
         /// </summary>
         [XmlAttribute]
         public bool IsSelectedScheme
@@ -93,6 +94,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
             {
                 isSelectedScheme = value;
                 DoPropertyChanged(nameof(IsSelectedScheme));
+                if (isSelectedScheme && Parent is HeatInputModel input && input.SelectedMeasurementScheme != this)
+                    input.SelectedMeasurementScheme = this;
             }
         }
 
