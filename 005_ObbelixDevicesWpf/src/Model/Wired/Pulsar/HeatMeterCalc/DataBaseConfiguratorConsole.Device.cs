@@ -211,6 +211,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                     if (selected == null)
                         return;
                     target.SelectedMeasurementScheme = selected;
+                    // The flags carry the selection for copying between databases and for the XML file.
+                    foreach (var s in target.MeasurementSchemes)
+                        s.IsSelectedScheme = s == selected;
                     var pipeline = selected.PipelineConfigurations?.FirstOrDefault(c => c.DriverValue == (int)configuration);
                     if (pipeline == null)
                         return;
