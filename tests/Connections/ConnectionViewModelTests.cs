@@ -20,7 +20,7 @@ namespace Obbelix.Tests.Connections
         }
 
         [Theory]
-        [InlineData("10.0.0.5", 502, "10.0.0.5", 502)]
+        [InlineData("127.0.0.5", 502, "127.0.0.5", 502)]
         [InlineData("bad host!", 0, "localhost", 4000)]
         [InlineData("", 70000, "localhost", 4000)]
         public void TcpParamsFallBackToTheDefaultsOnBadInput(string host, int port, string expectedHost, int expectedPort)
