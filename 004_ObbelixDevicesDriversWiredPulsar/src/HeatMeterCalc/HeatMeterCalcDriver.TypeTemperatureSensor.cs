@@ -26,10 +26,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             [Description("500П")]
             P500 = 4,
             /// <summary>
-            /// The default newer callers start from: the first device code.
+            /// The value newer callers start from before the type is read: no device code (0xFF, as
+            /// an unset byte), so lists of the values keep one entry per code.
             /// </summary>
-            [Description("Pt100")]
-            E = Pt100
+            [Description("Не задан")]
+            E = 0xFF
         }
     }
 }
