@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Markup;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.MarkupExtensions
@@ -24,7 +25,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.MarkupExtensions
 
 		public override object ProvideValue(IServiceProvider serviceProvider)
 		{
-			return Enum.GetValues(EnumType);
+			return Enum.GetValues(EnumType).Cast<object>().Distinct().ToArray();
 		}
 	}
 }
