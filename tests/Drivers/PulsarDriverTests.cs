@@ -136,7 +136,7 @@ namespace Obbelix.Tests.Drivers
                 line.Driver.NetGsmModemSettings = new PulsarIotDeviceDriver.GsmModemSettings
                 {
                     SimPin = "1234", PdpApn = "internet", PppUsername = "user", PppPassword = "pass",
-                    ServerIp = "10.0.0.1", ServerPort = 4001, ServerId = "node7",
+                    ServerIp = "127.0.0.9", ServerPort = 4001, ServerId = "node7",
                     WorkPeriod = 86400, WorkInactivity = 60, WorkCycle = 3,
                     WorkDelay = schedule ? 90 : (uint?)null, TransferDays = schedule ? 0x15 : (uint?)null,
                     TransferHour = schedule ? 6 : (byte?)null, TransferMinute = schedule ? 30 : (byte?)null,
@@ -145,7 +145,7 @@ namespace Obbelix.Tests.Drivers
                 var read = line.Driver.NetGsmModemSettings;
 
                 Assert.Equal(schedule ? 142 : 132, line.Device.GsmSettings.Length);
-                Assert.Equal(new object[] { "1234", "internet", "user", "pass", "10.0.0.1", (ushort)4001, "node7", 86400u, (ushort)60, (ushort)3 },
+                Assert.Equal(new object[] { "1234", "internet", "user", "pass", "127.0.0.9", (ushort)4001, "node7", 86400u, (ushort)60, (ushort)3 },
                     new object[] { read.SimPin, read.PdpApn, read.PppUsername, read.PppPassword, read.ServerIp, read.ServerPort, read.ServerId, read.WorkPeriod, read.WorkInactivity, read.WorkCycle });
                 Assert.Equal(schedule ? new uint?[] { 90, 0x15 } : new uint?[] { null, null }, new[] { read.WorkDelay, read.TransferDays });
                 Assert.Equal(schedule ? new byte?[] { 6, 30 } : new byte?[] { null, null }, new[] { read.TransferHour, read.TransferMinute });
