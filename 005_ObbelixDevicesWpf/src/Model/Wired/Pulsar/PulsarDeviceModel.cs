@@ -46,6 +46,28 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 			}
 		}
 
+		/// <summary>
+		/// Общий параметр «Заводской номер» (в общей группе) семейств, которые читают его сами.
+		/// </summary>
+		protected static ParamDataInfo SharedSerialNumberData
+		{
+			get
+			{
+				if (sharedSerialNumberData is null)
+				{
+					sharedSerialNumberData = new ParamDataInfo(
+						"3133224b-4561-48f3-a8ea-2f1f3188e160",
+						"Заводской номер",
+						InfoValueGroup.Default,
+						UnsignedValueFormat.Rank8,
+						ValueUnit.Empty,
+						new ParamVisualInfo(1.2));
+					SharedParamGroup.AddChilds(sharedSerialNumberData);
+				}
+				return sharedSerialNumberData;
+			}
+		}
+
 		#endregion
 
 		#region Статические свойства
@@ -178,6 +200,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 		#region Свойства (общие)
 
 		private static ParamGroupInfo sharedParamGroup;
+		private static ParamDataInfo sharedSerialNumberData;
 
 		#endregion
 

@@ -260,11 +260,11 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter
 
         private static Dictionary<byte, string> CreateChangedSettingsMask()
         {
-            // The base mask is copied so that adding bit 6 and the extension bits does not change
-            // the shared static dictionary in GasMeterModelBase.
+            // The base mask is copied so that replacing bit 6 and adding the extension bits does not
+            // change the shared static dictionary in GasMeterModelBase.
             var mask = new Dictionary<byte, string>(GasMeterModelBase.ChangedSettingsMask)
             {
-                {6, "использовать подстановочное значение минимального расхода"}
+                [6] = "использовать подстановочное значение минимального расхода"
             };
             // Extension bits are shifted up by 32, so the merged mask treats them as the upper
             // half of a 64-bit value. For example, extension bit 5 lands on key 37. Both halves

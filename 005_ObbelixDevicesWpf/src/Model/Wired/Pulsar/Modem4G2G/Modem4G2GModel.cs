@@ -203,14 +203,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 				Channels.Add(new ParamKindInfo(normalOperationDuration, CurrentValueKind.ReadOnly));
 				#endregion
 				#region Meta Commons
-				ParamDataInfo serialNumber = new ParamDataInfo(
-					"3133224b-4561-48f3-a8ea-2f1f3188e160",
-					"Заводской номер",
-					InfoValueGroup.Default,
-					UnsignedValueFormat.Rank8,
-					ValueUnit.Empty,
-					new ParamVisualInfo(1.2));
-				SharedParamGroup.AddChilds(serialNumber);
+				ParamDataInfo serialNumber = SharedSerialNumberData;
 				// SerialNumberParameter has to be assigned here so that ExecuteParamTask can
 				// recognise read tasks for it by Equals.
 				SerialNumberParameter = new ParamKindInfo(serialNumber, CurrentValueKind.ReadOnly);

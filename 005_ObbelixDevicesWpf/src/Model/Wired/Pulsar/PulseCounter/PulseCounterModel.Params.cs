@@ -129,16 +129,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.PulseCounter
 
 				// Has no channel or driver property. Its value comes only from the stored serial
 				// through ExecuteParamTask.
-				var sn = new ParamDataInfo(
-					id: "3133224b-4561-48f3-a8ea-2f1f3188e160",
-					name: "Заводской номер",
-					group: InfoValueGroup.Default,
-					format: UnsignedValueFormat.Rank8,
-					unit: ValueUnit.Empty,
-					visualInfo: new ParamVisualInfo(1.2));
-
 				// Placed in the group shared by all Pulsar models, not in this model's own groups.
-				PulsarDeviceModel.SharedParamGroup.AddChilds(sn);
+				var sn = PulsarDeviceModel.SharedSerialNumberData;
 				SerialNumberParameter = new ParamKindInfo(sn, CurrentValueKind.ReadOnly);
 				ParametersC3.Add(SerialNumberParameter);
 
