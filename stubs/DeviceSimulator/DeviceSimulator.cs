@@ -229,7 +229,8 @@ namespace Obbelix.Stubs.DeviceSimulator
                 reply = device.Handle(function, data);
             }
 
-            var result = new List<byte>(EncodeAddress(device.Address));
+            // A device answers from the address it was asked at, even when the request moved it.
+            var result = new List<byte>(EncodeAddress(address != 0 && address <= BasePulsarAdapter.ADDRESS_MAXIMUM ? address : device.Address));
             result.Add((byte)reply.Function);
             result.Add((byte)(reply.Data.Length + PulsarAdapter.FRAME_OVERHEAD));
             result.AddRange(reply.Data);

@@ -37,9 +37,12 @@ namespace Obbelix.Stubs.DeviceSimulator
         public const int ERROR_DATA_LIMIT = 8;
 
         public const int PARAMETER_TYPE = 0;
+        public const int PARAMETER_ADDRESS = 1;
         public const int PARAMETER_VERSION = 2;
         public const int PARAMETER_SERIAL = 3;
         public const int PARAMETER_PASSWORD = 0xE000;
+        /// <summary>Electricity meter: the modification code the one- and three-phase drivers decode.</summary>
+        public const int PARAMETER_MODIFICATION = 364;
         public const int LEGACY_REGISTER_TYPE = 0x246;
 
         private const int GSM_SETTINGS_SIZE = 132;
@@ -69,8 +72,13 @@ namespace Obbelix.Stubs.DeviceSimulator
             }
 
             SetParameter(PARAMETER_TYPE, type);
+            SetParameter(PARAMETER_ADDRESS, address);
             Parameters[PARAMETER_VERSION] = EncodeVersion(Version);
             SetParameter(PARAMETER_SERIAL, address);
+
+            // Meter type 1, accuracy 0, currents 0, RS-485, display 2, no relay, DIN.
+            if (kind == DeviceKind.ElectroMeter)
+                SetParameter(PARAMETER_MODIFICATION, 0x0201000001UL);
         }
 
         public uint Address { get; private set; }
@@ -198,8 +206,14 @@ namespace Obbelix.Stubs.DeviceSimulator
                     if (data.Length != sizeof(ushort))
                         return ERROR_BAD_LENGTH;
                     byte[] value;
+                    // A parameter nothing has written reads as zero, as a blank device's memory
+                    // would; an old device refuses it, so the driver falls back to its register.
                     if (!Parameters.TryGetValue(BitConverter.ToUInt16(data, 0), out value))
-                        return ERROR_UNSUPPORTED_PARAMETER;
+                    {
+                        if (Kind == DeviceKind.Legacy)
+                            return ERROR_UNSUPPORTED_PARAMETER;
+                        value = new byte[PulsarAdapter.PARAMETER_SIZE];
+                    }
                     answer = value.ToArray();
                     return 0;
 
@@ -232,11 +246,11 @@ namespace Obbelix.Stubs.DeviceSimulator
                 case PulsarAdapter.FunctionCodes.READ_CURRENTS:
                     if (data.Length != PulsarAdapter.CHANNEL_MASK_SIZE)
                         return ERROR_BAD_LENGTH;
-                    var mask = BitConverter.ToUInt32(data, 0);
+                    var mask = BitConverter.ToUInt64(data, 0);
                     var values = new List<byte>();
-                    for (var channel = 0; channel < 32; channel++)
+                    for (var channel = 0; channel < 64; channel++)
                     {
-                        if ((mask & (1u << channel)) == 0)
+                        if ((mask & (1UL << channel)) == 0)
                             continue;
                         byte[] current;
                         if (!Currents.TryGetValue(channel, out current))
@@ -253,7 +267,7 @@ namespace Obbelix.Stubs.DeviceSimulator
                 case PulsarAdapter.FunctionCodes.WRITE_CURRENT:
                     if (data.Length <= PulsarAdapter.CHANNEL_MASK_SIZE)
                         return ERROR_BAD_LENGTH;
-                    var index = SingleChannel(data);
+                    var index = SingleChannel(data, PulsarAdapter.CHANNEL_MASK_SIZE);
                     if (index < 0 || !Currents.ContainsKey(index))
                         return ERROR_BAD_MASK;
                     if (Currents[index].Length != data.Length - PulsarAdapter.CHANNEL_MASK_SIZE)
@@ -318,6 +332,15 @@ namespace Obbelix.Stubs.DeviceSimulator
                 return 0;
             }
 
+            if (index == PARAMETER_ADDRESS)
+            {
+                // The device answers this write from its old address, then moves to the new one.
+                var address = BitConverter.ToUInt32(value, 0);
+                if (!PulsarAdapter.IsAddressNormal(address))
+                    return ERROR_OUT_OF_RANGE;
+                Address = address;
+            }
+
             Parameters[index] = value;
             OnParameterWritten(index, value);
             return 0;
@@ -336,7 +359,9 @@ namespace Obbelix.Stubs.DeviceSimulator
         }
 
         /// <summary>
-        /// Archive read: mask, type, 0, start DT6, end DT6 → mask, start DT6, records. Each record
+        /// Archive read: mask, type, 0, start DT6, end DT6 → mask, start DT6, records. The mask is the
+        /// base one (8 bytes) for the base read and the power profile, 4 bytes for the electricity
+        /// meter's month archive and the gas meter's archive. Each record
         /// is the value (all 0xFF where none was made) followed by extra bytes: none for the base
         /// read and the power profile, the day for the electricity meter's month archive, the
         /// day, hour and minute offsets for the gas meter's archive.
@@ -345,20 +370,21 @@ namespace Obbelix.Stubs.DeviceSimulator
         {
             answer = null;
 
-            if (data.Length != PulsarAdapter.CHANNEL_MASK_SIZE + 2 + 2 * PulsarAdapter.DATE_TIME_SIZE)
+            var maskSize = extra == 0 ? PulsarAdapter.CHANNEL_MASK_SIZE : sizeof(uint);
+            if (data.Length != maskSize + 2 + 2 * PulsarAdapter.DATE_TIME_SIZE)
                 return ERROR_BAD_LENGTH;
 
-            var channel = SingleChannel(data);
+            var channel = SingleChannel(data, maskSize);
             if (channel < 0)
                 return ERROR_BAD_MASK;
 
-            var type = PulsarAdapter.ArchiveTypeFromRaw(data[PulsarAdapter.CHANNEL_MASK_SIZE]);
+            var type = PulsarAdapter.ArchiveTypeFromRaw(data[maskSize]);
             SortedDictionary<DateTime, byte[]> archive;
             if (type == null || !archives.TryGetValue(Tuple.Create(channel, type.Value), out archive))
                 return ERROR_UNSUPPORTED_ARCHIVE;
 
-            var start = PulsarAdapter.DecodeDateTimeSafe(data, PulsarAdapter.CHANNEL_MASK_SIZE + 2);
-            var end = PulsarAdapter.DecodeDateTimeSafe(data, PulsarAdapter.CHANNEL_MASK_SIZE + 2 + PulsarAdapter.DATE_TIME_SIZE);
+            var start = PulsarAdapter.DecodeDateTimeSafe(data, maskSize + 2);
+            var end = PulsarAdapter.DecodeDateTimeSafe(data, maskSize + 2 + PulsarAdapter.DATE_TIME_SIZE);
             if (start == null || end == null || start > end)
                 return ERROR_OUT_OF_RANGE;
 
@@ -367,7 +393,7 @@ namespace Obbelix.Stubs.DeviceSimulator
             if (first > end)
                 return ERROR_OUT_OF_RANGE;
 
-            var result = new List<byte>(data.Take(PulsarAdapter.CHANNEL_MASK_SIZE));
+            var result = new List<byte>(data.Take(maskSize));
             PulsarAdapter.EncodeDateTime(first, result);
 
             for (var period = first; period <= end && result.Count + size + extra <= PulsarAdapter.DATA_SIZE_MAXIMUM; period = type.Value.Increment(period))
@@ -397,11 +423,11 @@ namespace Obbelix.Stubs.DeviceSimulator
         }
 
         /// <summary>
-        /// Index of the one channel of a 4-byte mask at the start of the data, or -1.
+        /// Index of the one channel of the mask (4 or 8 bytes) at the start of the data, or -1.
         /// </summary>
-        private static int SingleChannel(byte[] data)
+        private static int SingleChannel(byte[] data, int maskSize)
         {
-            var mask = BitConverter.ToUInt32(data, 0);
+            var mask = maskSize == sizeof(uint) ? BitConverter.ToUInt32(data, 0) : BitConverter.ToUInt64(data, 0);
             if (mask == 0 || (mask & (mask - 1)) != 0)
                 return -1;
             return PulsarAdapter.GetFirstSetBitIndex(mask);

@@ -46,20 +46,23 @@ namespace Obbelix.Tests.Devices
             return storages;
         }
 
-        /// <summary>Identifies the found devices as a device node's identification does.</summary>
-        public BaseDeviceModel[] Identify(IEnumerable<PropertyDeviceInfoStorage> storages)
+        /// <summary>
+        /// Identifies the found devices as a device node's identification does: the storage of each
+        /// identified device, in the order found (null where identification failed).
+        /// </summary>
+        public PropertyDeviceInfoStorage[] Identify(IEnumerable<PropertyDeviceInfoStorage> storages)
         {
-            var devices = storages.Select(s => (NetworkDeviceModel)s.CreateDevice()).ToArray();
-            foreach (var device in devices)
-                device.Connection = Provider;
+            var devices = storages.Select(s => Connect(s.CreateDevice())).ToArray();
             var result = NetworkDeviceModel.IdentifyDevices(null, null, devices).Result;
-            return devices.Select(d => result.TryGetValue(d, out var storage) ? Connect(storage.CreateDevice()) : null).ToArray();
+            return devices.Select(d => result.TryGetValue(d, out var storage) ? storage : null).ToArray();
         }
 
-        BaseDeviceModel Connect(BaseDeviceModel model)
+        /// <summary>The device of a storage on this line, as a device node creates it.</summary>
+        public NetworkDeviceModel Connect(BaseDeviceModel model)
         {
-            ((NetworkDeviceModel)model).Connection = Provider;
-            return model;
+            var device = (NetworkDeviceModel)model;
+            device.Connection = Provider;
+            return device;
         }
 
         public void Dispose()

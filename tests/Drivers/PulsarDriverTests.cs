@@ -4,6 +4,7 @@ using Obbelix.Connections.Model;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
+using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects;
 using Obbelix.Helpers;
 using Obbelix.Protocols.Adapters.Generic.Pulsar;
@@ -70,6 +71,37 @@ namespace Obbelix.Tests.Drivers
 
                 Assert.Equal(12.5f, values[ElectroWaterMeterDriver.VolumeChannelInfo]);
                 Assert.Equal(0.75f, values[ElectroWaterMeterDriver.ConsumptionChannelInfo]);
+            }
+        }
+
+        [Fact]
+        public void ReadsChannelsAboveThirtyOne()
+        {
+            using (var line = new DriverLine<HeatMeterCalcDriver>(18))
+            {
+                var input = HeatMeterCalcDriver.ChannelsHeatInput1;
+                line.Device.Currents[0] = BitConverter.GetBytes(55.5f);
+                line.Device.Currents[32] = BitConverter.GetBytes(7u);
+                line.Device.Archive(44, ArchiveType.Hour)[new DateTime(2025, 3, 1, 10, 0, 0)] = BitConverter.GetBytes(3.25f);
+
+                var values = line.Driver.NetReadChannels(input.TotalErrorHandlingTime, input.Pipes[0].Temperature);
+
+                Assert.Equal(new object[] { 55.5f, 7u }, new[] { values[input.Pipes[0].Temperature], values[input.TotalErrorHandlingTime] });
+                Assert.Equal(new object[] { 3.25f }, line.Driver.NetReadArchive(HeatMeterCalcDriver.ChannelImpulse.Input1, ArchiveType.Hour, new DateTime(2025, 3, 1, 10, 0, 0), new DateTime(2025, 3, 1, 10, 0, 0)));
+            }
+        }
+
+        [Fact]
+        public void AddressChangeMovesTheDevice()
+        {
+            using (var line = new DriverLine<PulsarIotDeviceDriver>(312))
+            {
+                Assert.Equal(DriverLine<PulsarIotDeviceDriver>.Address, line.Driver.NetAddress);
+
+                line.Driver.NetAddress = 777;
+                line.Driver.Address = 777;
+
+                Assert.Equal(777u, line.Driver.NetAddress);
             }
         }
 
@@ -155,7 +187,7 @@ namespace Obbelix.Tests.Drivers
         [Fact]
         public void DeviceErrorReplyBecomesTheDriversExceptionWithItsText()
         {
-            using (var line = new DriverLine<MembraneGasMeterDriver>(312))
+            using (var line = new DriverLine<MembraneGasMeterDriver>(312, DeviceKind.Legacy))
             {
                 var ex = Assert.Throws<PulsarDeviceProtocolException>(() => line.Driver.NetReadParameter<uint>(999));
                 Assert.Equal(4, ex.Code);

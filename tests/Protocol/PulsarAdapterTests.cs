@@ -41,7 +41,7 @@ namespace Obbelix.Tests.Protocol
 
         public PulsarAdapterTests()
         {
-            simulator = new DeviceSimulator(0, device, new SimulatedDevice(Other, 312));
+            simulator = new DeviceSimulator(0, device, new SimulatedDevice(Other, 312, null, DeviceKind.Legacy));
             simulator.Start();
             connection = new TcpClientConnection { HostName = "127.0.0.1", Port = simulator.Port };
             connection.Stream.ReadTimeout = 300;
@@ -121,6 +121,7 @@ namespace Obbelix.Tests.Protocol
         [Fact]
         public void UnknownParameterGetsTheErrorReply()
         {
+            adapter.Address = Other;
             Assert.Equal(4, Exchange<PulsarAdapter.ErrorIncomingPacket>(new PulsarAdapter.ReadParameterOutgoingPacket(4321)).Code);
         }
 

@@ -33,7 +33,8 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
         public const int YEAR_MAXIMUM = YEAR_OFFSET + 99;
 
         public const int PARAMETER_SIZE = 8;
-        public const int CHANNEL_MASK_SIZE = 4;
+        /// <summary>The channel mask of the base requests: 64 bits, bit N for channel N (the driver's mask).</summary>
+        public const int CHANNEL_MASK_SIZE = 8;
 
         /// <summary>
         /// Function codes of the base requests; the subclass adapters keep their own codes.
@@ -197,7 +198,7 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
         /// <summary>
         /// Index of the lowest set bit; an empty mask is bad content.
         /// </summary>
-        public static int GetFirstSetBitIndex(uint mask)
+        public static int GetFirstSetBitIndex(ulong mask)
         {
             if (mask == 0)
                 throw new BadContentException();
@@ -288,7 +289,7 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
 
         private static void EncodeChannelMask(int channelIndex, List<byte> dest)
         {
-            dest.AddRange(BitConverter.GetBytes(Bitmask.MakeSingle32(channelIndex)));
+            dest.AddRange(BitConverter.GetBytes(Bitmask.MakeSingle64(channelIndex)));
         }
 
         private static void CheckChannelIndex(int channelIndex)
@@ -453,7 +454,7 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
                 if (data.Length - offset < CHANNEL_MASK_SIZE + DATE_TIME_SIZE)
                     throw new BadContentException();
 
-                ChannelIndex = GetFirstSetBitIndex(BitConverter.ToUInt32(data, offset));
+                ChannelIndex = GetFirstSetBitIndex(BitConverter.ToUInt64(data, offset));
                 offset += CHANNEL_MASK_SIZE;
 
                 StartDateTime = DecodeDateTime(data, offset);
@@ -604,10 +605,10 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
         {
             public ulong Mask { get; private set; }
 
-            /// <param name="mask">Channels 0..31, bit N for channel N.</param>
+            /// <param name="mask">Channels 0..63, bit N for channel N.</param>
             public ReadCurrentsOutgoingPacket(ulong mask)
             {
-                if (mask == 0 || mask > uint.MaxValue)
+                if (mask == 0)
                     throw new ArgumentOutOfRangeException("mask");
 
                 Mask = mask;
@@ -616,7 +617,7 @@ namespace Obbelix.Protocols.Adapters.Generic.Pulsar
             public override void Encode(List<byte> dest)
             {
                 base.Encode(dest);
-                dest.AddRange(BitConverter.GetBytes((uint)Mask));
+                dest.AddRange(BitConverter.GetBytes(Mask));
             }
         }
 
