@@ -52,6 +52,7 @@ namespace Obbelix.Tests.Devices
                 var identified = line.Identify(line.Search());
 
                 Assert.Equal(Line.Select(d => d.Model), identified.Select(s => s?.CreateDevice().GetType()));
+                Assert.Equal(Line.Select(d => (uint)d.Type), identified.Select(s => ((PulsarDeviceModel)s.CreateDevice()).Address));
                 foreach (var storage in identified)
                     Assert.NotEmpty(line.Connect(storage.CreateDevice()).Factories.ToList());
             }
