@@ -18,8 +18,8 @@ namespace Obbelix.Devices.Wpf.View.Reader.Archives {
         }
 
         /// <summary>
-        /// Checks every parameter except those the user unchecked before; called once the table
-        /// follows the selection.
+        /// Checks every parameter the chosen archive type supports except those the user unchecked
+        /// before; called once the table follows the selection.
         /// </summary>
         protected void SelectRememberedParameters()
         {
@@ -29,7 +29,7 @@ namespace Obbelix.Devices.Wpf.View.Reader.Archives {
                 {
                     if (item is Components.Selector.Components.SelectableGroup subGroup)
                         select(subGroup);
-                    else if (item is Components.Selector.Components.SelectableParameter parameter && !ArchiveReaderCommon.DeselectedParams.Contains(parameter.Parameter.Id))
+                    else if (item is Components.Selector.Components.SelectableParameter parameter && !parameter.IsNotSupportedWithSelectedArchiveType && !ArchiveReaderCommon.DeselectedParams.Contains(parameter.Parameter.Id))
                         parameter.IsSelected = true;
                 }
             }
