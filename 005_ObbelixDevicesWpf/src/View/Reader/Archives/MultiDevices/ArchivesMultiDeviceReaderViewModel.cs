@@ -161,7 +161,7 @@ internal sealed class ArchivesMultiDeviceReaderViewModel : BaseArchiveReader
     {
         ReadCommand.DoCanExecuteChanged();
         DataTable.ChangeTableColumnsVisibility(args);
-        ArchiveReaderCommon.Remember(ArchiveReaderCommon.DeselectedParams, args);
+        if (!Selector.IsArchiveTypeChanging) ArchiveReaderCommon.Remember(ArchiveReaderCommon.DeselectedParams, args);
     }
     
     private void Selector_SelectedArchiveTypeChanged(ArchiveType archiveType)

@@ -207,7 +207,7 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
     {
         ReadCommand.DoCanExecuteChanged();
         DataTable.ChangeTableColumnsVisibility(args);
-        ArchiveReaderCommon.Remember(ArchiveReaderCommon.DeselectedParams, args);
+        if (!Selector.IsArchiveTypeChanging) ArchiveReaderCommon.Remember(ArchiveReaderCommon.DeselectedParams, args);
     }
     
     private void Selector_SelectedArchiveTypeChanged(ArchiveType archiveType)

@@ -41,6 +41,11 @@ namespace Obbelix.Devices.Wpf.View.Reader.Archives.Components.Selector
 
         public IEnumerable<ArchiveType> AvailableArchiveTypes { get; }
 
+        /// <summary>
+        /// True while a type change clears the tree: what it removes was not unchecked by the user.
+        /// </summary>
+        public bool IsArchiveTypeChanging { get; private set; }
+
         private ArchiveType selectedArchiveType;
         private ObservableCollection<ParamDataInfo> selectedParameters = new ObservableCollection<ParamDataInfo>();
 
@@ -52,7 +57,9 @@ namespace Obbelix.Devices.Wpf.View.Reader.Archives.Components.Selector
                 Set(ref selectedArchiveType, value);
                 // Deselects the whole tree on every type change, which also removes all entries
                 // from the selected list.
+                IsArchiveTypeChanging = true;
                 RootTreeViewGroup.IsSelected = false;
+                IsArchiveTypeChanging = false;
                 FilterParametersByArchiveType(value);
 
                 ArchiveTypeChanged?.Invoke(value);
