@@ -10,6 +10,7 @@ using Obbelix.Devices.Wpf.View.Reader;
 using Obbelix.Devices.Wpf.View.Reader.Archives.MultiDevices;
 using Obbelix.Devices.Wpf.View.Reader.Archives.SingleDevice;
 using Obbelix.Devices.Wpf.View.Reader.Currents;
+using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
 using Obbelix.Helpers.Model.Interactions;
 
@@ -21,8 +22,9 @@ namespace Obbelix.Devices.Wpf.Model
 
 		/// <summary>
 		/// Консоль чтения или записи параметров: показывает панель над моделью читателя.
+		/// Читатель текущих показаний с отметкой «Периодически» читает на каждом тике часов.
 		/// </summary>
-		private sealed class ParamConsole : InteractionConsole
+		private sealed class ParamConsole : InteractionConsoleShowClock
 		{
 			private readonly UserControl view;
 
@@ -32,6 +34,21 @@ namespace Obbelix.Devices.Wpf.Model
 			}
 
 			public override object Content => view;
+
+			public override void OnClockStart(Action<TimeSpan> config)
+			{
+				base.OnClockStart(config);
+				if (view.DataContext is CurrentsReaderViewModel)
+					config(new TimeSpan(0, 0, 1));
+			}
+
+			public override void OnClockTick()
+			{
+				base.OnClockTick();
+				// A read still running makes the command unable to execute, so the tick is skipped.
+				if (view.DataContext is CurrentsReaderViewModel { IsPeriodReading: true } reader)
+					reader.ReadCommand.SafeExecute();
+			}
 
 			public override void Dispose()
 			{
