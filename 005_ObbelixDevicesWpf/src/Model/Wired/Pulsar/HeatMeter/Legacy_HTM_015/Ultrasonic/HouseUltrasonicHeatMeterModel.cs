@@ -1352,6 +1352,18 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
                         break;
                 }
 
+                // The formula shown starts from the control methods and the error mask the device
+                // holds, so a save keeps what the user didn't change.
+                if (viewModel.ActiveFormula != null)
+                {
+                    var formula = viewModel.ActiveFormula;
+                    var errorMask = TypeValueStorageHelper.Get(deviceModel.Storage, workingWithErrorsMaskProperty);
+                    formula.ActiveMassControlMethod = formula.MassControlMethods.First(m => m.DriverValue == TypeValueStorageHelper.Get(deviceModel.Storage, massControlMethodProperty));
+                    formula.ActiveEnergyControlMethod = formula.EnergyControlMethods.First(m => m.DriverValue == TypeValueStorageHelper.Get(deviceModel.Storage, energyControlMethodProperty));
+                    foreach (var error in formula.SupportedErrors)
+                        error.IsSelected = (errorMask & (1U << error.DriverBitIndex)) != 0;
+                }
+
                 view = new HouseUltrasonicEnergyCalculationsEditView { DataContext = viewModel };
 
             }
