@@ -3,7 +3,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
-using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Drivers.Wired.Pulsar.WaterMeterModule;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule.Enums;
 using static Obbelix.Devices.Wpf.View.Pulsar.SummaryInfoModel;
@@ -202,11 +201,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule.Dashboards
                 if (isOutputErrorSupport)
                 {
                     Log.Message("Сброс ошибок выхода устройства «{0}»...", LoggerLevel.DeviceToModel, this);
-                    // Output errors are cleared by writing zero to a settings channel taken from
-                    // MembraneGasMeterDriver, not by writing to NetOutputErrors.
-                    var channel = MembraneGasMeterDriver.ChangedSettingsChannelInfo;
-                    model.DriverProcessingPrivileged(() =>
-                        driver.NetWriteChannel(channel, channel.ConvertToRaw(0u)));
+                    // Writing zero to the output errors register the refresh reads clears it.
+                    model.DriverProcessingPrivileged(() => driver.NetOutputErrors = 0);
                     Log.Message("Успешно сброшены ошибки выхода устройства «{0}»", LoggerLevel.OK, this);
                 }
                 // This line runs even when output errors are not supported, but then the item was
