@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading;
+using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeterModule.Dashboards;
 using Obbelix.Helpers.Commands;
@@ -19,7 +20,7 @@ namespace Obbelix.Tests.Devices
             device.SetParameter<ushort>(9, 0x18);
             using (var line = new ModelLine(device))
             {
-                var model = (WaterMeterModuleModel)line.Identify(line.Search()).Single();
+                var model = (WaterMeterModuleModel)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
                 var reset = (AsyncCommand)new ErrorsInfoDashboard(model).Actions.Single().Command;
                 reset.Execute(null);
                 Assert.True(SpinWait.SpinUntil(() => !reset.IsBusy, 5000));
