@@ -113,7 +113,7 @@ public class WaterMeterModuleModel : PulsarIotDeviceModel, IVisualParamProvider
                     var info = new DriverPropertyParamDataInfo(
                         "24cd90ff-5a33-4255-956d-1dd5326cecde", "Сетевой адрес M-bus", ConfigValueGroup.Default,
                         new UnsignedValueFormat(null, new ValueRange(ValueData.FromUnsigned(1U), ValueData.FromUnsigned(250U))),
-                        ValueUnit.Empty, new ParamVisualInfo(1), nameof(WaterMeterModuleDriver.NetPulseOutputDivider));
+                        ValueUnit.Empty, new ParamVisualInfo(1), nameof(WaterMeterModuleDriver.NetMBusNetworkAddress));
                     SharedParamGroup.AddChilds(info);
                     MBusParameters.Add(new ParamSingleValue(info, CurrentValueKind.ReadWrite));
                 }
