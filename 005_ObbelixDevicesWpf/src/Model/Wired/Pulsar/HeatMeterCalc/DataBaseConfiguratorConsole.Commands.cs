@@ -3,6 +3,7 @@ using System.IO;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model;
@@ -31,6 +32,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 viewModel.SaveCommand = new RelayCommand(SaveDataBase);
                 viewModel.OpenCommand = new RelayCommand(OpenDataBase);
                 viewModel.GenerateReport = new RelayCommand(SaveReport);
+                viewModel.ResetCommand = new RelayCommand(ResetDataBase);
                 viewModel.CancelReadingCommand = new RelayCommand(() => viewModel.TaskJob = null);
                 viewModel.CancelWritingCommand = new RelayCommand(() => viewModel.TaskJob = null);
                 viewModel.ReadCommand = new AsyncCommand(ReadDevice);
@@ -64,6 +66,17 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 if (viewModel.LoadFromXmlFile(path) == null)
                 {
                     AppHelper.ShowMessage("Не удалось открыть файл базы данных!", true);
+                }
+            }
+
+            /// <summary>
+            /// Both databases get back the settings of a new database (the activation date of now).
+            /// </summary>
+            private void ResetDataBase()
+            {
+                foreach (var database in viewModel.Databases)
+                {
+                    new DatabaseModel(database.Name, model.PressureUnit).CopyTo(database);
                 }
             }
 
