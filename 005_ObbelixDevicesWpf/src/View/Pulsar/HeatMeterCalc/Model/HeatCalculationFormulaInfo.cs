@@ -60,8 +60,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// </summary>
         public override bool Equals(object obj)
         {
-            // Selection state and SelectedChanged subscribers are not part of equality. Shared
-            // static instances with the same driver value and formulas compare equal, for example
+            // Selection state and SelectedChanged subscribers are not part of equality. Formulas
+            // with the same driver value and formulas compare equal, for example
             // OpenHeatSystemCalculation0 and ClosedHeatingSystemReverseCalculation0.
             if (obj is HeatCalculationFormulaInfo model == false)
                 return false;
@@ -90,9 +90,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
             get => isSelected;
             set
             {
-                // The event is raised even when the value does not change. Because the instances
-                // below are static, every configuration that subscribed to this instance receives
-                // it.
+                // The event is raised even when the value does not change.
                 isSelected = value;
                 SelectedChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -107,172 +105,172 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 1. Измерение объёма. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemVolume0 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemVolume0 => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 1. Измерение объёма. Формула 2   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemVolume1 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemVolume1 => 
             new HeatCalculationFormulaInfo(1, null, EnergyFormula.HeatFormula1, EnergyFormula.GVSFormula3);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 1. Измерение объёма. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemVolume2 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemVolume2 => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 1. Измерение объёма. Формула 6   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemVolume3 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemVolume3 => 
             new HeatCalculationFormulaInfo(3, null, EnergyFormula.HeatFormula3, EnergyFormula.GVSFormula2);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 2. Расчёт E. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation0 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation0 => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 2. Расчёт E. Формула 2   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation1 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation1 => 
             new HeatCalculationFormulaInfo(1, null, EnergyFormula.HeatFormula1, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 2. Расчёт E. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation2 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation2 => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 2. Расчёт E. Формула 6   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation3 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemCalculation3 => 
             new HeatCalculationFormulaInfo(3, null, EnergyFormula.HeatFormula3, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation0 { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation0 => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 2   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation1 { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation1 => 
             new HeatCalculationFormulaInfo(1, null, EnergyFormula.HeatFormula1, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation2 { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation2 => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 6   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation3 { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingSystemReverseCalculation3 => 
             new HeatCalculationFormulaInfo(3, null, EnergyFormula.HeatFormula3, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation0 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation0 => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 2   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation1 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation1 => 
             new HeatCalculationFormulaInfo(1, null, EnergyFormula.HeatFormula1, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation2 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation2 => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Открытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 6   
         /// </summary>
-        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation3 { get; } = 
+        public static HeatCalculationFormulaInfo OpenHeatSystemReverseCalculation3 => 
             new HeatCalculationFormulaInfo(3, null, EnergyFormula.HeatFormula3, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1. Измерение объёма. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume0 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume0 => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1. Измерение объёма. Формула 2   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume1 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume1 => 
             new HeatCalculationFormulaInfo(1, null, EnergyFormula.HeatFormula1, EnergyFormula.GVSFormula3);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1. Измерение объёма. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume2 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume2 => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula2, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1. Измерение объёма. Формула 6   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume3 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume3 => 
             new HeatCalculationFormulaInfo(3, null, EnergyFormula.HeatFormula3, EnergyFormula.GVSFormula2);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 2. Расчёт E. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation0 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation0 => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 2. Расчёт E. Формула 2   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation1 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation1 => 
             new HeatCalculationFormulaInfo(1, null, EnergyFormula.HeatFormula1, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 2. Расчёт E. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation2 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation2 => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 2. Расчёт E. Формула 6   
         /// </summary>
-        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation3 { get; } = 
+        public static HeatCalculationFormulaInfo HeatingSystemWithCirculationCalculation3 => 
             new HeatCalculationFormulaInfo(3, null, EnergyFormula.HeatFormula3, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Закрытая система отопления. Прямая. Ввод 1. Измерение объёма. Формула 1    
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingFeedingVolume { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingFeedingVolume => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Закрытая система отопления. Прямая. Ввод 2. Расчёт E. Формула 1   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingFeedingCalculation { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingFeedingCalculation => 
             new HeatCalculationFormulaInfo(0, null, EnergyFormula.HeatFormula4, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 1. Измерение объёма. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingReverseVolume { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingReverseVolume => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2. Расчёт E. Формула 3   
         /// </summary>
-        public static HeatCalculationFormulaInfo ClosedHeatingReverseCalculation { get; } = 
+        public static HeatCalculationFormulaInfo ClosedHeatingReverseCalculation => 
             new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Тупиковая система ГВС. Прямая. Ввод 1. Измерение объёма. Формула 4    
         /// </summary>
-        public static HeatCalculationFormulaInfo DeadEndGVSFeedingVolume { get; } = 
+        public static HeatCalculationFormulaInfo DeadEndGVSFeedingVolume => 
             new HeatCalculationFormulaInfo(4, null, EnergyFormula.HeatFormula5, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Тупиковая система ГВС. Прямая. Ввод 2. Расчёт E. Формула 4    
         /// </summary>
-        public static HeatCalculationFormulaInfo DeadEndGVSFeedingCalculation { get; } = 
+        public static HeatCalculationFormulaInfo DeadEndGVSFeedingCalculation => 
             new HeatCalculationFormulaInfo(4, null, EnergyFormula.HeatFormula5, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Тупиковая система ГВС. Обратная. Ввод 1. Измерение объёма. Формула 5    
         /// </summary>
-        public static HeatCalculationFormulaInfo DeadEndGVSReverseVolume { get; } = 
+        public static HeatCalculationFormulaInfo DeadEndGVSReverseVolume => 
             new HeatCalculationFormulaInfo(5, null, EnergyFormula.HeatFormula7, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Тупиковая система ГВС. Обратная. Ввод 2. Расчёт E. Формула 5    
         /// </summary>
-        public static HeatCalculationFormulaInfo DeadEndGVSReverseCalculation { get; } = 
+        public static HeatCalculationFormulaInfo DeadEndGVSReverseCalculation => 
             new HeatCalculationFormulaInfo(5, null, EnergyFormula.HeatFormula7, EnergyFormula.GVSFormula4);
         /// <summary>
         ///     Тупиковая система ГВС. Прямая или Обратная. Ввод 1. Измерение объёма. Формула 6    
         /// </summary>
-        public static HeatCalculationFormulaInfo DeadEndGVSBothVolume { get; } = 
+        public static HeatCalculationFormulaInfo DeadEndGVSBothVolume => 
             new HeatCalculationFormulaInfo(6, null, EnergyFormula.HeatFormula2, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Тупиковая система ГВС. Прямая или Обратная. Ввод 2. Расчёт E. Формула 6    
         /// </summary>
-        public static HeatCalculationFormulaInfo DeadEndGVSBothCalculation { get; } = 
+        public static HeatCalculationFormulaInfo DeadEndGVSBothCalculation => 
             new HeatCalculationFormulaInfo(6, null, EnergyFormula.HeatFormula2, EnergyFormula.GVSFormula4);
         #endregion
     }

@@ -35,10 +35,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
                 // least one entry. Because the setter clears the others, the first formula becomes
                 // the only selected one in this array.
                 SelectedHeatCalculationFormula = HeatCalculationFormulas[0];
-                // The formula instances are shared static objects, and several configurations (for
-                // example OpenHeatSystem1 and ClosedOrOpenHeatSystemCirculation0) subscribe to the
-                // same ones. Selecting a formula through one configuration therefore also raises
-                // the handler in every other configuration that lists it.
+                // Each static formula property builds a new instance, so this configuration
+                // subscribes to formulas of its own.
                 foreach (var formula in HeatCalculationFormulas)
                     formula.SelectedChanged += HeatFormula_SelectedChanged;
             }
@@ -214,7 +212,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel OpenHeatSystem1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel OpenHeatSystem1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.OpenHeatSystem1, new[]
             {
                 HeatCalculationFormulaInfo.OpenHeatSystemVolume0, HeatCalculationFormulaInfo.OpenHeatSystemVolume1,
@@ -223,7 +221,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Открытая система отопления. Прямая. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel OpenHeatSystem2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel OpenHeatSystem2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.OpenHeatSystem2, new[]
             {
                 HeatCalculationFormulaInfo.OpenHeatSystemCalculation0, HeatCalculationFormulaInfo.OpenHeatSystemCalculation1,
@@ -232,7 +230,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystem2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel ClosedHeatSystem2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.ClosedHeatSystem2, new[]
             {
                 HeatCalculationFormulaInfo.ClosedHeatingSystemReverseCalculation0, HeatCalculationFormulaInfo.ClosedHeatingSystemReverseCalculation1,
@@ -241,7 +239,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Открытая система отопления. Обратная. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel OpenHeatSystemReverse2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel OpenHeatSystemReverse2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.OpenHeatSystemReverse2, new[]
             {
                 HeatCalculationFormulaInfo.OpenHeatSystemReverseCalculation0, HeatCalculationFormulaInfo.OpenHeatSystemReverseCalculation1,
@@ -250,7 +248,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel ClosedOrOpenHeatSystemCirculation0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах", 
+        public static PipelineConfigurationModel ClosedOrOpenHeatSystemCirculation0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах", 
             MassFormulasInfo.ClosedOrOpenHeatSystemCirculation0, new[]
             {
                 HeatCalculationFormulaInfo.OpenHeatSystemVolume0, HeatCalculationFormulaInfo.OpenHeatSystemVolume1, 
@@ -259,7 +257,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel ClosedOrOpenHeatSystemCirculation1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel ClosedOrOpenHeatSystemCirculation1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.ClosedOrOpenHeatSystemCirculation1, new[]
             {
                 HeatCalculationFormulaInfo.OpenHeatSystemVolume0, HeatCalculationFormulaInfo.OpenHeatSystemVolume1, 
@@ -268,7 +266,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel ClosedOrOpenHeatSystemCirculation2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel ClosedOrOpenHeatSystemCirculation2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.ClosedOrOpenHeatSystemCirculation2, new[]
             {
                 HeatCalculationFormulaInfo.OpenHeatSystemCalculation0, HeatCalculationFormulaInfo.OpenHeatSystemCalculation1, 
@@ -277,86 +275,86 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         ///     Закрытая система отопления. Прямая. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystemFeeding0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
+        public static PipelineConfigurationModel ClosedHeatSystemFeeding0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
             MassFormulasInfo.ClosedHeatSystemFeeding0, new[] { HeatCalculationFormulaInfo.ClosedHeatingFeedingVolume });
         /// <summary>
         ///     Закрытая система отопления. Прямая. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystemFeeding1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel ClosedHeatSystemFeeding1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.ClosedHeatSystemFeeding1, new[] { HeatCalculationFormulaInfo.ClosedHeatingFeedingVolume });
         /// <summary>
         ///     Закрытая система отопления. Прямая. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystemFeeding2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel ClosedHeatSystemFeeding2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.ClosedHeatSystemFeeding2, new[] { HeatCalculationFormulaInfo.ClosedHeatingFeedingCalculation });
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystemReverse0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
+        public static PipelineConfigurationModel ClosedHeatSystemReverse0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
             MassFormulasInfo.ClosedHeatSystemReverse0, new[] { HeatCalculationFormulaInfo.ClosedHeatingReverseVolume });
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystemReverse1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel ClosedHeatSystemReverse1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.ClosedHeatSystemReverse1, new[] { HeatCalculationFormulaInfo.ClosedHeatingReverseVolume });
         /// <summary>
         ///     Закрытая система отопления. Обратная. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel ClosedHeatSystemReverse2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel ClosedHeatSystemReverse2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.ClosedHeatSystemReverse2, new[] { HeatCalculationFormulaInfo.ClosedHeatingReverseCalculation });
         /// <summary>
         ///     Тупиковая система ГВС. Прямая. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemFeeding0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
+        public static PipelineConfigurationModel DeadEndSystemFeeding0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
             MassFormulasInfo.DeadEndSystemFeeding0, new[] { HeatCalculationFormulaInfo.DeadEndGVSFeedingVolume });
         /// <summary>
         ///     Тупиковая система ГВС. Прямая. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemFeeding1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel DeadEndSystemFeeding1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.DeadEndSystemFeeding1, new[] { HeatCalculationFormulaInfo.DeadEndGVSFeedingVolume });
         /// <summary>
         ///     Тупиковая система ГВС. Прямая. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemFeeding2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel DeadEndSystemFeeding2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.DeadEndSystemFeeding2, new[] { HeatCalculationFormulaInfo.DeadEndGVSFeedingCalculation });
         /// <summary>
         ///     Тупиковая система ГВС. Обратная. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemReverse0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
+        public static PipelineConfigurationModel DeadEndSystemReverse0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
             MassFormulasInfo.DeadEndSystemReverse0, new[] { HeatCalculationFormulaInfo.DeadEndGVSReverseVolume });
         /// <summary>
         ///     Тупиковая система ГВС. Обратная. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemReverse1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel DeadEndSystemReverse1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.DeadEndSystemReverse1, new[] { HeatCalculationFormulaInfo.DeadEndGVSReverseVolume });
         /// <summary>
         ///     Тупиковая система ГВС. Обратная. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemReverse2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel DeadEndSystemReverse2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.DeadEndSystemReverse2, new[] { HeatCalculationFormulaInfo.DeadEndGVSReverseCalculation });
         /// <summary>
         ///     Тупиковая система ГВС. Прямая или Обратная. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemFeedingOrReverse0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
+        public static PipelineConfigurationModel DeadEndSystemFeedingOrReverse0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах",
             MassFormulasInfo.DeadEndSystemFeedingOrReverse0, new[] { HeatCalculationFormulaInfo.DeadEndGVSBothVolume });
         /// <summary>
         ///     Тупиковая система ГВС. Прямая или Обратная. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemFeedingOrReverse1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
+        public static PipelineConfigurationModel DeadEndSystemFeedingOrReverse1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма",
             MassFormulasInfo.DeadEndSystemFeedingOrReverse1, new[] { HeatCalculationFormulaInfo.DeadEndGVSBothVolume });
         /// <summary>
         ///     Тупиковая система ГВС. Прямая или Обратная. Ввод 2    
         /// </summary>
-        public static PipelineConfigurationModel DeadEndSystemFeedingOrReverse2 { get; } = new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
+        public static PipelineConfigurationModel DeadEndSystemFeedingOrReverse2 => new PipelineConfigurationModel(2, "Расчёт E", "Выполняется учёт тепловой энергии",
             MassFormulasInfo.DeadEndSystemFeedingOrReverse2, new[] { HeatCalculationFormulaInfo.DeadEndGVSBothCalculation });
         /// <summary>
         ///     Двухпроводная система учёта объёма. Ввод 0    
         /// </summary>
-        public static PipelineConfigurationModel VolumeAccounting0 { get; } = new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах", null, null);
+        public static PipelineConfigurationModel VolumeAccounting0 => new PipelineConfigurationModel(0, "Не исп.", "Не используется в расчётах", null, null);
         /// <summary>
         ///     Двухпроводная система учёта объёма. Ввод 1    
         /// </summary>
-        public static PipelineConfigurationModel VolumeAccounting1 { get; } = new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма", null, null);
+        public static PipelineConfigurationModel VolumeAccounting1 => new PipelineConfigurationModel(1, "Измер. V", "Выполняется только измерение объёма", null, null);
         #endregion
 
         #region Private Fields
