@@ -1,5 +1,11 @@
+using System.Linq;
+using System.Xml;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
+using Obbelix.Helpers;
+using Obbelix.Stubs.DeviceSimulator;
 using Xunit;
 
 namespace Obbelix.Tests.Devices
@@ -35,6 +41,39 @@ namespace Obbelix.Tests.Devices
             Assert.Equal((2, 3), Written(db1.HeatInputs[0]));
             Assert.Equal((2, 1), Written(db1.HeatInputs[1]));
             Assert.Equal((1, 2), Written(db2.HeatInputs[0]));
+        }
+
+        [Fact]
+        public void DatabaseConfigurationComesBackFromXml()
+        {
+            using (var line = new ModelLine(new SimulatedDevice(1800, 18)))
+            {
+                var model = (HeatMeterCalcModel)line.Identify(line.Search()).Single();
+                var saved = new DataBaseConfiguratorViewModel(model, Unit);
+                var input = saved.Databases[1].HeatInputs[0];
+                input.AdditionalParameter.ContractualColdWaterTemperature.Value = 12.5.ToString();
+                input.AdditionalParameter.VolumeControlOption.Value = HeatMeterCalcDriver.VolumeControlOption.None + 1;
+                input.Pipes[2].PressureSensor.ContractualPressure.Value = 0.6.ToString();
+                input.Pipes[2].PressureSensor.NumberPressureSensorConnector.Value = HeatMeterCalcDriver.PressureSensorConnector.X10Dot1 + 1;
+                input.Pipes[1].TemperatureSensor.ContractualTemperature.Value = 70.ToString();
+                input.Pipes[0].VolumeSensor.MaximumExpense.Value = 30.ToString();
+                Choose(input, 2, 3);
+                saved.UseSelector.IsAutoMode = true;
+                var document = new XmlDocument();
+                saved.SaveToXmlDocument(document);
+
+                var loaded = (DataBaseConfiguratorViewModel)new DataBaseConfiguratorViewModel(model, Unit).LoadFromXmlDocument(document);
+                var back = loaded.Databases[1].HeatInputs[0];
+                Assert.Equal(12.5.ToString("F2"), back.AdditionalParameter.ContractualColdWaterTemperature.Value);
+                Assert.Equal(HeatMeterCalcDriver.VolumeControlOption.None + 1, back.AdditionalParameter.VolumeControlOption.Value);
+                Assert.Equal(input.Pipes[2].PressureSensor.ContractualPressure.Value, back.Pipes[2].PressureSensor.ContractualPressure.Value);
+                Assert.Equal(HeatMeterCalcDriver.PressureSensorConnector.X10Dot1 + 1, back.Pipes[2].PressureSensor.NumberPressureSensorConnector.Value);
+                Assert.Equal(70.ToString("F2"), back.Pipes[1].TemperatureSensor.ContractualTemperature.Value);
+                Assert.Equal(30.ToString("F2"), back.Pipes[0].VolumeSensor.MaximumExpense.Value);
+                Assert.Equal((2, 3), Written(back));
+                Assert.Equal((1, 0), Written(loaded.Databases[0].HeatInputs[0]));
+                Assert.True(loaded.UseSelector.IsAutoMode);
+            }
         }
     }
 }

@@ -150,6 +150,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc
         public ProgressViewModel WriteProgress { get; } = new ProgressViewModel { Maximum = 344 };
         public ProgressViewModel ReadProgress { get; } = new ProgressViewModel { Maximum = 344 };
 
+        [XmlElement]
         public UseDataBaseSelector UseSelector { get; }
 
         public SensorsModel Sensors { get; }

@@ -2,6 +2,7 @@ using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model.View;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Obbelix.Devices.Wpf.Value;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
@@ -92,24 +93,34 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
 
         public string PressureUnitText => PressureUnit.FriendlyName();
 
+        [XmlElement]
         public FormattedValueModelBase<double, RealValueFormat, HeatMeterCalcDriver.PressureUnit> ContractualColdWaterPressure { get; }
 
+        [XmlElement]
         public SimpleValueModelBase<double, RealValueFormat> ContractualColdWaterTemperature { get; }
 
+        [XmlElement]
         public SimpleValueModelBase<double, RealValueFormat> MinimumTemperatureDifference { get; }
 
+        [XmlElement]
         public SimpleValueModelBase<double, RealValueFormat> MaximumMassDifference { get; }
 
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.VolumeControlOption> VolumeControlOption { get; }
 
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.TemperatureControlOption> TemperatureControlOption { get; }
 
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.TemperatureDifferenceControlOption> TemperatureDifferenceControlOption { get; }
 
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.MassDifferenceControlOption> MassDifferenceControlOption { get; }
 
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.ThermalEnergyMonitoringOption> ThermalEnergyMonitoringOption { get; }
 
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.ValueArchivedTemperature> ValueArchivedTemperature { get; }
 
 

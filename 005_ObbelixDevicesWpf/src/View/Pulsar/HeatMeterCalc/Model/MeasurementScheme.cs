@@ -63,7 +63,9 @@ public class PressureSensor : SelectableParentViewModel,
 
 	public string Unit => EnumHelper.FriendlyName(PressureUnit);
 
+	[XmlElement]
 	public FormattedValueModelBase<double, RealValueFormat, HeatMeterCalcDriver.PressureUnit> ContractualPressure { get; }
+	[XmlElement]
 	public EnumValueModel<HeatMeterCalcDriver.PressureSensorConnector> NumberPressureSensorConnector { get; }
 
 	#endregion Public fields
@@ -110,10 +112,15 @@ public class VolumeSensor : SelectableParentViewModel,
 
 	public override IEnumerable<ISelectable> Children { get; }
 
+	[XmlElement]
 	public SimpleValueModelBase<double, RealValueFormat> ContractualExpense { get; }
+	[XmlElement]
 	public SimpleValueModelBase<double, RealValueFormat> MaximumExpense { get; }
+	[XmlElement]
 	public SimpleValueModelBase<double, RealValueFormat> MinimumExpense { get; }
+	[XmlElement]
 	public EnumValueModel<HeatMeterCalcDriver.VolumeSensorConnector> VolumeSensorConnector { get; }
+	[XmlElement]
 	public EnumValueModel<HeatMeterCalcDriver.VolumeMonitoringPowerSensorConnector> VolumeMonitoringPowerSensorConnector { get; }
 
 	public void CopyTo(VolumeSensor target)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Value;
 
@@ -46,11 +47,13 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// <summary>
         /// Договорная температура
         /// </summary>
+        [XmlElement]
         public SimpleValueModelBase<double, RealValueFormat> ContractualTemperature { get; }
 
         /// <summary>
         /// Подключение датчика температуры
         /// </summary>
+        [XmlElement]
         public EnumValueModel<HeatMeterCalcDriver.TemperatureSensorConnector> TemperatureSensorConnector { get; }
 
 
