@@ -44,6 +44,20 @@ namespace Obbelix.Tests.Devices
         }
 
         [Fact]
+        public void DatabaseCopyKeepsTheTargetsOwnActivationDate()
+        {
+            var db1 = new DatabaseModel("База данных 1", Unit);
+            var db2 = new DatabaseModel("База данных 2", Unit);
+            db1.ActivationDate.ActivationHour = 5;
+            db1.CopyTo(db2);
+            db2.ActivationDate.ActivationHour = 7;
+
+            Assert.Equal(5, db1.ActivationDate.ActivationHour);
+            Assert.Equal(7, db2.ActivationDate.ActivationHour);
+            Assert.Equal(db1.ActivationDate.ActivationMonth, db2.ActivationDate.ActivationMonth);
+        }
+
+        [Fact]
         public void DatabaseConfigurationComesBackFromXml()
         {
             using (var line = new ModelLine(new SimulatedDevice(1800, 18)))

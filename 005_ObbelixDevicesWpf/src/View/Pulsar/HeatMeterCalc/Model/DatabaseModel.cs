@@ -70,12 +70,14 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         public string ToCopyName { get; set; }
 
         /// <summary>
-        /// The target gets this same ActivationDate instance, not a new one. The loop runs over the
-        /// target's inputs, so this model needs at least as many.
+        /// The target keeps its own ActivationDate and takes this one's month, day and hour. The
+        /// loop runs over the target's inputs, so this model needs at least as many.
         /// </summary>
         public void CopyTo(DatabaseModel target)
         {
-            target.ActivationDate = ActivationDate;
+            target.ActivationDate.ActivationMonth = ActivationDate.ActivationMonth;
+            target.ActivationDate.ActivationDay = ActivationDate.ActivationDay;
+            target.ActivationDate.ActivationHour = ActivationDate.ActivationHour;
             for (int i = 0; i < target.HeatInputs.Length; i++)
             {
                 HeatInputs[i].CopyTo(target.HeatInputs[i]);
