@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
 using Obbelix.Software.DeviceAdjuster.Model.Main.Tree;
@@ -33,18 +36,46 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes
                     yield return new InteractionFactoryProxy<ToolItemTreeNodeModel>(factory, model => model.Tool);
             }
         }
+        private readonly ObservableCollection<ToolTreeNodeModel> childs = new ObservableCollection<ToolTreeNodeModel>();
         /// <summary>
-        /// A single tool is always a leaf.
+        /// A tool node's child tools, each in a node of its own; a plain tool is a leaf.
         /// </summary>
         public sealed override IEnumerable<ToolTreeNodeModel> Childs
         {
-            get { return TreeNodeHelper<ToolTreeNodeModel>.EmptyChilds; }
+            get { return childs; }
         }
         protected ToolItemTreeNodeModel(IVisualTool tool)
         {
             if (tool == null)
                 throw new System.ArgumentNullException("tool");
             Tool = tool;
+            var node = tool as IVisualToolNode;
+            if (node == null)
+                return;
+            AddChilds(node.Childs);
+            // Child tools added later (e.g. the SD-card archives of each device) show as they come;
+            // any other change rebuilds the child nodes.
+            var observable = node.Childs as INotifyCollectionChanged;
+            if (observable != null)
+                observable.CollectionChanged += (s, e) =>
+                {
+                    if (e.Action == NotifyCollectionChangedAction.Add)
+                    {
+                        AddChilds(e.NewItems.Cast<IVisualToolNode>());
+                        return;
+                    }
+                    childs.Clear();
+                    AddChilds(node.Childs);
+                };
+        }
+        private void AddChilds(IEnumerable<IVisualToolNode> tools)
+        {
+            foreach (var tool in tools)
+            {
+                var child = new DefaultToolTreeNodeModel(tool);
+                SetParent(child, this);
+                childs.Add(child);
+            }
         }
     }
 }
