@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Model;
@@ -118,15 +120,23 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools
                 view = new TabControl();
                 void add(string header, IEnumerable<ArchiveRecord> records)
                 {
+                    var grid = new DataGrid
+                    {
+                        IsReadOnly = true,
+                        AutoGenerateColumns = true,
+                    };
+                    // A generated column binds a path made of its name, which "." and "/" in the
+                    // channel names would split: bind it through the column's property descriptor.
+                    grid.AutoGeneratingColumn += (sender, e) =>
+                    {
+                        if (e.Column is DataGridBoundColumn column)
+                            column.Binding = new Binding { Path = new PropertyPath(e.PropertyDescriptor) };
+                    };
+                    grid.ItemsSource = tool.BuildTable(records ?? Enumerable.Empty<ArchiveRecord>());
                     view.Items.Add(new TabItem
                     {
                         Header = header,
-                        Content = new DataGrid
-                        {
-                            IsReadOnly = true,
-                            AutoGenerateColumns = true,
-                            ItemsSource = tool.BuildTable(records ?? Enumerable.Empty<ArchiveRecord>()),
-                        },
+                        Content = grid,
                     });
                 }
                 add("Часовой", tool.archive.HourRecords);
