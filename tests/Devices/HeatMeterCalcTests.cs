@@ -1,7 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
 using Obbelix.Helpers;
@@ -87,6 +91,37 @@ namespace Obbelix.Tests.Devices
                 Assert.Equal((2, 3), Written(back));
                 Assert.Equal((1, 0), Written(loaded.Databases[0].HeatInputs[0]));
                 Assert.True(loaded.UseSelector.IsAutoMode);
+            }
+        }
+
+        [Fact]
+        public void CardArchiveReadsErrorsAndWorkTimeOfBothInputsAsCounts()
+        {
+            var file = new List<byte> { 1, 2, 3, 4, 1, 0, 0 };
+            void value(params byte[] data) => file.AddRange(BitConverter.GetBytes(data.Length).Concat(data).Concat(new byte[2]));
+            value(1, 0);
+            value(0x34, 0x12);
+            value(24, 5, 17, 10, 0, 0);
+            value(new byte[8]);
+            var record = new byte[] { 0 }.Concat(Enumerable.Range(0, 47).SelectMany(i => i == 15 || i == 31 ? BitConverter.GetBytes(3600u) : BitConverter.GetBytes(1.5f))).ToArray();
+            for (int block = 0; block < 3; block++)
+                value(record);
+            var path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(path, file.ToArray());
+                var archive = new Archive(4, 1, 47);
+                archive.Read(path);
+
+                var parameters = archive.HourRecords.Single().Parameters;
+                Assert.Equal(0x1234, archive.Address);
+                Assert.Equal(3600u, parameters[15]);
+                Assert.Equal(3600u, parameters[31]);
+                Assert.Equal(1.5f, parameters[16]);
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
     }

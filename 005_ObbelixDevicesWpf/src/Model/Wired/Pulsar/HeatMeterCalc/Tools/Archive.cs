@@ -55,8 +55,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools
         }
 
         /// <summary>
-        /// Positions 14 and 30 to 43 are read as unsigned 32-bit integers, all others as 32-bit
-        /// floats; every chunk needs at least 4 bytes.
+        /// Positions 14, 15 and 30 to 43 (errors and normal work time of both heat inputs, error
+        /// time counters) are read as unsigned 32-bit integers, all others as 32-bit floats; every
+        /// chunk needs at least 4 bytes.
         /// </summary>
         private IEnumerable<object> ToParameters(IEnumerable<IEnumerable<byte>> source)
         {
@@ -64,7 +65,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools
             object[] objects = new object[byteSource.Count];
             for (int i = 0; i < byteSource.Count; i++)
             {
-                if (i == 14 || (i >= 30 && i <= 43))
+                if (i == 14 || i == 15 || (i >= 30 && i <= 43))
                     objects[i] = BitConverter.ToUInt32(byteSource[i].ToArray(), 0);
                 else
                     objects[i] = BitConverter.ToSingle(byteSource[i].ToArray(), 0);
