@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
@@ -66,7 +67,7 @@ namespace Obbelix.Tests.Devices
         {
             using (var line = new ModelLine(new SimulatedDevice(1800, 18)))
             {
-                var model = (HeatMeterCalcModel)line.Identify(line.Search()).Single();
+                var model = (HeatMeterCalcModel)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
                 var saved = new DataBaseConfiguratorViewModel(model, Unit);
                 var input = saved.Databases[1].HeatInputs[0];
                 input.AdditionalParameter.ContractualColdWaterTemperature.Value = 12.5.ToString();
