@@ -43,6 +43,8 @@ namespace Obbelix.Stubs.DeviceSimulator
         public const int PARAMETER_PASSWORD = 0xE000;
         /// <summary>Electricity meter: the modification code the one- and three-phase drivers decode.</summary>
         public const int PARAMETER_MODIFICATION = 364;
+        /// <summary>Gas meter: the day of the month record.</summary>
+        public const int PARAMETER_MONTH_RECORD_DAY = 131;
         public const int LEGACY_REGISTER_TYPE = 0x246;
 
         private const int GSM_SETTINGS_SIZE = 132;
@@ -79,6 +81,9 @@ namespace Obbelix.Stubs.DeviceSimulator
             // Meter type 1, accuracy 0, currents 0, RS-485, display 2, no relay, DIN.
             if (kind == DeviceKind.ElectroMeter)
                 SetParameter(PARAMETER_MODIFICATION, 0x0201000001UL);
+            // A gas meter makes its month record on a day 1..28; a new one on the first.
+            if (kind == DeviceKind.GasMeter)
+                SetParameter(PARAMETER_MONTH_RECORD_DAY, (byte)1);
         }
 
         public uint Address { get; private set; }
