@@ -167,7 +167,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.Legacy
 
         private void TariffMenuClick(object sender, RoutedEventArgs e)
         {
-            // Menu item Tag holds the tariff number as text.
+            // Menu item Tag holds the stored tariff (0..3) as text; the header shows it from 1.
             int tariff = int.Parse(((FrameworkElement)sender).Tag.ToString());
             foreach (SeasonTimeModel time in selection.Last)
                 time.Tariff = tariff;
