@@ -112,7 +112,9 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.Legacy
         private void RemoveSeasonClick(object sender, RoutedEventArgs e)
         {
             TariffPanelModel.TariffBlockViewModel tariff = CurrentTariffBlock;
-            SeasonDaysModel season = CurrentSeasonDays;
+            // The row's × removes that row's season, whichever page is selected.
+            TariffPanelModel.TariffBlockViewModel.Page page = ((FrameworkElement)sender).DataContext as TariffPanelModel.TariffBlockViewModel.Page;
+            SeasonDaysModel season = page == null ? null : page.Context as SeasonDaysModel;
             if (season == null || tariff == null)
                 return;
 
