@@ -90,6 +90,9 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig
 
             ConnectedDevice = device;
             Configurations.Clear();
+            // Read and Write are enabled by the connected device.
+            ReadCommand.DoCanExecuteChanged();
+            WriteCommand.DoCanExecuteChanged();
         }
 
         private ConnectedDeviceInfo connectedDevice;
