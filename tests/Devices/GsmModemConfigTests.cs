@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using Obbelix.Devices.Drivers.Wired.Pulsar;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components;
+using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuration;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Xunit;
@@ -23,6 +26,21 @@ namespace Obbelix.Tests.Devices
         {
             Connected(out int writeChanged);
             Assert.Equal(1, writeChanged);
+        }
+
+        [Fact]
+        public void ServerConfigurationSwitchedToClientAndPppTickedNotifyTheView()
+        {
+            var configuration = new ConfigurationViewModel(new PulsarIotDeviceDriver.GsmModemSettings { ServerIp = "" }, Connected(out _));
+            var changed = new List<string>();
+            configuration.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            configuration.PppAuth.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            configuration.IsClientModeEnabled = true;
+            configuration.PppAuth.IsPppAuthUsed = true;
+
+            Assert.Contains("IsClientModeEnabled", changed);
+            Assert.Contains("IsPppAuthUsed", changed);
         }
     }
 }

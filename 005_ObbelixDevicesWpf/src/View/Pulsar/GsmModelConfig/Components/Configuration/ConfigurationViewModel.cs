@@ -87,8 +87,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuratio
 
             set
             {
-                // Set without notification; only IsServerModeEnabled is raised here.
-                Set(ref isClientModeEnabled, value, notify: false);
+                // The client fields are enabled by this flag, so both modes are raised.
+                Set(ref isClientModeEnabled, value);
 
                 DoPropertyChanged(nameof(IsServerModeEnabled));
             }

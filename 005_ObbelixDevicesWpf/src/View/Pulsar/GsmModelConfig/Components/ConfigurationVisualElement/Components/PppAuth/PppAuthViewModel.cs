@@ -23,8 +23,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuratio
             }
             set
             {
-                // Stored without raising the usual handlers, unlike the text fields.
-                this.Set(ref this.isPppAuthUsed, value, raiseHandlers: false);
+                // Raised like the text fields: the user and password fields are enabled by it.
+                this.Set(ref this.isPppAuthUsed, value);
             }
         }
 
