@@ -7,7 +7,7 @@ using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuration;
 
 namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ControlPanel
 {
-    public sealed class ConfigurationFriendlyNameConverter : IValueConverter
+    public sealed class ConfigurationFriendlyNameConverter : IValueConverter, IMultiValueConverter
     {
         /// <summary>
         /// The parameter must be an ItemsControl, or the cast throws. The name is the item's
@@ -30,6 +30,20 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ControlPanel
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Values are the configuration and the ItemsControl listing it, as an item template reaches
+        /// it (its ancestor); until the ancestor is found the name is null.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            return values[1] is ItemsControl itemsControl ? Convert(values[0], targetType, itemsControl, culture) : null;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }
