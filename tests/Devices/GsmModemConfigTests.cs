@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Obbelix.Devices.Drivers.Wired.Pulsar;
+using Obbelix.Devices.Wpf.Data;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components;
 using Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuration;
@@ -41,6 +44,25 @@ namespace Obbelix.Tests.Devices
 
             Assert.Contains("IsClientModeEnabled", changed);
             Assert.Contains("IsPppAuthUsed", changed);
+        }
+
+        [Fact]
+        public void RememberedPasswordLoadsAsSaved()
+        {
+            // The program's data folder in a folder of its own: the test host's folder may be read-only.
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            CloudStorage.DefaultPrivateInfo = new CloudStorage.Info(folder);
+            try
+            {
+                new Properties { Remember2GPassword = true, Password2G = 12345678 }.Save();
+                var loaded = new Properties();
+                loaded.Load();
+                Assert.Equal(12345678u, loaded.Password2G);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

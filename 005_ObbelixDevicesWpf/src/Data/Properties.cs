@@ -23,8 +23,8 @@ namespace Obbelix.Devices.Wpf.Data
             {
                 if (this.Remember2GPassword && !string.IsNullOrEmpty(this.EncryptedPassword2G))
                 {
-                    var raw = AesEncryptor.Decrypt(Encoding.Default.GetBytes(EncryptedPassword2G), _key, _iv);
-                    EncryptedPassword2G = raw;
+                    // The stored bytes are kept as hex text (any bytes round-trip through it).
+                    var raw = AesEncryptor.Decrypt(EncryptedPassword2G.FromHexString(), _key, _iv);
                     if (uint.TryParse(raw, out uint pass2G))
                     {
                         this.Password2G = pass2G;
@@ -38,7 +38,7 @@ namespace Obbelix.Devices.Wpf.Data
             if (this.Remember2GPassword)
             {
                 var encrypted = AesEncryptor.Encrypt(Password2G.ToString(), _key, _iv);
-                EncryptedPassword2G = Encoding.Default.GetString(encrypted);
+                EncryptedPassword2G = encrypted.ToHexString(true);
             }
 
             XmlStorage.SaveToXmlFile(this, CloudStorage.Default.Actual.DirectoryPath + "/.behaivorsInfo");

@@ -320,6 +320,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools
             // false means the device rejected it, true means it was accepted. The loop repeats
             // only on false.
             bool? isPasswordValid = null;
+            bool isDialogShown = false;
             var properties = new Properties();
             properties.Load();
 
@@ -331,6 +332,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools
             {
                 if (password == null)
                 {
+                    isDialogShown = true;
                     // The dialog must be created and shown on the GUI thread, while this method
                     // runs inside a connection task.
                     Caller.Gui(() =>
@@ -380,11 +382,14 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools
                 return null;
             }
 
-            // The remember flag and the password are saved from passwordDialog as it is at this
-            // point.
-            properties.Remember2GPassword = passwordDialog.RememberPassword;
-            properties.Password2G = passwordDialog.Password;
-            properties.Save();
+            // The remember flag and the password are saved from a dialog shown by this call; a
+            // stored or passed password leaves what is stored as it is.
+            if (isDialogShown)
+            {
+                properties.Remember2GPassword = passwordDialog.RememberPassword;
+                properties.Password2G = passwordDialog.Password;
+                properties.Save();
+            }
 
             return password;
         }
