@@ -74,7 +74,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 
             public override byte[] ConvertToRaw(object value)
             {
-                return DataHelper.ConvertTo<TRaw>((TRaw)value);
+                return DataHelper.ConvertTo<TRaw>(DataHelper.ChangeType<TRaw>(value));
             }
 
             public override object ConvertFromRaw(IList<byte> source, int offset)
