@@ -47,7 +47,7 @@ namespace Obbelix.Tests.Devices
         }
 
         [Fact]
-        public void RememberedPasswordLoadsAsSaved()
+        public void RememberedPasswordLoadsAsSavedAndIsNeverSavedInClear()
         {
             // The program's data folder in a folder of its own: the test host's folder may be read-only.
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -58,6 +58,10 @@ namespace Obbelix.Tests.Devices
                 var loaded = new Properties();
                 loaded.Load();
                 Assert.Equal(12345678u, loaded.Password2G);
+                // "remember" unticked after the dialog: the stored text is written as it was loaded
+                loaded.Remember2GPassword = false;
+                loaded.Save();
+                Assert.DoesNotContain("12345678", File.ReadAllText(Path.Combine(folder, ".behaivorsInfo")));
             }
             finally
             {

@@ -25,7 +25,6 @@ namespace Obbelix.Devices.Wpf.Data
                 {
                     // The stored bytes are kept as hex text (any bytes round-trip through it).
                     var raw = AesEncryptor.Decrypt(EncryptedPassword2G.FromHexString(), _key, _iv);
-                    EncryptedPassword2G = raw;
                     if (uint.TryParse(raw, out uint pass2G))
                     {
                         this.Password2G = pass2G;
