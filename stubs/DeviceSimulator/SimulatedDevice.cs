@@ -50,6 +50,8 @@ namespace Obbelix.Stubs.DeviceSimulator
         private const int GSM_SETTINGS_SIZE = 132;
         private const int GSM_SETTINGS_EXTENDED_SIZE = 142;
         private const int SIM_INFO_SIZE = 32;
+        /// <summary>Width of a channel value and of an archive record's value.</summary>
+        private const int CHANNEL_SIZE = 4;
 
         private static readonly int[] JournalRecordSizes = { 8, 18, 162 };
 
@@ -258,8 +260,14 @@ namespace Obbelix.Stubs.DeviceSimulator
                         if ((mask & (1UL << channel)) == 0)
                             continue;
                         byte[] current;
+                        // A channel nothing has put in reads as zero (4 bytes, the width of every
+                        // channel the drivers read); an old device refuses it.
                         if (!Currents.TryGetValue(channel, out current))
-                            return ERROR_BAD_MASK;
+                        {
+                            if (Kind == DeviceKind.Legacy)
+                                return ERROR_BAD_MASK;
+                            current = new byte[CHANNEL_SIZE];
+                        }
                         values.AddRange(current);
                     }
                     if (mask == 0)
@@ -273,9 +281,9 @@ namespace Obbelix.Stubs.DeviceSimulator
                     if (data.Length <= PulsarAdapter.CHANNEL_MASK_SIZE)
                         return ERROR_BAD_LENGTH;
                     var index = SingleChannel(data, PulsarAdapter.CHANNEL_MASK_SIZE);
-                    if (index < 0 || !Currents.ContainsKey(index))
+                    if (index < 0 || (Kind == DeviceKind.Legacy && !Currents.ContainsKey(index)))
                         return ERROR_BAD_MASK;
-                    if (Currents[index].Length != data.Length - PulsarAdapter.CHANNEL_MASK_SIZE)
+                    if ((Currents.ContainsKey(index) ? Currents[index].Length : CHANNEL_SIZE) != data.Length - PulsarAdapter.CHANNEL_MASK_SIZE)
                         return ERROR_BAD_LENGTH;
                     Currents[index] = data.Skip(PulsarAdapter.CHANNEL_MASK_SIZE).ToArray();
                     answer = data.Take(PulsarAdapter.CHANNEL_MASK_SIZE).ToArray();
@@ -383,17 +391,25 @@ namespace Obbelix.Stubs.DeviceSimulator
             if (channel < 0)
                 return ERROR_BAD_MASK;
 
+            // A code that is no archive of periods is refused; an archive nothing has put in answers
+            // its periods with no record (an old device refuses it).
             var type = PulsarAdapter.ArchiveTypeFromRaw(data[maskSize]);
             SortedDictionary<DateTime, byte[]> archive;
-            if (type == null || !archives.TryGetValue(Tuple.Create(channel, type.Value), out archive))
+            if (type == null || !HasPeriods(type.Value))
                 return ERROR_UNSUPPORTED_ARCHIVE;
+            if (!archives.TryGetValue(Tuple.Create(channel, type.Value), out archive))
+            {
+                if (Kind == DeviceKind.Legacy)
+                    return ERROR_UNSUPPORTED_ARCHIVE;
+                archive = new SortedDictionary<DateTime, byte[]>();
+            }
 
             var start = PulsarAdapter.DecodeDateTimeSafe(data, maskSize + 2);
             var end = PulsarAdapter.DecodeDateTimeSafe(data, maskSize + 2 + PulsarAdapter.DATE_TIME_SIZE);
             if (start == null || end == null || start > end)
                 return ERROR_OUT_OF_RANGE;
 
-            var size = archive.Count > 0 ? archive.Values.First().Length : 4;
+            var size = archive.Count > 0 ? archive.Values.First().Length : CHANNEL_SIZE;
             var first = type.Value.Celling(start.Value);
             if (first > end)
                 return ERROR_OUT_OF_RANGE;
@@ -425,6 +441,23 @@ namespace Obbelix.Stubs.DeviceSimulator
 
             answer = result.ToArray();
             return 0;
+        }
+
+        /// <summary>
+        /// Whether the type has periods: current values and the steps ArchiveTypeHelper has no
+        /// rule for have none.
+        /// </summary>
+        private static bool HasPeriods(ArchiveType type)
+        {
+            try
+            {
+                type.GetParts();
+                return true;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
