@@ -55,7 +55,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
                 new DashboardItem() { Header = "Магнитное поле" },
                 new DashboardItem() { Header = "Реверсивный поток воды" },
                 new DashboardItem() { Header = "Высокий расход" },
-                new DashboardItem() { Header = "Вскрытие корпуса" },
+                new DashboardItem() { Header = "Низкий расход" },
             }
         };
 
@@ -118,9 +118,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects
         protected override List<EventModel> GetErrorEvents()
         {
             var basedResult = base.GetErrorEvents();
-            EventModel.CreateError("Прибор", "Дроссель 1", 13, CategoryKind.Warning);
-            EventModel.CreateError("Прибор", "Дроссель 2", 15, CategoryKind.Warning);
-            EventModel.CreateError("Прибор", "Вскрытие корпуса", 31, CategoryKind.Warning);
+            basedResult.Add(EventModel.CreateError("Прибор", "Дроссель 1", 13, CategoryKind.Warning));
+            basedResult.Add(EventModel.CreateError("Прибор", "Дроссель 2", 14, CategoryKind.Warning));
+            basedResult.Add(EventModel.CreateError("Прибор", "Вскрытие корпуса", 31, CategoryKind.Warning));
             return basedResult;
         }
 

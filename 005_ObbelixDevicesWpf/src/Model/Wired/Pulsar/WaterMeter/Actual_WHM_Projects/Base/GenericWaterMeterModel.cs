@@ -853,7 +853,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
 
         /// <summary>
         /// Fixed device events are always listed. Error events are kept only when their index is
-        /// among the variant's available channel indexes.
+        /// among the variant's available error indexes.
         /// </summary>
         protected override List<EventModel> GetEvents()
         {
@@ -888,7 +888,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
             {
                 // The start code minus 0xF800 is used as the index. For example, a start code of
                 // 0xF803 is looked up as index 3.
-                if(AvailableChannelIndexes.Contains(
+                if(AvailableErrorIndexes.Contains(
                     (ulong)(item.StartCode - 0xF800)))
                     result.Add(item);
             }

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Obbelix.Devices.Wpf.Info;
+using Obbelix.Devices.Wpf.Model;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar;
+using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
+using Obbelix.Devices.Wpf.Value;
+using Obbelix.Helpers;
+using Obbelix.Stubs.DeviceSimulator;
+using Xunit;
+
+namespace Obbelix.Tests.Devices
+{
+    /// <summary>Names the water and gas meter models give to the bits the device reports.</summary>
+    [Collection(Drivers.DriverCollection.Name)]
+    public class MeterModelTests
+    {
+        static BaseDeviceModel Identified(SimulatedDevice device)
+        {
+            using (var line = new ModelLine(device))
+                return line.Identify(line.Search()).Single().CreateDevice();
+        }
+
+        [Fact]
+        public void Whm89NamesEachErrorEventOnItsBit()
+        {
+            // The events the event journal console is given.
+            var events = (List<EventModel>)typeof(PulsarDeviceModel).GetMethod("GetEvents", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Identified(new SimulatedDevice(89, 89)), null);
+            Assert.Equal(new[] { "0 Сброс", "1 Внутренняя память", "2 Внешняя память", "3 Батарея питания разрядилась",
+                    "4 Неисправность часового кварца", "5 Неисправность RF трансивера", "6 Магнит", "7 Реверсивный поток воды",
+                    "9 Низкий расход", "10 Высокий расход", "13 Дроссель 1", "14 Дроссель 2", "31 Вскрытие корпуса" },
+                events.Where(e => e.StartCode >> 8 == 0xF8).Select(e => $"{e.StartCode - 0xF800} {e.Name}"));
+        }
+
+        [Fact]
+        public void GasMeterNamesSettingsChangeBit31()
+        {
+            var model = (PulsarDeviceModel)Identified(new SimulatedDevice(51, 51, new VersionInfo(51, 1, 3), DeviceKind.GasMeter));
+            var format = model.ParamSet.First(p => p.Parent.Name == "Изменения настроек").Parent.Format;
+            Assert.Equal("закрытие клапана - вскрытие корпуса", format.ToString(ValueData.FromUnsigned(0x80000000)));
+        }
+    }
+}
