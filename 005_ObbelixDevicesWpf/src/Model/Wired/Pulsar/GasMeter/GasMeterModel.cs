@@ -141,8 +141,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter
                 SubstitutionChannels = new List<ParamKindInfo>();
 
                 // Each mask entry's key is a bit index turned into a single-bit flag, so key 3
-                // becomes 8. Keys of 31 or more overflow the int shift before the cast to uint.
-                var maskValues = GasMeterModelBase.ChangedSettingsMask.ToDictionary(em => (ulong)(1 << em.Key), em => em.Value);
+                // becomes 8 and key 31 becomes 0x80000000.
+                var maskValues = GasMeterModelBase.ChangedSettingsMask.ToDictionary(em => 1UL << em.Key, em => em.Value);
 
                 var changedSettings = new PulsarDeviceModel.ChannelParamDataInfo(
                         "da872648-4cf0-493e-eefd-d962fe7924b3",
