@@ -3,6 +3,7 @@ using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
+using Obbelix.Devices.Drivers.Wired.Pulsar.Modem4G2G;
 using Obbelix.Helpers;
 using Obbelix.Stubs.DeviceSimulator;
 using Xunit;
@@ -57,6 +58,20 @@ namespace Obbelix.Tests.Drivers
                 line.Driver.NetLoraParameters.Keys.NetAppKey = "00112233445566778899AABBCCDDEEFF";
                 Assert.Equal(0x7766554433221100UL, line.Device.GetParameter<ulong>(0x1103));
                 Assert.Equal(0xFFEEDDCCBBAA9988UL, line.Device.GetParameter<ulong>(0x1102));
+            }
+        }
+
+        [Fact]
+        public void ModemRs485WriteKeepsTheOtherSettings()
+        {
+            using (var line = new DriverLine<Modem4G2GDriver>(100))
+            {
+                // 9600 baud, 8 data bits, 1 stop bit, odd parity.
+                line.Device.SetParameter<byte>(241, 0x93);
+                line.Driver.NetRs485BaudRate = BaudRates.B19200;
+                Assert.Equal(0x94, line.Device.GetParameter<byte>(241));
+                line.Driver.NetRs485Parity = Parities.Even;
+                Assert.Equal(0x54, line.Device.GetParameter<byte>(241));
             }
         }
 

@@ -95,11 +95,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.Modem4G2G
 		private Parities _netRs485Parity;
 
 		/// <summary>
-		/// Rebuilds the whole packed byte from all four cached fields, so a field never read from
-		/// the device is written as its default value. Unchanged values skip the write.
+		/// Rebuilds the whole packed byte from all four fields, first read from the device, so the
+		/// settings not written keep what the device holds. Unchanged values skip the write.
 		/// </summary>
 		private void ChangeParameter<T> (ref T field, T value)
         {
+			_ = (NetRs485BaudRate, NetRs485DataBits, NetRs485StopBits, NetRs485Parity);
 			if (field.Equals(value))
 				return;
 			field = value;
