@@ -72,10 +72,18 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ControlPanel
 
         /// <summary>
         /// Replaces the selected configuration in place with one read from a JSON text file; read
-        /// and parse failures are reported to the user and leave the list unchanged.
+        /// and parse failures are reported to the user and leave the list unchanged. Before a
+        /// configuration has been read there is none to replace, and it does nothing.
         /// </summary>
         void ImportConfiguration()
         {
+            var selectedConfigurationIndex = Parent.Configurations.IndexOf(Parent.SelectedConfiguration);
+
+            if (selectedConfigurationIndex == -1)
+            {
+                return;
+            }
+
             var filePath = AppHelper.ShowOpenFileDialog("Текстовые файлы (*.txt)|*.txt");
 
             if (filePath is null)
@@ -116,10 +124,6 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ControlPanel
             }
 
             var importedConfiguration = new ConfigurationViewModel(driverConfiguration, Parent);
-            // Assumes SelectedConfiguration is in the list; if it is not, IndexOf returns -1 and
-            // the indexer throws.
-            var selectedConfigurationIndex = Parent.Configurations.IndexOf(Parent.SelectedConfiguration);
-
             Parent.Configurations[selectedConfigurationIndex] = importedConfiguration;
 
             // This must run before SelectedConfiguration is reassigned, because the comparison is
