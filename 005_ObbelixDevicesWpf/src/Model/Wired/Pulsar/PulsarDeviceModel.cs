@@ -692,7 +692,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 								LoggerLevel.Progress,
 								this);
 
-							CreatePulsarDriver().NetAddress = naddress;
+							DriverProcessingPrivileged(() => CreatePulsarDriver().NetAddress = naddress);
 
 							Log.Message("Успешно записан новый сетевой адрес", LoggerLevel.Success);
 							success = true;
