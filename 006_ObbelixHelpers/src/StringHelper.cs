@@ -340,14 +340,13 @@ namespace Obbelix.Helpers
         }
 
         /// <summary>
-        /// Zero and positive spans get an explicit '+'; negative spans rely on the custom format
-        /// for their sign.
+        /// Zero and positive spans get an explicit '+', negative spans a '-' (the custom format
+        /// writes no sign).
         /// </summary>
         public static string TimeSpanToString(TimeSpan ts)
         {
             string text = ts.ToString(@"dd\.hh\:mm\:ss");
-            if (ts.TotalMilliseconds >= 0.0)
-                text = '+' + text;
+            text = (ts.TotalMilliseconds >= 0.0 ? '+' : '-') + text;
 
             return text;
         }
