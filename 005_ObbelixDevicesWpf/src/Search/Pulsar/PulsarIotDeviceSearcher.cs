@@ -17,11 +17,12 @@ namespace Obbelix.Devices.Wpf.Search.Pulsar
 
         /// <summary>
         /// Each found device becomes a storage entry through PulsarUnknownDeviceModel; the adapter
-        /// gets this searcher's connection, so Connection must be set before calling.
+        /// gets this searcher's connection, so Connection must be set before calling. The adapter's
+        /// null (a search given up after repeated collisions) is passed on as null.
         /// </summary>
         public IList<PropertyDeviceInfoStorage> SearchDevices() => new PulsarAdapter
         {
             Connection = Connection
-        }.SearchDevices().Select(PulsarUnknownDeviceModel.CreateStorage).ToArray();
+        }.SearchDevices()?.Select(PulsarUnknownDeviceModel.CreateStorage).ToArray();
     }
 }
