@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Xml;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Info;
@@ -10,6 +13,7 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
 using Obbelix.Helpers;
+using Obbelix.Helpers.Commands;
 using Obbelix.Stubs.DeviceSimulator;
 using Xunit;
 
@@ -93,6 +97,47 @@ namespace Obbelix.Tests.Devices
                 Assert.Equal((1, 0), Written(loaded.Databases[0].HeatInputs[0]));
                 Assert.True(loaded.UseSelector.IsAutoMode);
             }
+        }
+
+        [Fact]
+        public void DatabaseReadInAutomaticModeChoosesNoDatabaseByHand()
+        {
+            // Common block (256..): database 1 active, automatic change by date, both activation
+            // dates 15 January 12:00 (month, day, hour bytes).
+            var device = new SimulatedDevice(1800, 18);
+            device.SetParameter(257, (byte)1);
+            device.SetParameter(258, 0x000C0F01u);
+            device.SetParameter(259, 0x000C0F01u);
+            using (var line = new ModelLine(device))
+            {
+                var model = (HeatMeterCalcModel)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
+                // The console without its view (WPF), holding what its constructor gives it.
+                var type = typeof(HeatMeterCalcModel.DataBaseConfiguratorConsole);
+                var console = RuntimeHelpers.GetUninitializedObject(type);
+                var viewModel = new DataBaseConfiguratorViewModel(model, Unit);
+                type.GetField("model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, model);
+                type.GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, viewModel);
+                viewModel.ReadCommand = new AsyncCommand((Action)Delegate.CreateDelegate(typeof(Action), console, "ReadDevice"));
+
+                viewModel.ReadCommand.Execute(null);
+
+                Assert.True(SpinWait.SpinUntil(() => viewModel.ReadProgress.Progress == viewModel.ReadProgress.Maximum, 10000));
+                Assert.True(viewModel.UseSelector.IsAutoMode);
+                Assert.False(viewModel.UseSelector.IsActivateFirstDataBase);
+                Assert.False(viewModel.UseSelector.IsActivateSecondDataBase);
+                Assert.True(viewModel.Databases[0].IsActive);
+            }
+        }
+
+        [Fact]
+        public void ActivationDayStaysOneTheChosenMonthHas()
+        {
+            var date = new DatabaseModel("База данных 1", Unit).ActivationDate;
+            date.Parse(new DateTime(2023, 1, 31, 5, 0, 0));
+
+            date.ActivationMonth = "Февраль";
+            Assert.Equal(28, date.ActivationDay);
+            Assert.Equal(new DateTime(DateTime.Now.Year, 2, 28, 5, 0, 0), date.ToDateTime());
         }
 
         [Fact]

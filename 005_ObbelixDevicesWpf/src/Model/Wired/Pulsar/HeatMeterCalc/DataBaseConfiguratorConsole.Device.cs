@@ -48,9 +48,11 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                     var auto = common.AutomaticDatabaseChangeByDate != 0;
                     apply.Add(() =>
                     {
+                        // The three choices are one radio group: in automatic mode neither database
+                        // is chosen by hand (the active one is marked on the database itself).
                         viewModel.UseSelector.IsAutoMode = auto;
-                        viewModel.UseSelector.IsActivateFirstDataBase = active == HeatMeterCalcDriver.Db.Db1;
-                        viewModel.UseSelector.IsActivateSecondDataBase = active == HeatMeterCalcDriver.Db.Db2;
+                        viewModel.UseSelector.IsActivateFirstDataBase = !auto && active == HeatMeterCalcDriver.Db.Db1;
+                        viewModel.UseSelector.IsActivateSecondDataBase = !auto && active == HeatMeterCalcDriver.Db.Db2;
                         viewModel.Databases[0].IsActive = active == HeatMeterCalcDriver.Db.Db1;
                         viewModel.Databases[1].IsActive = active == HeatMeterCalcDriver.Db.Db2;
                     });

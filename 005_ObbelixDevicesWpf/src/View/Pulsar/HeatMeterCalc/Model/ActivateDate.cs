@@ -56,12 +56,14 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         public string ActivationMonth
         {
             get { return activationMonth; }
-            // Days depends on the month, so its list is raised again here.
+            // Days depends on the month, so its list is raised again here, and a day the new month
+            // lacks (31 for April) becomes its last day.
             set
             {
                 activationMonth = value;
                 DoPropertyChanged();
                 DoPropertyChanged(nameof(Days));
+                ActivationDay = Math.Min(ActivationDay, Days.Count());
                 DoPropertyChanged(nameof(ActivationDateTime));
             }
         }
