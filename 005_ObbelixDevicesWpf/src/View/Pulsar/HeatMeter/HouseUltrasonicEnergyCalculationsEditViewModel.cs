@@ -401,6 +401,9 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeter
                 {
                     activationMonth = value;
                     DoPropertyChanged(nameof(ActivationMonth));
+                    DoPropertyChanged(nameof(Days));
+                    // A day the new month lacks (31 for April) becomes its last day.
+                    ActivationDay = Math.Min(ActivationDay, Days.Count());
                 }
             }
 
@@ -414,7 +417,11 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeter
                 }
             }
 
-            public static IEnumerable<int> Days { get; } = Enumerable.Range(1, 31);
+            /// <summary>
+            /// The days of the chosen month in a year that is not a leap year (February has 28), so
+            /// the date exists whatever the current year.
+            /// </summary>
+            public IEnumerable<int> Days => Enumerable.Range(1, DateTime.DaysInMonth(2023, Array.IndexOf(Months, ActivationMonth) + 1));
 
             public bool IsActive { get; }
         }
