@@ -279,7 +279,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.Legacy {
                         case NotifyCollectionChangedAction.Move: {
                                 if(e.NewItems != null && e.OldItems != null) {
                                     for(int i = 0; i < e.NewItems.Count; i++)
-                                        this.pages[e.NewStartingIndex + i + 1] = this.pages[e.OldStartingIndex + i + 1];
+                                        ((ObservableCollection<Page>)this.pages).Move(e.OldStartingIndex + i + 1, e.NewStartingIndex + i + 1);
 
                                     // Move keeps the count, so only start dates are recomputed.
                                     updateSeasonsStartDate();
