@@ -38,6 +38,29 @@ namespace Obbelix.Tests.Drivers
         }
 
         [Fact]
+        public void WritesTheRelayCriteriaAndLimitsAsTyped()
+        {
+            using (var line = new DriverLine<ThreePhaseElectroMeterDriver>(400, DeviceKind.ElectroMeter))
+            {
+                line.Driver.NetRelayCriteriaMaximumCurrent = 1.001;
+                line.Driver.NetRelayCriteriaActiveEnergyTariff1 = 1.13;
+                line.Driver.NetRelayCriteriaActivePowerTariff1 = 5000;
+                line.Driver.NetCurrentJournalLimit = 1.001;
+
+                Assert.Equal(1001u, line.Device.GetParameter<uint>(395));
+                Assert.Equal(113u, line.Device.GetParameter<uint>(404));
+                Assert.Equal(5000, line.Device.GetParameter<int>((int)ParamCaptions.RelayCriteriaActivePowerTariff1));
+                Assert.Equal(5000, line.Driver.NetRelayCriteriaActivePowerTariff1);
+                Assert.Equal(10010u, line.Device.GetParameter<uint>((int)ParamCaptions.CurrentJournalLimit));
+            }
+            using (var line = new DriverLine<OnePhaseElectroMeterDriver>(399, DeviceKind.ElectroMeter))
+            {
+                line.Driver.NetCurrentJournalLimit = 1.001;
+                Assert.Equal(1.001, line.Driver.NetCurrentJournalLimit);
+            }
+        }
+
+        [Fact]
         public void WritesAndReadsTheMenuConfiguration()
         {
             using (var line = new DriverLine<OnePhaseElectroMeterDriver>(399, DeviceKind.ElectroMeter))
@@ -114,7 +137,7 @@ namespace Obbelix.Tests.Drivers
         {
             using (var line = new DriverLine<OnePhaseElectroMeterDriver>(399, DeviceKind.ElectroMeter))
             {
-                var schedule = new TariffSchedule { DateNext = new DateTime(2026, 4, 1) };
+                var schedule = new TariffSchedule { DateNext = new DateTime(2026, 3, 29) };
                 schedule.SpecialDays.Add(new TariffSepcialDay { DayId = 2, Date = new TariffDate { Year = TariffYear.Any, Month = TariffMonth.January, DayOfWeek = TariffDayOfWeek.Every, DayOfMonth = TariffDayOfMonth.DayOne } });
                 foreach (var block in schedule.Blocks)
                 {
@@ -137,6 +160,7 @@ namespace Obbelix.Tests.Drivers
                 var read = line.Driver.NetDlmsSchedule;
 
                 Assert.True(schedule.Equals(read));
+                Assert.Equal(7, line.Device.Parameters[497][3]); // a Sunday: TariffDayOfWeek counts Monday 1 to Sunday 7
                 Assert.Equal("Неделя 1", read.Blocks[1].Weeks[0].Name);
                 Assert.Equal(8, read.Blocks[1].Days[0].TimeZones[0].Hour);
             }

@@ -301,8 +301,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 		public double NetRelayCriteriaMaximumCurrent
 		{
 			// Amperes are stored in thousandths as an unsigned integer; fractions below one
-			// thousandth are truncated and negative values have no valid encoding.
-			set { NetWriteParameter<uint>(395, (uint)(value * 1000)); }
+			// thousandth are rounded and negative values have no valid encoding.
+			set { NetWriteParameter<uint>(395, (uint)Math.Round(value * 1000)); }
 			get { return NetReadParameter<uint>(395) / 1000.0; }
 		}
 
@@ -328,25 +328,25 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
 		public double NetRelayCriteriaActiveEnergyTariff1
 		{
-			set { NetWriteParameter<uint>(404, (uint)(value * 100)); }
+			set { NetWriteParameter<uint>(404, (uint)Math.Round(value * 100)); }
 			get { return NetReadParameter<uint>(404) / 100.0; }
 		}
 
 		public double NetRelayCriteriaActiveEnergyTariff2
 		{
-			set { NetWriteParameter<uint>(405, (uint)(value * 100)); }
+			set { NetWriteParameter<uint>(405, (uint)Math.Round(value * 100)); }
             get { return NetReadParameter<uint>(405) / 100.0; }
 		}
 
 		public double NetRelayCriteriaActiveEnergyTariff3
 		{
-			set { NetWriteParameter<uint>(406, (uint)(value * 100)); }
+			set { NetWriteParameter<uint>(406, (uint)Math.Round(value * 100)); }
 			get { return NetReadParameter<uint>(406) / 100.0; }
 		}
 
 		public double NetRelayCriteriaActiveEnergyTariff4
 		{
-			set { NetWriteParameter<uint>(407, (uint)(value * 100)); }
+			set { NetWriteParameter<uint>(407, (uint)Math.Round(value * 100)); }
 			get { return NetReadParameter<uint>(407) / 100.0; }
 		}
 
@@ -914,11 +914,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
                     {
                         DateTime vdt = value.DateNext.Value;
                         // Example: a transition date of 15 March 2025, a Saturday, is written as
-                        // year 25, month 3, day of month 15 and day of week 7, because DayOfWeek
-                        // counts Sunday as 0 and the device value is shifted by one.
+                        // year 25, month 3, day of month 15 and day of week 6, because the day of
+                        // week counts as TariffDayOfWeek does, Monday 1 to Sunday 7.
                         dt.Year = vdt.Year - 2000;
                         dt.Month = vdt.Month;
-                        dt.DayOfWeek = ((int)vdt.DayOfWeek) + 1;
+                        dt.DayOfWeek = ((int)vdt.DayOfWeek + 6) % 7 + 1;
                         dt.DayOfMonth = vdt.Day;
                     }
 

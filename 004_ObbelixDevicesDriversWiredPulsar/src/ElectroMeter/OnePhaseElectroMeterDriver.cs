@@ -76,9 +76,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         {
             // The register holds thousandths, so a stored 12500 reads as 12.5.
             get => NetReadParameter<uint>(482) / 1000d;
-            // The multiplied value is cast to uint, which drops the fraction: 1.2345 is stored as
-            // 1234. Negative inputs do not fit a uint.
-            set => NetWriteParameter(482, (uint) (value * 1000));
+            // The multiplied value is rounded to a uint: 1.2345 is stored as 1235. Negative inputs
+            // do not fit a uint.
+            set => NetWriteParameter(482, (uint) Math.Round(value * 1000));
         }
 
         public int NetPowerJournalLimit

@@ -63,41 +63,40 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         public IList<Phase> NetPhases { get { return new[] { NetPhaseA, NetPhaseB, NetPhaseC }; } }
 
         /// <summary>
-        /// Получить/записать критериальное значение активной мощности (т1) для формирования управляющих воздействий, кВт
+        /// Получить/записать критериальное значение активной мощности (т1) для формирования управляющих воздействий, Вт
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff1
         {
-            // Kilowatts are sent as signed watts, and the cast drops any fraction, so 1.2345 kW is
-            // written as 1234. Each getter divides by 1000 again.
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff1, (Int32)(value * 1000.0)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff1) / 1000.0; }
+            // Watts are sent as signed watts, rounded to the whole watt.
+            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff1, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff1); }
         }
 
         /// <summary>
-        /// Получить/записать критериальное значение активной мощности (т2) для формирования управляющих воздействий, кВт
+        /// Получить/записать критериальное значение активной мощности (т2) для формирования управляющих воздействий, Вт
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff2
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff2, (Int32)(value * 1000.0)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff2) / 1000.0; }
+            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff2, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff2); }
         }
 
         /// <summary>
-        /// Получить/записать критериальное значение активной мощности (т3) для формирования управляющих воздействий, кВт
+        /// Получить/записать критериальное значение активной мощности (т3) для формирования управляющих воздействий, Вт
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff3
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff3, (Int32)(value * 1000.0)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff3) / 1000.0; }
+            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff3, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff3); }
         }
 
         /// <summary>
-        /// Получить/записать критериальное значение активной мощности (т4) для формирования управляющих воздействий, кВт
+        /// Получить/записать критериальное значение активной мощности (т4) для формирования управляющих воздействий, Вт
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff4
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff4, (Int32)(value * 1000.0)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff4) / 1000.0; }
+            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff4, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff4); }
         }
 
         /// <summary>
@@ -118,9 +117,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public Double NetCurrentJournalLimit
         {
-            // Amperes are sent as units of 0.0001 A, so 5.25 A becomes 52500. The cast drops
-            // smaller fractions.
-            set { NetWriteParameter((UInt32)ParamCaptions.CurrentJournalLimit, (UInt32)(value * 10000.0)); }
+            // Amperes are sent as units of 0.0001 A, so 5.25 A becomes 52500, rounded to the
+            // nearest unit.
+            set { NetWriteParameter((UInt32)ParamCaptions.CurrentJournalLimit, (UInt32)Math.Round(value * 10000.0)); }
             get { return NetReadParameter<UInt32>((UInt32)ParamCaptions.CurrentJournalLimit) / 10000.0; }
         }
 
@@ -129,8 +128,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public Double NetPowerJournalLimit
         {
-            // Kilowatts are sent as signed watts, the same scale as the relay criteria.
-            set { NetWriteParameter((UInt32)ParamCaptions.PowerJournalLimit, (Int32)(value * 1000.0)); }
+            // Kilowatts are sent as signed watts, rounded to the whole watt.
+            set { NetWriteParameter((UInt32)ParamCaptions.PowerJournalLimit, (Int32)Math.Round(value * 1000.0)); }
             get { return NetReadParameter<Int32>((UInt32)ParamCaptions.PowerJournalLimit) / 1000.0; }
         }
 

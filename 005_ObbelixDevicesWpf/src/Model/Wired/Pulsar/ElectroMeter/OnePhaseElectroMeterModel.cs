@@ -152,9 +152,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                 // the first table.
                 value -= 5;
 
-                // Only the first three event tables are searched, so codes for indexes 28 and
-                // above find no name and the method returns null.
-                foreach (var eventInfo in eventJournalTypes.Concat(eventJournalTypes2).Concat(eventJournalTypes3)) {
+                // Every event table is searched; a code that names no event returns null.
+                foreach (var eventInfo in eventJournalTypes.Concat(eventJournalTypes2).Concat(eventJournalTypes3).Concat(eventJournalTypes4).Concat(eventJournalTypes5)) {
                     if (eventInfo.Index == value)
                         return $"Очистка ЖС - {eventInfo.Name}";
                 }
@@ -557,8 +556,6 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                     };
                     relayConfig.Groups.Add(group5);
 
-                    // Group 7 values are cast to uint on write; with three decimals allowed here,
-                    // any fractional part is dropped when written.
                     group5.Params.Add(new RelayConfigModel.CriteriaParam("Ток отключения реле [А]", 1d, 100d, 3));
 
                     // Group 8 has no parameters and is switched only by bit 8 of the enabled mask.
@@ -659,7 +656,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
 
                             if (Feature5_49 || Feature_115) {
                                 group = relayConfig.GroupByIndex(7);
-                                driver.NetRelayCriteriaMaximumCurrent = (uint)group.Params[0].Value;
+                                driver.NetRelayCriteriaMaximumCurrent = group.Params[0].Value;
                                 group = relayConfig.GroupByIndex(9);
                                 driver.NetRelayCriteriaMaximumDifferencedCurrent = (byte)group.Params[0].Value;
                             }

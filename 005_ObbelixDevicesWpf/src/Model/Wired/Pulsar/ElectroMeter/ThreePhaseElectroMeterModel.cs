@@ -263,9 +263,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 
 				idx -= 5;
 				// Clear-journal codes from 5 up name a journal by event index minus 5. For
-				// example, code 8 maps to event index 3. The lookup searches groups 1 to 3 but not
-				// group 5, and returns null when no match is found.
-				foreach (var evt in eventJournalTypes.Concat(eventJournalTypes2).Concat(eventJournalTypes3))
+				// example, code 8 maps to event index 3. The lookup searches every group and
+				// returns null when no match is found.
+				foreach (var evt in eventJournalTypes.Concat(eventJournalTypes2).Concat(eventJournalTypes3).Concat(eventJournalTypes5))
 				{
 					if (evt.Index == idx)
 					{
@@ -969,10 +969,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 							// Ограничение по мощности
 							power = relayConfig.GroupByIndex(1);
 							// маппинг тарифа на параметр 0 = T1, 1 = T2, 2 = T3, 3 = T4
-							driver.NetRelayCriteriaActivePowerTariff1 = (int)power.Params[0].Value;
-							driver.NetRelayCriteriaActivePowerTariff2 = (int)power.Params[1].Value;
-							driver.NetRelayCriteriaActivePowerTariff3 = (int)power.Params[2].Value;
-							driver.NetRelayCriteriaActivePowerTariff4 = (int)power.Params[3].Value;
+							driver.NetRelayCriteriaActivePowerTariff1 = power.Params[0].Value;
+							driver.NetRelayCriteriaActivePowerTariff2 = power.Params[1].Value;
+							driver.NetRelayCriteriaActivePowerTariff3 = power.Params[2].Value;
+							driver.NetRelayCriteriaActivePowerTariff4 = power.Params[3].Value;
 
 							// Ограничение по энергии
 							power = relayConfig.GroupByIndex(2);
@@ -986,10 +986,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 							if (Feature7_53 || Feature_116)
 							{
 								power = relayConfig.GroupByIndex(7);
-								// The current is cast to UInt32 before being widened back to
-								// double, so any fraction is dropped. For example, 12.75 A is
-								// written as 12.
-								driver.NetRelayCriteriaMaximumCurrent = (double)(UInt32)power.Params[0].Value;
+								driver.NetRelayCriteriaMaximumCurrent = power.Params[0].Value;
 							}
 
 							// Отключение по превышению тока небаланса

@@ -134,8 +134,8 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
                     var row1 = DataTable.GetRowByDate(date);
                     // An exact date match can fail when the device stamps a value differently from
                     // the generated row date. In that case the row is looked up by day for hourly
-                    // archives, or by month for daily ones, and the row header takes the device
-                    // timestamp.
+                    // archives, or by month for daily and monthly ones, and the row header takes
+                    // the device timestamp.
                     if (row1 == null)
                     {
                         if (Selector.SelectedArchiveType == ArchiveType.Hour)
@@ -145,10 +145,10 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
                             row1.Header.Date = date;
                         }
 
-                        if (Selector.SelectedArchiveType == ArchiveType.Day)
+                        if (Selector.SelectedArchiveType is ArchiveType.Day or ArchiveType.Month)
                         {
                             row1 = DataTable.GetRowByMonth(date);
-                            // A daily value with no matching month row is dropped without touching
+                            // A value with no matching month row is dropped without touching
                             // any cell.
                             if (row1 == null) continue;
                             row1.Header.Date = date;
