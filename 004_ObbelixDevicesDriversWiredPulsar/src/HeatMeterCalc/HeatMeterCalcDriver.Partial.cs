@@ -131,7 +131,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
         /// </summary>
         public TypeVolumeSensor NetTypeSensorVolume1
         {
-            // The sensor type addresses are not evenly spaced: 144, 147, 150, 154, 156 and 159.
+            // The sensor type addresses step by 3: 144, 147, 150, 153, 156 and 159.
             get => EnumHelper.ParseToEnum<TypeVolumeSensor, Byte>(NetReadParameter<Byte>(144), () => throw new NetworkDeviceBadContentException("Получено не корректное значение типа датчика давления #1"));
             set => NetWriteParameter<Byte>(144, (Byte)value);
         }
@@ -159,8 +159,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
         /// </summary>
         public TypeVolumeSensor NetTypeSensorVolume4
         {
-            get => EnumHelper.ParseToEnum<TypeVolumeSensor, Byte>(NetReadParameter<Byte>(154), () => throw new NetworkDeviceBadContentException("Получено не корректное значение типа датчика давления #4"));
-            set => NetWriteParameter<Byte>(154, (Byte)value);
+            get => EnumHelper.ParseToEnum<TypeVolumeSensor, Byte>(NetReadParameter<Byte>(153), () => throw new NetworkDeviceBadContentException("Получено не корректное значение типа датчика давления #4"));
+            set => NetWriteParameter<Byte>(153, (Byte)value);
         }
 
         /// <summary>
