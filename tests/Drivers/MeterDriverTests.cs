@@ -1,6 +1,7 @@
 using System;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
+using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Helpers;
@@ -57,6 +58,16 @@ namespace Obbelix.Tests.Drivers
                 line.Driver.NetLoraParameters.Keys.NetAppKey = "00112233445566778899AABBCCDDEEFF";
                 Assert.Equal(0x7766554433221100UL, line.Device.GetParameter<ulong>(0x1103));
                 Assert.Equal(0xFFEEDDCCBBAA9988UL, line.Device.GetParameter<ulong>(0x1102));
+            }
+        }
+
+        [Fact]
+        public void MBusHeatMeterReadsItsUartCode()
+        {
+            using (var line = new DriverLine<GenericHeatMeterDriver>(50))
+            {
+                line.Device.SetParameter<byte>(240, 0x42);
+                Assert.Equal(GenericHeatMeterDriver.UartConfigurations.E1_2400, line.Driver.NetUartConfig);
             }
         }
 

@@ -320,16 +320,16 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
         }
 
         /// <summary>
-        /// Cast directly from register 240, so the enum order must match the device's byte values.
+        /// Cast directly from register 240, so the members carry the device's byte codes.
         /// </summary>
         public enum UartConfigurations
         {
             [System.ComponentModel.Description("2400 8E1")]
-            E1_2400,
+            E1_2400 = 0x42,
             [System.ComponentModel.Description("9600 8N1")]
-            N1_9600,
+            N1_9600 = 0x04,
             [System.ComponentModel.Description("Неизвестно")]
-            Unknown
+            Unknown = 0x05
 
         }
     }
