@@ -160,8 +160,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 for (int i = 0; i < channels.Count && i < 3; i++)
                 {
                     int number = i;
-                    var weight = ToSingle(channels[i].Weight.Value);
-                    var time = byte.TryParse(channels[i].Time.Value, NumberStyles.Integer, CultureInfo.CurrentCulture, out var t) ? t : (byte)0;
+                    // The pulse input models show weight and time in the invariant culture.
+                    var weight = float.TryParse(channels[i].Weight.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var w) ? w : 0f;
+                    var time = byte.TryParse(channels[i].Time.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var t) ? t : (byte)0;
                     var mode = channels[i].Mode.Value;
                     writes.Add(driver =>
                     {
