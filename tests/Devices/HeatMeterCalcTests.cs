@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Xml;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Info;
@@ -9,7 +13,9 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
+using Obbelix.Devices.Wpf.Value;
 using Obbelix.Helpers;
+using Obbelix.Helpers.Commands;
 using Obbelix.Stubs.DeviceSimulator;
 using Xunit;
 
@@ -92,6 +98,54 @@ namespace Obbelix.Tests.Devices
                 Assert.Equal((2, 3), Written(back));
                 Assert.Equal((1, 0), Written(loaded.Databases[0].HeatInputs[0]));
                 Assert.True(loaded.UseSelector.IsAutoMode);
+            }
+        }
+
+        [Fact]
+        public void PulseWeightReadIsWrittenBackUnderRussianCulture()
+        {
+            var device = new SimulatedDevice(1800, 18);
+            device.SetParameter(258, 0x000E0503u); // the databases' activation dates: 5 March 14:00
+            device.SetParameter(259, 0x000E0503u);
+            device.SetParameter(386, 0.01f); // pulse input 1's weight
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                using (var line = new ModelLine(device))
+                {
+                    // The console's constructor builds its WPF view: the console is joined to its
+                    // models as the constructor joins them, without the view.
+                    var model = (HeatMeterCalcModel)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
+                    var type = typeof(HeatMeterCalcModel.DataBaseConfiguratorConsole);
+                    var console = RuntimeHelpers.GetUninitializedObject(type);
+                    var viewModel = new DataBaseConfiguratorViewModel(model, Unit);
+                    type.GetField("model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, model);
+                    type.GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, viewModel);
+                    AsyncCommand command(string name) => new AsyncCommand(type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).CreateDelegate<Action>(console));
+                    viewModel.ReadCommand = command("ReadDevice");
+                    viewModel.WriteCommand = command("WriteDevice");
+                    viewModel.ReadCommand.Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => viewModel.ReadProgress.Progress == viewModel.ReadProgress.Maximum, 10000));
+                    device.SetParameter(386, 0f);
+                    viewModel.WriteCommand.Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => !((AsyncCommand)viewModel.WriteCommand).IsBusy, 10000));
+                    Assert.Equal(0.01f, device.GetParameter<float>(386));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void HexFormatReadsBackWhatItWrites()
+        {
+            foreach (ulong value in new ulong[] { 0x14, 0x1A })
+            {
+                Assert.True(HexadecimalValueFormat.Rank8.FromString(HexadecimalValueFormat.Rank8.ToString(ValueData.FromUnsigned(value)), out var back));
+                Assert.Equal(value, back.Unsigned);
             }
         }
 

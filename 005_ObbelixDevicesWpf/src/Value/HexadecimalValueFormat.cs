@@ -1,8 +1,8 @@
 namespace Obbelix.Devices.Wpf.Value
 {
     /// <summary>
-    /// Unsigned format that writes the value with the "X" specifier in uppercase hex; parsing is
-    /// inherited and does not accept hex digits.
+    /// Unsigned format that writes the value with the "X" specifier in uppercase hex and reads it
+    /// back as hex.
     /// </summary>
     public class HexadecimalValueFormat : UnsignedValueFormat
     {

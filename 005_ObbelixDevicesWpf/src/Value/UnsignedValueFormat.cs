@@ -28,8 +28,8 @@ namespace Obbelix.Devices.Wpf.Value
         {
             ulong value;
             // NumberStyles.Number accepts group separators and decimal points in the current
-            // culture, but a fractional part other than zeros fails.
-            if (ulong.TryParse(source, NumberStyles.Number, CultureInfo.CurrentCulture, out value))
+            // culture, but a fractional part other than zeros fails; a hex format ("X") parses hex.
+            if (ulong.TryParse(source, format.StartsWith('X') ? NumberStyles.HexNumber : NumberStyles.Number, CultureInfo.CurrentCulture, out value))
             {
                 dest = ValueData.FromUnsigned(value);
                 return true;
