@@ -300,12 +300,11 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
         #endregion
 
         /// <summary>
-        /// The formula code is copied once, when the model is built. ParamSet and the consoles use
-        /// this copy. A later save into Storage does not change it for this instance.
+        /// ParamSet and the consoles take the formula code from Storage on each use, so a save
+        /// into Storage shows when the node's consoles are built again.
         /// </summary>
         public HouseUltrasonicHeatMeterModel(PropertyDeviceInfoStorage storage) : base(storage)
         {
-            EnergyCalculationFormula = TypeValueStorageHelper.Get(storage, energyCalculationFormulaProperty);
         }
 
 
@@ -317,7 +316,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
         private static readonly IInteractionFactory energyCalculationsInfoFactory = InteractionFactory.Default((context) => new EnergyCalculationsInfoConsole(energyCalculationsInfoFactory, context.OfType<HouseUltrasonicHeatMeterModel>().First()), InteractionInfo<EnergyCalculationsInfoConsole, HouseUltrasonicHeatMeterModel>.Single);
 
         private static readonly IInteractionFactory energyCalculationsEditFactory = InteractionFactory.Default((context) => new EnergyCalculationsEditConsole(energyCalculationsEditFactory, context.OfType<HouseUltrasonicHeatMeterModel>().First()), InteractionInfo<EnergyCalculationsEditConsole, HouseUltrasonicHeatMeterModel>.Single);
-        private uint EnergyCalculationFormula { get; }
+        private uint EnergyCalculationFormula => TypeValueStorageHelper.Get(Storage, energyCalculationFormulaProperty);
 
 
         /// <summary>
