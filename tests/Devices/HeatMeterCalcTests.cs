@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -12,6 +13,7 @@ using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
+using Obbelix.Devices.Wpf.Value;
 using Obbelix.Helpers;
 using Obbelix.Helpers.Commands;
 using Obbelix.Stubs.DeviceSimulator;
@@ -99,33 +101,71 @@ namespace Obbelix.Tests.Devices
             }
         }
 
+        /// <summary>
+        /// The database configurator console of a heat calculator on the line, joined to its models as
+        /// its constructor joins them, without its WPF view; its Read and Write commands run its own
+        /// ReadDevice and WriteDevice. The databases' activation dates: 5 March 14:00.
+        /// </summary>
+        static DataBaseConfiguratorViewModel Console(ModelLine line, SimulatedDevice device)
+        {
+            device.SetParameter(258, 0x000E0503u);
+            device.SetParameter(259, 0x000E0503u);
+            var model = (HeatMeterCalcModel)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
+            var type = typeof(HeatMeterCalcModel.DataBaseConfiguratorConsole);
+            var console = RuntimeHelpers.GetUninitializedObject(type);
+            var viewModel = new DataBaseConfiguratorViewModel(model, Unit);
+            type.GetField("model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, model);
+            type.GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, viewModel);
+            AsyncCommand command(string name) => new AsyncCommand(type.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).CreateDelegate<Action>(console));
+            viewModel.ReadCommand = command("ReadDevice");
+            viewModel.WriteCommand = command("WriteDevice");
+            return viewModel;
+        }
+
+        static void Read(DataBaseConfiguratorViewModel viewModel)
+        {
+            viewModel.ReadCommand.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => viewModel.ReadProgress.Progress == viewModel.ReadProgress.Maximum, 10000));
+        }
+
         [Fact]
         public void DatabaseReadInAutomaticModeChoosesNoDatabaseByHand()
         {
-            // Common block (256..): database 1 active, automatic change by date, both activation
-            // dates 15 January 12:00 (month, day, hour bytes).
             var device = new SimulatedDevice(1800, 18);
-            device.SetParameter(257, (byte)1);
-            device.SetParameter(258, 0x000C0F01u);
-            device.SetParameter(259, 0x000C0F01u);
+            device.SetParameter(257, (byte)1); // database 1 active, automatic change by date
             using (var line = new ModelLine(device))
             {
-                var model = (HeatMeterCalcModel)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
-                // The console without its view (WPF), holding what its constructor gives it.
-                var type = typeof(HeatMeterCalcModel.DataBaseConfiguratorConsole);
-                var console = RuntimeHelpers.GetUninitializedObject(type);
-                var viewModel = new DataBaseConfiguratorViewModel(model, Unit);
-                type.GetField("model", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, model);
-                type.GetField("viewModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(console, viewModel);
-                viewModel.ReadCommand = new AsyncCommand((Action)Delegate.CreateDelegate(typeof(Action), console, "ReadDevice"));
-
-                viewModel.ReadCommand.Execute(null);
-
-                Assert.True(SpinWait.SpinUntil(() => viewModel.ReadProgress.Progress == viewModel.ReadProgress.Maximum, 10000));
+                var viewModel = Console(line, device);
+                Read(viewModel);
                 Assert.True(viewModel.UseSelector.IsAutoMode);
                 Assert.False(viewModel.UseSelector.IsActivateFirstDataBase);
                 Assert.False(viewModel.UseSelector.IsActivateSecondDataBase);
                 Assert.True(viewModel.Databases[0].IsActive);
+            }
+        }
+
+        [Fact]
+        public void PulseWeightReadIsWrittenBackUnderRussianCulture()
+        {
+            var device = new SimulatedDevice(1800, 18);
+            device.SetParameter(386, 0.01f); // pulse input 1's weight
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                using (var line = new ModelLine(device))
+                {
+                    var viewModel = Console(line, device);
+                    Read(viewModel);
+                    device.SetParameter(386, 0f);
+                    viewModel.WriteCommand.Execute(null);
+                    Assert.True(SpinWait.SpinUntil(() => !((AsyncCommand)viewModel.WriteCommand).IsBusy, 10000));
+                    Assert.Equal(0.01f, device.GetParameter<float>(386));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
@@ -138,6 +178,16 @@ namespace Obbelix.Tests.Devices
             date.ActivationMonth = "Февраль";
             Assert.Equal(28, date.ActivationDay);
             Assert.Equal(new DateTime(DateTime.Now.Year, 2, 28, 5, 0, 0), date.ToDateTime());
+        }
+
+        [Fact]
+        public void HexFormatReadsBackWhatItWrites()
+        {
+            foreach (ulong value in new ulong[] { 0x14, 0x1A })
+            {
+                Assert.True(HexadecimalValueFormat.Rank8.FromString(HexadecimalValueFormat.Rank8.ToString(ValueData.FromUnsigned(value)), out var back));
+                Assert.Equal(value, back.Unsigned);
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using Obbelix.Devices.Drivers;
 using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
+using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Base;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015;
 using Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc;
 using Obbelix.Devices.Drivers.Wired.Pulsar.Modem4G2G;
@@ -72,6 +73,16 @@ namespace Obbelix.Tests.Drivers
                 Assert.Equal(0x94, line.Device.GetParameter<byte>(241));
                 line.Driver.NetRs485Parity = Parities.Even;
                 Assert.Equal(0x54, line.Device.GetParameter<byte>(241));
+            }
+        }
+
+        [Fact]
+        public void MBusHeatMeterReadsItsUartCode()
+        {
+            using (var line = new DriverLine<GenericHeatMeterDriver>(50))
+            {
+                line.Device.SetParameter<byte>(240, 0x42);
+                Assert.Equal(GenericHeatMeterDriver.UartConfigurations.E1_2400, line.Driver.NetUartConfig);
             }
         }
 
