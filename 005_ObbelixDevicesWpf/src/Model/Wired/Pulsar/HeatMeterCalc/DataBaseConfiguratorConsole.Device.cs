@@ -163,7 +163,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 {
                     int number = i;
                     // The pulse input models show weight and time in the invariant culture.
-                    var weight = float.TryParse(channels[i].Weight.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var w) ? w : 0f;
+                    var weight = ToSingle(channels[i].Weight.Value, CultureInfo.InvariantCulture);
                     var time = byte.TryParse(channels[i].Time.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var t) ? t : (byte)0;
                     var mode = channels[i].Mode.Value;
                     writes.Add(driver =>
@@ -450,8 +450,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
             /// </summary>
             private static string Text(float value) => value.ToString(CultureInfo.CurrentCulture);
 
-            private static float ToSingle(string text) =>
-                float.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out var value) ? value : 0f;
+            private static float ToSingle(string text, CultureInfo culture = null) =>
+                float.TryParse(text, NumberStyles.Float, culture ?? CultureInfo.CurrentCulture, out var value) ? value : 0f;
         }
     }
 }
