@@ -46,17 +46,23 @@ namespace Obbelix.Tests.Drivers
                 line.Driver.NetRelayCriteriaActiveEnergyTariff1 = 1.13;
                 line.Driver.NetRelayCriteriaActivePowerTariff1 = 5000;
                 line.Driver.NetCurrentJournalLimit = 1.001;
+                line.Driver.NetPowerJournalLimit = 5000;
 
                 Assert.Equal(1001u, line.Device.GetParameter<uint>(395));
                 Assert.Equal(113u, line.Device.GetParameter<uint>(404));
                 Assert.Equal(5000, line.Device.GetParameter<int>((int)ParamCaptions.RelayCriteriaActivePowerTariff1));
                 Assert.Equal(5000, line.Driver.NetRelayCriteriaActivePowerTariff1);
                 Assert.Equal(10010u, line.Device.GetParameter<uint>((int)ParamCaptions.CurrentJournalLimit));
+                Assert.Equal(5000, line.Device.GetParameter<int>((int)ParamCaptions.PowerJournalLimit));
+                Assert.Equal(5000, line.Driver.NetPowerJournalLimit);
             }
             using (var line = new DriverLine<OnePhaseElectroMeterDriver>(399, DeviceKind.ElectroMeter))
             {
                 line.Driver.NetCurrentJournalLimit = 1.001;
+                line.Driver.NetRelayCriteriaVoltage = (float)265.3; // as the one-phase model hands it over
                 Assert.Equal(1.001, line.Driver.NetCurrentJournalLimit);
+                Assert.Equal(26530, line.Device.GetParameter<ushort>(398));
+                Assert.Equal(265.3, line.Driver.NetRelayCriteriaVoltage);
             }
         }
 

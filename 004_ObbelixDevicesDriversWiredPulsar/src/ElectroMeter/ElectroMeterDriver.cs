@@ -320,9 +320,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 
 		public double NetRelayCriteriaVoltage
 		{
-			// Volts are stored in hundredths within 16 bits, so values up to 655.35 fit. Example:
-			// 230.5 is stored as 23050.
-			set { NetWriteParameter<ushort>(398, (ushort)(value * 100)); }
+			// Volts are stored in hundredths within 16 bits, rounded, so values up to 655.35 fit.
+			// Example: 230.5 is stored as 23050.
+			set { NetWriteParameter<ushort>(398, (ushort)Math.Round(value * 100)); }
 			get { return NetReadParameter<ushort>(398) / 100.0; }
 		}
 

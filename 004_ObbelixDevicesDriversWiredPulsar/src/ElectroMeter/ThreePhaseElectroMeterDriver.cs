@@ -124,13 +124,13 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         }
 
         /// <summary>
-        /// Получить/записать пороговое значение мощности для Журнала превышения среднесуточных значений мощности, в кВт
+        /// Получить/записать пороговое значение мощности для Журнала превышения среднесуточных значений мощности, в Вт
         /// </summary>
         public Double NetPowerJournalLimit
         {
-            // Kilowatts are sent as signed watts, rounded to the whole watt.
-            set { NetWriteParameter((UInt32)ParamCaptions.PowerJournalLimit, (Int32)Math.Round(value * 1000.0)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.PowerJournalLimit) / 1000.0; }
+            // Watts are sent as signed watts, rounded to the whole watt.
+            set { NetWriteParameter((UInt32)ParamCaptions.PowerJournalLimit, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.PowerJournalLimit); }
         }
 
         /// <summary>
