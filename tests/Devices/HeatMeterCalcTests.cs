@@ -145,7 +145,7 @@ namespace Obbelix.Tests.Devices
         }
 
         [Fact]
-        public void PulseWeightReadIsWrittenBackUnderRussianCulture()
+        public void PulseWeightReadAndTypedAsShownIsWrittenUnderRussianCulture()
         {
             var device = new SimulatedDevice(1800, 18);
             device.SetParameter(386, 0.01f); // pulse input 1's weight
@@ -157,10 +157,12 @@ namespace Obbelix.Tests.Devices
                 {
                     var viewModel = Console(line, device);
                     Read(viewModel);
-                    device.SetParameter(386, 0f);
+                    var weight = viewModel.ImpulseInputs.ImpulseInputChannels[0].Weight;
+                    Assert.Equal("0.010000", weight.Value);
+                    weight.Value = "0.020000"; // the shown text, edited
                     viewModel.WriteCommand.Execute(null);
                     Assert.True(SpinWait.SpinUntil(() => !((AsyncCommand)viewModel.WriteCommand).IsBusy, 10000));
-                    Assert.Equal(0.01f, device.GetParameter<float>(386));
+                    Assert.Equal(0.02f, device.GetParameter<float>(386));
                 }
             }
             finally

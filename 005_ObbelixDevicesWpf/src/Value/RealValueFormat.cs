@@ -43,16 +43,20 @@ namespace Obbelix.Devices.Wpf.Value
         {
         }
         public int? FractionRank { get; private set; }
+        /// <summary>
+        /// Culture the text is written and parsed in; the current culture when null.
+        /// </summary>
+        public CultureInfo Culture { get; init; }
         public override string ToString(ValueData source)
         {
-            return source.Real.ToString(format);
+            return source.Real.ToString(format, Culture ?? CultureInfo.CurrentCulture);
         }
         public override bool FromString(string source, out ValueData dest)
         {
             double value;
-            // Parses with the current culture, so the decimal separator must match the one
+            // Parses with the format's culture, so the decimal separator must match the one
             // ToString produced.
-            if (double.TryParse(source, NumberStyles.Float, CultureInfo.CurrentCulture, out value))
+            if (double.TryParse(source, NumberStyles.Float, Culture ?? CultureInfo.CurrentCulture, out value))
             {
                 dest = ValueData.FromReal(value);
                 return true;

@@ -79,7 +79,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                         var mode = inputs[i].SettingMode;
                         apply.Add(() =>
                         {
-                            channel.Weight.Value = Text(weight);
+                            channel.Weight.Value = weight.ToString(CultureInfo.InvariantCulture);
                             channel.Time.Value = time.ToString(CultureInfo.CurrentCulture);
                             channel.Mode.Value = mode;
                         });

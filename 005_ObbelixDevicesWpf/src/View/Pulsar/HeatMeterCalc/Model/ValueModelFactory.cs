@@ -8,8 +8,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
 	{
 		public static SimpleValueModelBase<double, RealValueFormat> CreateWeight(INormalizeService<double, RealValueFormat> service, ISelectableParent parent = null)
 		{
-			// Weight has six decimals from 0 to 9.999999, and is always shown with a dot, for
-			// example 0.010000.
+			// Weight has six decimals from 0 to 9.999999, and is always shown and parsed with a
+			// dot, for example 0.010000.
 			return new SimpleValueModelBase<double, RealValueFormat>(
 				service,
 				new RealValueFormat
@@ -21,7 +21,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
 						ValueData.FromReal(9.999999),
 						null
 					)
-				),
+				) { Culture = CultureInfo.InvariantCulture },
 				(v) => v.ToString("F6", CultureInfo.InvariantCulture),
 				parent);
 		}
