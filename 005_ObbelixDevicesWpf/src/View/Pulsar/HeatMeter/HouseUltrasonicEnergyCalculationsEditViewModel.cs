@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultrasonic;
+using Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model;
 using Obbelix.Helpers.Commands;
 using Obbelix.Helpers.Model.View;
 
@@ -370,11 +371,10 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeter
             private string activationMonth;
             private int activationDay;
 
-            public static string[] Months { get; } =
-            {
-                "Январь", "Февраль", "Март", "Апрель", "Май", "Июнь",
-                "Июль", "Август", "Сентябрь", "Октябрь", "Ноябрь", "Декабрь"
-            };
+            /// <summary>
+            /// The month names the heat calculator's activation dates use, in calendar order.
+            /// </summary>
+            public static string[] Months { get; } = ActivateDate.Months.ToArray();
 
             public SeasonModeInfo(double substitutionTemperature, string activationMonth, int activationDay, bool isActive)
             {
