@@ -94,8 +94,8 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes
         private readonly ToolNodeView view = new ToolNodeView();
 
         /// <summary>
-        /// Empty name and null child array are rejected; iconKey may be null. Children's Parent is
-        /// not set here.
+        /// Empty name and null child array are rejected; iconKey may be null. Each child's Parent is
+        /// set to this group.
         /// </summary>
         public ToolGroupTreeNodeModel(string name, string iconKey, params ToolTreeNodeModel[] childs)
         {
@@ -109,6 +109,8 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes
             // Childs.
             this.childs = childs;
             this.iconKey = iconKey;
+            foreach (var child in childs)
+                SetParent(child, this);
         }
 
         public override string Name
