@@ -10,8 +10,8 @@ namespace Obbelix.Connections.Async.Link
 	internal sealed class Bridge<T>
 	{
 		/// <summary>
-		/// Each side reads from and writes into the other side's FIFO, so data written on PipeA's
-		/// Tx appears on PipeB's Rx and back.
+		/// Each side reads its own FIFO and writes into the other side's FIFO, so data written on
+		/// PipeA's Tx appears on PipeB's Rx and back.
 		/// </summary>
 		public Bridge() {
 			var pipeA = new Pipe();
@@ -38,10 +38,21 @@ namespace Obbelix.Connections.Async.Link
 			{
 				this.fifo = Settings.AllocateFifo<T>();
 				Rx = new RxPath(this);
-				Tx = new TxPath(this);
 			}
 
-			public Pipe Other { get; set; }
+			private Pipe other;
+			/// <summary>
+			/// Tx is created once the partner is set, since it writes into the partner's FIFO.
+			/// </summary>
+			public Pipe Other
+			{
+				get { return other; }
+				set
+				{
+					other = value;
+					Tx = new TxPath(this);
+				}
+			}
 			public bool IsOpened { get { return true; } }
 			public event Action IsOpenedChanged
 			{
@@ -49,7 +60,7 @@ namespace Obbelix.Connections.Async.Link
 				remove { }
 			}
 			public IAsyncPath<T> Rx { get; }
-			public IAsyncPath<T> Tx { get; }
+			public IAsyncPath<T> Tx { get; private set; }
 
 
 			private sealed class TxPath : IAsyncPath<T>
@@ -58,9 +69,8 @@ namespace Obbelix.Connections.Async.Link
 				public TxPath(Pipe pipe)
 				{
 					this.pipe = pipe;
-					// Other must already be set when this runs, since Fifo goes through it; the
-					// constructor creates both pipes before wiring them, so the handler lands on
-					// the partner's buffer.
+					// Other is already set when this runs, since Fifo goes through it, so the
+					// handler lands on the partner's buffer.
 					Fifo.Writeable += () =>
 					{
 						var handler = AvailableChanged;
@@ -99,10 +109,10 @@ namespace Obbelix.Connections.Async.Link
 					};
 				}
 				/// <summary>
-				/// Rx reads the partner's FIFO too, the same buffer the partner's Tx fills, so each
+				/// Rx reads its own pipe's FIFO, the same buffer the partner's Tx fills, so each
 				/// direction has one buffer.
 				/// </summary>
-				private FifoBuffer<T> Fifo { get { return pipe.Other.fifo; } }
+				private FifoBuffer<T> Fifo { get { return pipe.fifo; } }
 
 				#region IPath<T>
 
