@@ -112,14 +112,14 @@ namespace Obbelix.Connections.Async.Link
 				
 					while (parent.IsOpened && IsCanPool())
 					{
+						var stream = parent.portStream;
 						try
 						{
-							var stream = parent.portStream;
 							int transfer = await TransferAsync(stream);
 							// The port was closed or reopened during the await; the result belongs
 							// to the old stream and is dropped.
 							if (stream != parent.portStream)
-								break;
+								continue;
 							if (transfer > 0)
 							{
 								Comint(transfer);
@@ -128,6 +128,8 @@ namespace Obbelix.Connections.Async.Link
 						}
 						catch (IOException)
 						{
+							if (stream != parent.portStream)
+								continue;
 						}
 						// A zero-length read or an IOException closes the whole port.
 						parent.IsOpened = false;
