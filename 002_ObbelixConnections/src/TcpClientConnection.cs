@@ -185,7 +185,7 @@ namespace Obbelix.Connections
                 default:
                     throw new InvalidOperationException("unknown hostname type");
             }
-            var client = new TcpClient();
+            var client = new TcpClient(ip.AddressFamily);
             client.Connect(ip, Port);
             return client;
         }
