@@ -320,9 +320,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model
 			{
 				SpecialDayModel dayA = usedDaysA[i];
 				SpecialDayModel dayB = usedDaysB[i];
-				// Only kinds are compared by position; the same kinds on different dates compare
-				// equal.
-				if (dayA.Kind != dayB.Kind)
+				// Kinds and dates are compared by position.
+				if (dayA.Kind != dayB.Kind || dayA.Number != dayB.Number || dayA.Parent.Kind != dayB.Parent.Kind)
 					return false;
 			}
 			return true;
