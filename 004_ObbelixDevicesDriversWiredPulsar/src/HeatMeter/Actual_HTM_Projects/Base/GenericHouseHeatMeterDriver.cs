@@ -164,7 +164,11 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
 
                 field = value;
                 // All four depths are written back as one 64-bit value, so the other fields must
-                // already hold device values; reading each depth before writing ensures that.
+                // already hold device values; they are read from the device here before writing.
+                ulong currentMask = GetMask();
+                hourlyArchiveDepth = (ushort)currentMask;
+                dailyArchiveDepth = (ushort)(currentMask >> 16);
+                monthlyArchiveDepth = (ushort)(currentMask >> 32);
                 ulong ch_archive_mask = ((ulong)eventLogDepth << 48) | ((ulong)monthlyArchiveDepth << 32) | ((ulong)dailyArchiveDepth << 16) | hourlyArchiveDepth;
                 driver.NetWriteParameter(PARAM_ADDRESS, ch_archive_mask);
                 // Forces the next read to fetch the value the device actually stored.
