@@ -74,9 +74,9 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             /// </summary>
             public DateTime ActivationDateDB1
             {
-                // The stored value keeps only month, day and hour. Year, minute and second are
-                // filled from the local clock, so two reads can differ even when the device value
-                // has not changed.
+                // The stored value keeps only month, day and hour. The year is filled from the
+                // local clock and minute and second are zero, so two reads can differ only when
+                // the year changes.
                 get => UInt32ToDateTime(driver.NetReadParameter<UInt32>(paramOffset + 2));
                 set
                 {
@@ -128,10 +128,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
                 if (BitConverter.IsLittleEndian) Array.Reverse(arrBite);
 
                 // The year is taken from the current local date. A day that does not exist in that
-                // year, such as 29 February, or a month or hour out of range, makes the DateTime
-                // constructor throw ArgumentOutOfRangeException.
+                // year, such as 29 February, or a month or hour out of range, raises
+                // NetworkDeviceBadContentException.
                 var nowDate = DateTime.Now;
-                return new DateTime(nowDate.Year, arrBite[3], arrBite[2], arrBite[1], nowDate.Minute, nowDate.Second);
+                if (arrBite[3] < 1 || arrBite[3] > 12 || arrBite[2] < 1 || arrBite[2] > DateTime.DaysInMonth(nowDate.Year, arrBite[3]) || arrBite[1] > 23)
+                    throw new NetworkDeviceBadContentException("Получено не корректное значение даты активации");
+                return new DateTime(nowDate.Year, arrBite[3], arrBite[2], arrBite[1], 0, 0);
             }
 
             // Расчет контрольной суммы DB1 (порядковый номер БД + расчётная длина БД)
