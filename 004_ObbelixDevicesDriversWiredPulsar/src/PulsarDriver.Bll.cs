@@ -229,6 +229,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 					a.WorkCycle == b.WorkCycle &&
 					a.MccMncCode == b.MccMncCode &&
 					a.NetworkPriority == b.NetworkPriority &&
+					a.WorkDelay == b.WorkDelay &&
+					a.TransferDays == b.TransferDays &&
+					a.TransferHour == b.TransferHour &&
+					a.TransferMinute == b.TransferMinute &&
 					AdditionalConnectAttemptsCodec.Pack(a.AdditionalConnectAttempts) == AdditionalConnectAttemptsCodec.Pack(b.AdditionalConnectAttempts);
 			}
 
@@ -249,6 +253,10 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 				dest.WorkCycle = source.WorkCycle;
 				dest.MccMncCode = source.MccMncCode;
 				dest.NetworkPriority = source.NetworkPriority;
+				dest.WorkDelay = source.WorkDelay;
+				dest.TransferDays = source.TransferDays;
+				dest.TransferHour = source.TransferHour;
+				dest.TransferMinute = source.TransferMinute;
 				dest.AdditionalConnectAttempts = source.AdditionalConnectAttempts;
 			}
 		}
