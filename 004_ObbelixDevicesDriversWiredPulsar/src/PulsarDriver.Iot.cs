@@ -113,8 +113,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 			}
 
 			// The writes must follow the same order and sizes as the read offsets. The optional
-			// tail is appended only when its values are set, so the request is 132, 136, 138 or
-			// 142 bytes long.
+			// tail is appended only when its values are set, so the request is 132, 136 or 142
+			// bytes long.
 			set
 			{
 				List<byte> bytes = new List<byte>();
@@ -160,14 +160,15 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
 				insertUInt16(value.WorkInactivity);
 				insertUInt16(value.WorkCycle);
 
-				// WorkDelay goes in front of the schedule. Sending a schedule without WorkDelay
-				// would shift it to WorkDelay's offset.
+				// WorkDelay goes in front of the schedule, so the schedule is sent only after it;
+				// without WorkDelay it would land at WorkDelay's offset.
 				if (value.WorkDelay != null)
 				{
 					insertUInt32((uint)value.WorkDelay);
 				}
 
-				if (value.TransferDays != null
+				if (value.WorkDelay != null
+					&& value.TransferDays != null
 					&& value.TransferHour != null
 					&& value.TransferMinute != null)
 				{
