@@ -159,7 +159,7 @@ namespace Obbelix.Devices.Wpf.Info
                 }
             }
 
-            format = "F";
+            format = fractionRank != null ? "F" : "R";
             if (fractionRank != null)
             {
                 format += fractionRank;
