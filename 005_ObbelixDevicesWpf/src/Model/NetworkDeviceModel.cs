@@ -117,7 +117,8 @@ namespace Obbelix.Devices.Wpf.Model
                 {
                     // Devices are unique keys, so a device passed twice throws here. Different
                     // groups may run concurrently and write into this shared dictionary.
-                    result.Add(device, storage);
+                    lock (result)
+                        result.Add(device, storage);
                 }
 
                 progress();
