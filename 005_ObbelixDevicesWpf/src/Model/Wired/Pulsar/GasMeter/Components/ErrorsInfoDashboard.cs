@@ -228,7 +228,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter.Components
 
             // This value is a single reason code, not a bit mask, so it is used directly as a key
             // into the reasons table.
-            lastConnectionReason.Content = model.GetConnectionReasonsMask()[readedData.Value];
+            lastConnectionReason.Content = model.GetConnectionReasonsMask().TryGetValue(readedData.Value, out var reason) ? reason : readedData.Value.ToString();
         }
 
         /// <summary>
@@ -268,13 +268,16 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.GasMeter.Components
             {
                 var driver = model.CreateDriver();
 
-                Log.Message("Сброс накопленных причин выхода на радиопередачу устройства «{0}»...", LoggerLevel.Debug, model);
-                model.DriverProcessingPrivileged(() => driver.NetAccumulatedConnectionReasons = 0);
-                Log.Message("Успешно сброшены накопленные причины выхода на радиопередачу устройства «{0}»", LoggerLevel.Info, model);
+                if (model.IsSoftwareYoungerOctober2024)
+                {
+                    Log.Message("Сброс накопленных причин выхода на радиопередачу устройства «{0}»...", LoggerLevel.Debug, model);
+                    model.DriverProcessingPrivileged(() => driver.NetAccumulatedConnectionReasons = 0);
+                    Log.Message("Успешно сброшены накопленные причины выхода на радиопередачу устройства «{0}»", LoggerLevel.Info, model);
 
-                // Each displayed value is updated right after its own reset inside the task. If an
-                // earlier step stops the task, the later items keep their old text.
-                connectionReasons.Content = "нет причин";
+                    // Each displayed value is updated right after its own reset inside the task. If an
+                    // earlier step stops the task, the later items keep their old text.
+                    connectionReasons.Content = "нет причин";
+                }
 
                 Log.Message("Сброс накопленных ошибок устройства «{0}»...", LoggerLevel.Debug, model);
                 model.DriverProcessingPrivileged(() => driver.NetAccumulatedErrors = 0);
