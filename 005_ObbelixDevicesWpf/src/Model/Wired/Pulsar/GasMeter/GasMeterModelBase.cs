@@ -752,13 +752,12 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
         // base.
         source.RemoveRange(tasks);
 
-        // The archive type is taken from the first task only, and all the tasks share one request
-        // kind; a batch that mixes day and month tasks is read with the first task's type.
-        ArchiveType archiveType = ((ArchiveValueKind)tasks.First().ParamKind.ValueKind).Type;
         MembraneGasMeterDriver driver = CreateDriver();
 
         foreach (ReadArchiveParamTaskInfo task in tasks) {
             ParamKindInfo paramKind = task.ParamKind;
+            // The archive type is taken from each task, so a batch may mix day and month tasks.
+            ArchiveType archiveType = ((ArchiveValueKind)paramKind.ValueKind).Type;
             PulsarDeviceDriver.ChannelInfo channel = ((ChannelParamDataInfo)paramKind.Parent).ChannelInfo;
 
             Log.Message("Чтение архива «{0}» по каналу «{1}» из устройства «{2}»...", LoggerLevel.Trace, ArchiveTypeHelper.GetDescription(archiveType), task.ParamKind.Parent.FullName, this);
