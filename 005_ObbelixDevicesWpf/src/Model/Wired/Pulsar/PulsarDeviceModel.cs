@@ -1396,8 +1396,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 							DateTime time = task.StartDateTime;
 							// The archive is read in pages. Each returned value advances time by
 							// one archive step, and the next request starts where the last value
-							// ended. An empty result leaves time unchanged, so the loop only ends
-							// through a failure or once time passes endTime.
+							// ended. The loop ends on a failure, on an empty result, or once
+							// time passes endTime.
 							while (time <= endTime)
 							{
 								Log.Message(
@@ -1432,6 +1432,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 									time = archiveType.Increment(time);
 								}
 								task.ResultReceive(this, result);
+								if (values.Count == 0)
+								{
+									break;
+								}
 							}
 						});
 				}
