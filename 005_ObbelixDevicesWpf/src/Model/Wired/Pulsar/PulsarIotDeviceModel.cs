@@ -100,7 +100,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
                 {
                     var info = driver.NetInfo;
 
-                    friendlyComplexName = info.GetComplexName();
+                    friendlyComplexName = info?.GetComplexName();
                 });
 
                 // The name stays null if NetInfo or GetComplexName yields null, and also when
