@@ -47,7 +47,8 @@ namespace Obbelix.Devices.Wpf.Value
         {
             if (source == emptyMaskPlaceholder)
             {
-                source = string.Empty;
+                dest = ValueData.FromUnsigned(0UL);
+                return true;
             }
             // Unknown names are ignored silently, and a name shared by several keys sets all of
             // their bits.
@@ -63,8 +64,7 @@ namespace Obbelix.Devices.Wpf.Value
                     }
                 }
             }
-            // A result of zero is reported as a failure, so the placeholder or an all-unknown list
-            // never parses.
+            // A result of zero is reported as a failure, so an all-unknown list never parses.
             if (value == 0)
             {
                 dest = default(ValueData);
