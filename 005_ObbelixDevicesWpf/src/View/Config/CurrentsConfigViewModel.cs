@@ -204,33 +204,38 @@ namespace Obbelix.Devices.Wpf.View.Config
             }
 
             IsBusy = true;
-            // Every provider receives its own list of models for the same selected parameters, so
-            // each device is written with the same values.
-            Dictionary<IParamProvider, List<WriteParameterModel>> taskModels = Providers.ToDictionary(
-                k => k,
-                e => activeParams.Select(p => new WriteParameterModel(p)).ToList());
-            Dictionary<IParamProvider, List<WriteParameterModel>> errorModels = await WriteParameters(taskModels);
-            // The user is offered retries until every write succeeds or the dialog is declined.
-            // Each round resends only the parameters that failed in the previous round.
-            while (errorModels.Count > 0)
+            try
             {
-                if (!ErrorDialog.Show(errorModels))
+                // Every provider receives its own list of models for the same selected parameters, so
+                // each device is written with the same values.
+                Dictionary<IParamProvider, List<WriteParameterModel>> taskModels = Providers.ToDictionary(
+                    k => k,
+                    e => activeParams.Select(p => new WriteParameterModel(p)).ToList());
+                Dictionary<IParamProvider, List<WriteParameterModel>> errorModels = await WriteParameters(taskModels);
+                // The user is offered retries until every write succeeds or the dialog is declined.
+                // Each round resends only the parameters that failed in the previous round.
+                while (errorModels.Count > 0)
                 {
-                    break;
+                    if (!ErrorDialog.Show(errorModels))
+                    {
+                        break;
+                    }
+
+                    errorModels = await WriteParameters(errorModels);
                 }
 
-                errorModels = await WriteParameters(errorModels);
+                // The success message appears only when nothing is left failing. Declining the retry
+                // dialog ends silently.
+                if (errorModels.Count == 0)
+                {
+                    MessageDialog.ShowSuccess("Все параметры успешно записаны!", "Параметры устройства");
+                }
             }
-
-            // The success message appears only when nothing is left failing. Declining the retry
-            // dialog ends silently.
-            if (errorModels.Count == 0)
+            finally
             {
-                MessageDialog.ShowSuccess("Все параметры успешно записаны!", "Параметры устройства");
+                IsBusy = false;
+                WriteCommand.AsyncFinalize();
             }
-
-            IsBusy = false;
-            WriteCommand.AsyncFinalize();
         }
 
         private bool CanWriteCommandExecute() => !IsBusy && ActiveWriteParams.Count > 0;
@@ -275,15 +280,18 @@ namespace Obbelix.Devices.Wpf.View.Config
                             // Failures are grouped by the provider that raised them, keyed by
                             // sender. The returned dictionary has the same shape as the input, so
                             // it can be passed straight back in for a retry.
-                            if (!errorTasks.TryGetValue(sender, out List<WriteParameterModel> errorModels))
+                            lock (errorTasks)
                             {
-                                errorModels = new List<WriteParameterModel>();
-                                errorTasks.Add(sender, errorModels);
-                            }
+                                if (!errorTasks.TryGetValue(sender, out List<WriteParameterModel> errorModels))
+                                {
+                                    errorModels = new List<WriteParameterModel>();
+                                    errorTasks.Add(sender, errorModels);
+                                }
 
-                            // A fresh model is created for the failed parameter with its exception
-                            // attached, so the retry dialog can show why each write failed.
-                            errorModels.Add(new WriteParameterModel(parameterPanel) { Exception = result.Error });
+                                // A fresh model is created for the failed parameter with its exception
+                                // attached, so the retry dialog can show why each write failed.
+                                errorModels.Add(new WriteParameterModel(parameterPanel) { Exception = result.Error });
+                            }
 
                             parameterPanel.State = ParameterPanelState.Error;
                         }
@@ -371,7 +379,7 @@ namespace Obbelix.Devices.Wpf.View.Config
             }
         }
 
-        private bool CanSaveSelectedParametersInFileCommandExecute() => ActiveReadParams.Count > 0;
+        private bool CanSaveSelectedParametersInFileCommandExecute() => ActiveWriteParams.Count > 0;
 
         #endregion
 
