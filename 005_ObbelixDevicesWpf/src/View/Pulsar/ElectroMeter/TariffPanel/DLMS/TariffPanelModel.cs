@@ -320,6 +320,9 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.DLMS
 
                     days.RemoveAt(index);
 
+                    foreach (var weekDay in parent.Weeks.SelectMany(w => w.Days).Where(d => d.Value == this))
+                        weekDay.Value = null;
+
                     DayModel newValue;
                     if (index < days.Count)
                         newValue = days[index];
