@@ -127,7 +127,10 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.Legacy
             if (ReferenceEquals(selection.Start, selection.End))
                 selection.Direction = 0;
             else if (selection.Direction == 0)
-                selection.Direction = selection.Start.Index < selection.End.Index ? 1 : -1;
+            {
+                int forward = (selection.End.Index - selection.Start.Index + LastSectorIndex + 1) % (LastSectorIndex + 1);
+                selection.Direction = forward <= (LastSectorIndex + 1) / 2 ? 1 : -1;
+            }
 
             RefreshSelectedSectors();
         }
