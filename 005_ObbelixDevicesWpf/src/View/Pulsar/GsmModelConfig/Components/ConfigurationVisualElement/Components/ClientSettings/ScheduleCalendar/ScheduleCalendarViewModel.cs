@@ -48,6 +48,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuratio
                 }
 
                 // Only the first 28 parsed flags are read; higher bits are ignored.
+                this.TransferAllDay = false;
                 var bools = Bitmask.Parse32(value.Value);
                 for (var i = 0; i < this.BindableDays.Length; i++) {
                     this.BindableDays[i].IsUsing = bools[i];
