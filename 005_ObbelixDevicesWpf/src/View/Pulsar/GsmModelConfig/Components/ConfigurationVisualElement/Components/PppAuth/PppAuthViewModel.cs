@@ -4,7 +4,7 @@ using Obbelix.Helpers.Model.View;
 namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.ConfigurationVisualElement.Components.PppAuth
 {
     /// <summary>
-    /// PPP login settings; the auth flag follows whether the last edited field is non-blank.
+    /// PPP login settings; the auth flag is on while the edited field or the username is non-blank.
     /// </summary>
     internal sealed class PppAuthViewModel : BaseViewModel
     {
@@ -49,8 +49,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuratio
                 if (!ConfigurationViewModel.ValidateText(value))
                     return;
 
-                // Only the field being edited decides the flag: clearing the password sets it
-                // false even while a username is still filled in.
+                // The edited field decides the flag here: clearing the username sets it
+                // false even while a password is still filled in.
                 this.IsPppAuthUsed = !string.IsNullOrWhiteSpace(value);
                 this.Set(ref this.pppUsername, value);
             }
@@ -75,7 +75,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuratio
                 if (!ConfigurationViewModel.ValidateText(value))
                     return;
 
-                this.IsPppAuthUsed = !string.IsNullOrWhiteSpace(value);
+                this.IsPppAuthUsed = !string.IsNullOrWhiteSpace(value) || !string.IsNullOrWhiteSpace(this.pppUsername);
                 this.Set(ref this.pppPassword, value);
             }
         }
