@@ -66,9 +66,8 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// </summary>
         public override int GetHashCode()
         {
-            // The hash is by reference while equality is by text. Equal formulas created as
-            // separate instances may hash differently.
-            return base.GetHashCode();
+            // The hash is taken from the formula text, as equality is.
+            return Value.GetHashCode();
         }
 
         #region Формулы

@@ -76,9 +76,15 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         /// </summary>
         public override int GetHashCode()
         {
-            // The hash is by reference while equality is by value, so equal formulas may hash
-            // differently.
-            return base.GetHashCode();
+            // The hash uses the same fields as equality, so equal formulas hash equally.
+            unchecked
+            {
+                var hash = DriverValue;
+                hash = hash * 397 ^ (Description?.GetHashCode() ?? 0);
+                hash = hash * 397 ^ Energy1.GetHashCode();
+                hash = hash * 397 ^ Energy2.GetHashCode();
+                return hash;
+            }
         }
 
         /// <summary>
