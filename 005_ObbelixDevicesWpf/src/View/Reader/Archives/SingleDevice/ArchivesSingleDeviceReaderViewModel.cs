@@ -141,7 +141,8 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
                         if (Selector.SelectedArchiveType == ArchiveType.Hour)
                         {
                             row1 = DataTable.GetRowByDay(date);
-                            // Unlike the daily branch, this one has no null check.
+                            // Like the daily branch, a value with no matching day row is dropped.
+                            if (row1 == null) continue;
                             row1.Header.Date = date;
                         }
 
@@ -155,6 +156,7 @@ internal sealed class ArchivesSingleDeviceReaderViewModel : BaseArchiveReader
                         }
                     }
 
+                    if (row1 == null) continue;
                     var dataCell = row1[column];
                     dataCell.Data = value.Data;
                     // A value with a timestamp but no data is still shown, with the cell marked
