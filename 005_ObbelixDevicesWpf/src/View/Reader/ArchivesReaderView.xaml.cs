@@ -372,9 +372,10 @@ namespace Obbelix.Devices.Wpf.View.Reader
         public ViewModel(IList<ParamKindInfo> paramSet, IParamProvider provider) : base(paramSet, provider)
         {
             Archives = new ObservableCollection<ArchiveSelectorItem>();
-            // The range starts at DateTime.MinValue and ends at the current UTC time.
-            DateStart = new ArchiveDateViewModel(ArchiveType.Minute, DateTime.MinValue);
-            DateEnd = new ArchiveDateViewModel(ArchiveType.Minute, DateTime.UtcNow);
+            // The range starts and ends at the current UTC time.
+            var now = DateTime.UtcNow;
+            DateStart = new ArchiveDateViewModel(ArchiveType.Minute, now);
+            DateEnd = new ArchiveDateViewModel(ArchiveType.Minute, now);
         }
         #endregion
 
