@@ -264,8 +264,10 @@ namespace Obbelix.Devices.Wpf.View.Reader
                                             return;
                                         }
 
+                                        bool received = false;
                                         foreach (var value in result.Values)
                                         {
+                                            received = true;
                                             if (!value.Timestamp.HasValue)
                                             {
                                                 doError();
@@ -290,6 +292,11 @@ namespace Obbelix.Devices.Wpf.View.Reader
                                             rowIndex++;
                                             rowCount--;
                                         }
+
+                                        // A result with no values would repeat the same request,
+                                        // so the rest of the run is marked Error.
+                                        if (!received)
+                                            doError();
                                     }));
                                 };
 
