@@ -39,12 +39,22 @@ namespace Obbelix.Devices.Wpf.View.Reader.Common
             // Any previous job is cancelled before a new read starts.
             this.TaskJob?.Cancel();
             IsBusyByReading = true;
-            await Read();
-            // Finalizing the command before clearing the busy flag lets Cancel and Clear
-            // re-evaluate once the read has finished.
-            ReadCommand?.AsyncFinalize();
-            TaskJob?.Cancel();
-            IsBusyByReading = false;
+            try
+            {
+                await Read();
+            }
+            catch (Exception)
+            {
+                // A failed read ends the same way as a completed one.
+            }
+            finally
+            {
+                // Finalizing the command before clearing the busy flag lets Cancel and Clear
+                // re-evaluate once the read has finished.
+                ReadCommand?.AsyncFinalize();
+                TaskJob?.Cancel();
+                IsBusyByReading = false;
+            }
         }
         protected virtual bool CanReadCommandExecute() => true;
         private void ReadCommand_CanExecuteChanged(object sender, EventArgs e)
