@@ -18,6 +18,7 @@ namespace Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Header.Colu
         public GroupColumn ParentGroup { get; }
 
         private double defaultWidth;
+        private bool placeholderDropped;
         public double DefaultWidth {
             get { return defaultWidth; }
             protected set {
@@ -27,11 +28,15 @@ namespace Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Header.Colu
                 defaultWidth = value;
 
                 if (ParentGroup != null) {
-                    // A group starts at the 15 minimum; the first child's growth drops that
-                    // placeholder so it is not counted, e.g. a child of 80 gives the group 80, not
-                    // 95.
-                    if (ParentGroup.DefaultWidth == COLUMN_MIN_WIDTH) {
-                        widthDelta -= COLUMN_MIN_WIDTH;
+                    // A group starts at the 15 minimum; the first growth it receives drops that
+                    // placeholder once so it is not counted, e.g. a child of 80 gives the group 80,
+                    // not 95.
+                    BaseColumn parent = ParentGroup;
+                    if (!parent.placeholderDropped) {
+                        parent.placeholderDropped = true;
+                        if (parent.DefaultWidth == COLUMN_MIN_WIDTH) {
+                            widthDelta -= COLUMN_MIN_WIDTH;
+                        }
                     }
                     ParentGroup.DefaultWidth += widthDelta;
                 }
