@@ -33,15 +33,17 @@ namespace Obbelix.Devices.Wpf.View.Reader.Common.DataTable.Structure.Header.Colu
         }
 
         public override void HandleDragParent(double change) {
+            double widthBefore = ActualWidth;
             base.HandleDragParent(change);
 
-            ResizeChildren(change);
+            ResizeChildren(ActualWidth - widthBefore);
         }
 
         public override void Drag(double change) {
+            double widthBefore = ActualWidth;
             base.Drag(change);
 
-            ResizeChildren(change);
+            ResizeChildren(ActualWidth - widthBefore);
         }
 
         /// <summary>
