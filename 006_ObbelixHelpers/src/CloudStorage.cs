@@ -16,8 +16,8 @@ namespace Obbelix.Helpers
         /// </summary>
         public sealed class Info
         {
-            public static readonly Info DefaultPrivate = new Info(ProcessHelper.ImageDirectoryPath);
-            public static readonly Info DefaultCloud = new Info(DirectoryHelper.GetAppDataPath(ProcessHelper.DefaultApplicationTechName), ProcessHelper.ImageFilePath);
+            public static readonly Info DefaultPrivate = new Info(DirectoryHelper.GetAppDataPath(ProcessHelper.DefaultApplicationTechName), ProcessHelper.ImageFilePath);
+            public static readonly Info DefaultCloud = new Info(ProcessHelper.ImageDirectoryPath);
 
             public Info(string directoryPath, string poolToken = null)
             {
