@@ -454,9 +454,16 @@ namespace Obbelix.Helpers
         /// <param name="sb">Notice buffer to print to</param>
         private static void append(string format, object[] args, StringBuilder sb)
         {
-            // The message is already interpolated and used as a format string, so a literal brace
-            // in user input would make AppendFormat throw FormatException.
-            sb.AppendFormat(format, args);
+            // The message is already interpolated, so with no args it is appended as plain text
+            // and a literal brace in user input is kept as it is.
+            if (args.Length == 0)
+            {
+                sb.Append(format);
+            }
+            else
+            {
+                sb.AppendFormat(format, args);
+            }
             sb.Append(Environment.NewLine);
         }
 
