@@ -909,7 +909,7 @@ namespace Obbelix.Helpers
                 {
                     go(item);
                     if (stop)
-                        break;
+                        return;
                 }
 
                 after?.Invoke(sub);
