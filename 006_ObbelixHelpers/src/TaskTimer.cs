@@ -65,9 +65,8 @@ namespace Obbelix.Helpers
             set
             {
                 CheckDisposed();
-                // The check tests the current interval, not the new value, so a zero or negative
-                // value is accepted.
-                if (this.interval <= 0)
+                // The check tests the new value, so a zero or negative value is rejected.
+                if (value <= 0)
                     throw new ArgumentOutOfRangeException();
 
                 if (this.IsEnabled)
