@@ -167,8 +167,13 @@ namespace Obbelix.Helpers
                 if (range == null || range.Left != start)
                     return null;
 
+                int legacy;
+                if (!Int32.TryParse(text.Substring(range.Left, range.Size), out legacy) ||
+                    !LimitSoftware.IsPassed(legacy))
+                    return null;
+
                 index = range.Right;
-                return new VersionInfo(Int32.Parse(text.Substring(range.Left, range.Size)));
+                return new VersionInfo(legacy);
             }
 
             // поиск новой версии
