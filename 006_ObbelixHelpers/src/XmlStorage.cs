@@ -241,7 +241,7 @@ namespace Obbelix.Helpers
 
 		private static bool IsFieldSerializable(FieldInfo info)
 		{
-			return true;
+			return !info.IsStatic;
 		}
 
 		private static Type GetIListInterface(Type type)
@@ -296,7 +296,7 @@ namespace Obbelix.Helpers
 			if (itemName != null) return false;
 			if (type == null) type = value.GetType();
 			if (type.IsEnum) {
-				serialize(Enum.GetName(type, value));
+				serialize(Enum.GetName(type, value) ?? Enum.Format(type, value, "G"));
 				return true;
 			}
 			if (type.IsPrimitive) {
@@ -357,8 +357,8 @@ namespace Obbelix.Helpers
 			if (itemType == null) return false;
 			IList list = (IList)value;
 			IList<XmlElement> newItems = null;
-			// Items of fixed-size lists such as arrays that serialize to nothing are removed
-			// afterwards in reverse order, so removing does not disturb the remaining indexes.
+			// Trailing items of fixed-size lists such as arrays that serialize to nothing are
+			// removed afterwards, so the positions of the remaining items are kept.
 			if (list.IsFixedSize) newItems = new List<XmlElement>();
 			foreach (object item in list) {
 				XmlElement child = XmlHelper.CreateChildElement(dest, itemName ?? XmlHelper.GetPrefferedXmlName(itemType));
@@ -373,8 +373,8 @@ namespace Obbelix.Helpers
 			}
 			if (newItems != null) {
 				for (int i = newItems.Count - 1; i >= 0; i--) {
-					if (XmlHelper.IsEmpty(newItems[i]))
-						dest.RemoveChild(newItems[i]);
+					if (!XmlHelper.IsEmpty(newItems[i])) break;
+					dest.RemoveChild(newItems[i]);
 				}
 			}
 			return true;
@@ -497,6 +497,10 @@ namespace Obbelix.Helpers
 							value = Enum.GetValues(type).GetValue(i);
 							return true;
 						}
+					}
+					if (type.IsDefined(typeof(FlagsAttribute), false)) {
+						value = Enum.Parse(type, name);
+						return true;
 					}
 				}
 				DeserializeError();
@@ -844,9 +848,10 @@ namespace Obbelix.Helpers
 			XmlDocument document = new XmlDocument();
 			SaveToXmlDocument(obj, document);
 			try {
-				// GetDirectoryName returns null for a root path, making CreateDirectory throw,
-				// which is reported as false like any save failure.
-				Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+				// A path without a directory part is saved relative to the current directory;
+				// any save failure is reported as false.
+				string directory = Path.GetDirectoryName(fileName);
+				if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
 				document.Save(fileName);
 				return true;
 			} catch {
