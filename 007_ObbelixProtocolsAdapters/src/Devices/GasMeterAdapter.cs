@@ -95,8 +95,6 @@ namespace Obbelix.Protocols.Adapters.Devices {
 
                     Values[i] = new Value( valueData, day, hour, minute );
                 }
-
-                offset += Values.Length;
             }
         }
 
