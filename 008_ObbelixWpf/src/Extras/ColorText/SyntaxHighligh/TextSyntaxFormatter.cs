@@ -84,7 +84,8 @@ namespace Obbelix.Wpf.Extras.ColorText.SyntaxHighligh
                 var first = responses.MinBy(p => p.Response.Index);
                 result.Add(first);
                 var fr = first.Response;
-                i = fr.Index + fr.Length;
+                i = fr.Index + Math.Max(fr.Length, 1);
+                if (i > line.Length) break;
 
                 //remove old
                 for (var ir = responses.Count - 1; ir >= 0; ir--)
