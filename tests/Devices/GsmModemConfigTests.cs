@@ -47,6 +47,18 @@ namespace Obbelix.Tests.Devices
         }
 
         [Fact]
+        public void ClearingThePppPasswordKeepsAuthWhileAUsernameIsFilled()
+        {
+            var pppAuth = new ConfigurationViewModel(new PulsarIotDeviceDriver.GsmModemSettings { ServerIp = "" }, Connected(out _)).PppAuth;
+            pppAuth.PppUsername = "user";
+            pppAuth.PppPassword = "secret";
+
+            pppAuth.PppPassword = "";
+
+            Assert.True(pppAuth.IsPppAuthUsed);
+        }
+
+        [Fact]
         public void RememberedPasswordLoadsAsSavedAndIsNeverSavedInClear()
         {
             // The program's data folder in a folder of its own: the test host's folder may be read-only.

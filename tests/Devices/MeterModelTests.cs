@@ -1,12 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter;
 using Obbelix.Devices.Wpf.Info;
 using Obbelix.Devices.Wpf.Model;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar;
 using Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.EventJournal;
+using Obbelix.Devices.Wpf.Param.Tasks;
 using Obbelix.Devices.Wpf.Value;
 using Obbelix.Helpers;
+using Obbelix.Helpers.Model;
 using Obbelix.Stubs.DeviceSimulator;
 using Xunit;
 
@@ -40,6 +44,27 @@ namespace Obbelix.Tests.Devices
             var model = (PulsarDeviceModel)Identified(new SimulatedDevice(51, 51, new VersionInfo(51, 1, 3), DeviceKind.GasMeter));
             var format = model.ParamSet.First(p => p.Parent.Name == "Изменения настроек").Parent.Format;
             Assert.Equal("закрытие клапана - вскрытие корпуса", format.ToString(ValueData.FromUnsigned(0x80000000)));
+        }
+
+        [Fact]
+        public void GasMeterReadsDayAndMonthArchivesOfOneBatchEachByItsType()
+        {
+            var device = new SimulatedDevice(7, 51, new VersionInfo(51, 1, 3), DeviceKind.GasMeter);
+            var channel = MembraneGasMeterDriver.VolumeChannelInfo.Index;
+            device.Archive(channel, ArchiveType.Day)[new DateTime(2025, 3, 2)] = BitConverter.GetBytes(1.5f);
+            device.Archive(channel, ArchiveType.Month)[new DateTime(2025, 3, 1)] = BitConverter.GetBytes(30f);
+            using (var line = new ModelLine(device))
+            {
+                var model = (IParamProvider)line.Connect(line.Identify(line.Search()).Single().CreateDevice());
+                var kinds = model.ParamSet.Where(k => k.Parent.Name == "Объем стандартный").ToArray();
+                var day = new ReadArchiveParamTaskInfo(kinds.Single(k => k.ValueKind == ArchiveValueKind.Day1), new DateTime(2025, 3, 1), new DateTime(2025, 3, 3));
+                var month = new ReadArchiveParamTaskInfo(kinds.Single(k => k.ValueKind == ArchiveValueKind.Month1), new DateTime(2025, 2, 1), new DateTime(2025, 4, 1));
+                var values = new List<(ParamTaskInfo, DateTime?, double)>();
+                foreach (var task in new[] { day, month })
+                    task.ResultReceived += (s, t, result) => values.AddRange(result.Values.Where(v => v.Data != null).Select(v => (t, v.Timestamp, v.Data.Value.Real)));
+                model.CreateParamTask(new TaskJobBase(), day, month).Wait();
+                Assert.Equal(new (ParamTaskInfo, DateTime?, double)[] { (day, new DateTime(2025, 3, 2), 1.5), (month, new DateTime(2025, 3, 1), 30) }, values);
+            }
         }
     }
 }

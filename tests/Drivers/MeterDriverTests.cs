@@ -87,6 +87,18 @@ namespace Obbelix.Tests.Drivers
         }
 
         [Fact]
+        public void HouseHeatMeterEventLogDepthWriteKeepsTheArchiveDepths()
+        {
+            using (var line = new DriverLine<GenericHouseHeatMeterDriver>(50))
+            {
+                // Hourly 1440, daily 180, monthly 36, event log 100; the depths were never read.
+                line.Device.SetParameter(130, (100UL << 48) | (36UL << 32) | (180UL << 16) | 1440UL);
+                line.Driver.NetArchivingDepthInfo.EventLogDepth = 200;
+                Assert.Equal((200UL << 48) | (36UL << 32) | (180UL << 16) | 1440UL, line.Device.GetParameter<ulong>(130));
+            }
+        }
+
+        [Fact]
         public void ReadsTheGasMeterArchiveWithRecordTimes()
         {
             using (var line = new DriverLine<MembraneGasMeterDriver>(447, DeviceKind.GasMeter))

@@ -25,6 +25,8 @@ namespace Obbelix.Tests.Helpers
         [InlineData("001-02.003-04.12345")]  // and at most four
         [InlineData("001.02.003-04.05")]     // wrong separator
         [InlineData("HTM_Vx12")]             // legacy marker must be followed by digits
+        [InlineData("HTM_V0")]               // legacy number below 1
+        [InlineData("HTM_V1000")]            // and above 999
         public void RejectsBadText(string text)
         {
             Assert.Null(VersionInfo.Parse(text));

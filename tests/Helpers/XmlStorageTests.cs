@@ -12,6 +12,22 @@ namespace Obbelix.Tests.Helpers
     {
         public enum Kind { Meter, Modem }
 
+        [Flags]
+        public enum Rights { None = 0, Read = 1, Write = 2 }
+
+        /// <summary>Settings saved member by member, as the views' settings are.</summary>
+        public class Settings
+        {
+            public string[] Names = new string[3];
+            public Rights Rights;
+        }
+
+        public sealed class VersionedSettings : Settings
+        {
+            public const int Version = 2;
+            public static readonly string Prefix = "obx";
+        }
+
         [XmlRoot("Tree")]
         public class Node : IXmlStorageObject
         {
@@ -126,6 +142,33 @@ namespace Obbelix.Tests.Helpers
             item.SetAttribute("InstanceType", "No.Such.Type");
 
             Assert.Throws<InvalidOperationException>(() => new Node().LoadFromXmlDocument(document));
+        }
+
+        static T SaveAndLoadMembers<T>(T settings) where T : Settings, new()
+        {
+            var element = new XmlDocument().CreateElement("Settings");
+            settings.SaveToXmlElementMembers(element);
+            var loaded = new T();
+            loaded.LoadFromXmlElementMembers(element);
+            return loaded;
+        }
+
+        [Fact]
+        public void MembersKeepFixedArrayPositionsAndCombinedFlags()
+        {
+            var loaded = SaveAndLoadMembers(new Settings { Names = new[] { "a", "", "c" }, Rights = Rights.Read | Rights.Write });
+
+            Assert.Equal(new[] { "a", "", "c" }, loaded.Names);
+            Assert.Equal(Rights.Read | Rights.Write, loaded.Rights);
+        }
+
+        [Fact]
+        public void MembersOfAClassWithConstAndStaticFieldsSaveAndLoad()
+        {
+            var loaded = SaveAndLoadMembers(new VersionedSettings { Names = new[] { "a", "b", "c" }, Rights = Rights.Read });
+
+            Assert.Equal(new[] { "a", "b", "c" }, loaded.Names);
+            Assert.Equal("obx", VersionedSettings.Prefix);
         }
     }
 }
