@@ -44,6 +44,20 @@ namespace Obbelix.Tests.Drivers
         }
 
         [Fact]
+        public void HeatCalculatorActivationDateIsReadWholeHoursOrAsBadContentWhenBlank()
+        {
+            using (var line = new DriverLine<HeatMeterCalcDriver>(327))
+            {
+                line.Device.SetParameter(258, 0x000E0503u); // 5 March 14:00
+                Assert.Equal(new DateTime(DateTime.Now.Year, 3, 5, 14, 0, 0), line.Driver.NetCommon.ActivationDateDB1);
+
+                // A blank device holds 0, which a database read reports as a device error.
+                line.Device.SetParameter(258, 0u);
+                Assert.Throws<NetworkDeviceBadContentException>(() => line.Driver.NetCommon.ActivationDateDB1);
+            }
+        }
+
+        [Fact]
         public void HeatMeterWritesBackPackedSettingsWithoutLosingBits()
         {
             using (var line = new DriverLine<HeatMeterDriver>(280))
