@@ -1365,9 +1365,6 @@ namespace Obbelix.Protocols.Adapters.Devices
                     // The day byte follows the 4 value bytes.
                     Values[z] = new Value(raw, source[offset++]);
                 }
-
-                // This moves the offset by Values.Length beyond the bytes actually read.
-                offset += Values.Length;
             }
 
             public sealed class Value
