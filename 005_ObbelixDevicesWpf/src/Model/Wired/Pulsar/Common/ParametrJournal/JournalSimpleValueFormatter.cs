@@ -131,7 +131,7 @@ public sealed class JournalSimpleValueFormatter : IJournalParameterValueFormatte
 
         var format = sourceFormat.Trim();
         var separatorIndex = format.IndexOf(".", StringComparison.Ordinal);
-        // A format such as "0.000" becomes "F3", so 12.5 prints as "12.500". The precision is
+        // A format such as "X.3" becomes "F3", so 12.5 prints as "12.500". The precision is
         // taken from the text after the first dot, which must be an integer.
         if (separatorIndex >= 0
             && separatorIndex + 1 < format.Length
