@@ -82,8 +82,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
                 {
                     // Converting from DateTime can lose data: the year, minutes and seconds are
                     // dropped before the write.
-                    var bytes = DateTimeToUInt32(value);
-                    driver.NetWriteParameter<UInt32>(paramOffset + 2, bytes);
+                    var packed = DateTimeToUInt32(value);
+                    driver.NetWriteParameter<UInt32>(paramOffset + 2, packed);
                 }
             }
 
@@ -96,8 +96,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
                 get => UInt32ToDateTime(driver.NetReadParameter<UInt32>(paramOffset + 3));
                 set
                 {
-                    var bytes = DateTimeToUInt32(value);
-                    driver.NetWriteParameter<UInt32>(paramOffset + 3, bytes);
+                    var packed = DateTimeToUInt32(value);
+                    driver.NetWriteParameter<UInt32>(paramOffset + 3, packed);
                 }
             }
 
@@ -108,32 +108,32 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             /// </summary>
             private static UInt32 DateTimeToUInt32(DateTime value)
             {
-                var arrBite = new[] { (Byte)value.Month, (Byte)value.Day, (Byte)value.Hour, (Byte)0 };
+                var bytes = new[] { (Byte)value.Month, (Byte)value.Day, (Byte)value.Hour, (Byte)0 };
 
                 // Reversing on big-endian hosts keeps the month in the low byte, making the result
                 // independent of host byte order.
-                if (!BitConverter.IsLittleEndian) Array.Reverse(arrBite);
+                if (!BitConverter.IsLittleEndian) Array.Reverse(bytes);
 
-                return BitConverter.ToUInt32(arrBite, 0);
+                return BitConverter.ToUInt32(bytes, 0);
             }
 
             /// <summary>
             /// This is not the exact inverse of DateTimeToUInt32. After the reversal on
-            /// little-endian, arrBite[3] is the lowest byte of the value, arrBite[2] the next and
-            /// arrBite[1] the third, so 0x000E0503 reads back as month 3, day 5, hour 14.
+            /// little-endian, bytes[3] is the lowest byte of the value, bytes[2] the next and
+            /// bytes[1] the third, so 0x000E0503 reads back as month 3, day 5, hour 14.
             /// </summary>
-            private static DateTime UInt32ToDateTime(UInt32 mask)
+            private static DateTime UInt32ToDateTime(UInt32 packedDate)
             {
-                var arrBite = BitConverter.GetBytes(mask);
-                if (BitConverter.IsLittleEndian) Array.Reverse(arrBite);
+                var bytes = BitConverter.GetBytes(packedDate);
+                if (BitConverter.IsLittleEndian) Array.Reverse(bytes);
 
                 // The year is taken from the current local date. A day that does not exist in that
                 // year, such as 29 February, or a month or hour out of range, raises
                 // NetworkDeviceBadContentException.
                 var nowDate = DateTime.Now;
-                if (arrBite[3] < 1 || arrBite[3] > 12 || arrBite[2] < 1 || arrBite[2] > DateTime.DaysInMonth(nowDate.Year, arrBite[3]) || arrBite[1] > 23)
+                if (bytes[3] < 1 || bytes[3] > 12 || bytes[2] < 1 || bytes[2] > DateTime.DaysInMonth(nowDate.Year, bytes[3]) || bytes[1] > 23)
                     throw new NetworkDeviceBadContentException("Получено не корректное значение даты активации");
-                return new DateTime(nowDate.Year, arrBite[3], arrBite[2], arrBite[1], 0, 0);
+                return new DateTime(nowDate.Year, bytes[3], bytes[2], bytes[1], 0, 0);
             }
 
             // Расчет контрольной суммы DB1 (порядковый номер БД + расчётная длина БД)
