@@ -114,7 +114,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
         public class ArchivingDepthInfo
         {
             protected const ushort PARAM_ADDRESS = 130;
-            protected readonly GenericHeatMeterDriver dj;
+            protected readonly GenericHeatMeterDriver heatMeterDriver;
             /// <summary>
             /// Cached after the first read and never refreshed in this class, so later device
             /// changes are not seen through the same instance.
@@ -123,7 +123,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
 
             public ArchivingDepthInfo(GenericHeatMeterDriver driver)
             {
-                this.dj = driver;
+                this.heatMeterDriver = driver;
             }
 
             public ushort HourlyArchiveDepth { get => (ushort)GetMask(); }
@@ -140,7 +140,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Actual_HTM_Projects.Bas
 
             protected virtual ulong GetMask()
             {
-                return (ulong)(mask ?? (mask = dj.NetReadParameter<ulong>(PARAM_ADDRESS)));
+                return (ulong)(mask ?? (mask = heatMeterDriver.NetReadParameter<ulong>(PARAM_ADDRESS)));
             }
         }
 
