@@ -465,8 +465,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 				{
 					// Products 53 and 116 are treated alike throughout this model. Only they get
 					// the energy registration type and the pulse-input probe.
-					var hp = propertyScope.Get(PulsarIotDeviceModel.VersionProperty).Product;
-					if (hp == 53 || hp == 116) // TRM-53
+					var product = propertyScope.Get(PulsarIotDeviceModel.VersionProperty).Product;
+					if (product == 53 || product == 116) // TRM-53
 					{
 						Log.Message("Чтение типа регистрации энергии устройства «{0}»...", LoggerLevel.Information, device);
 						var energyRegistrationType = driver.NetEnergyRegistrationType;
@@ -553,8 +553,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 			// construction.
 			Modification = storage.Get(modificationProperty) ?? throw new InvalidOperationException();
 
-			int hp = Version.Product;
-			if (hp == 53 || hp == 116) // TRM-53
+			int product = Version.Product;
+			if (product == 53 || product == 116) // TRM-53
 			{
 				summaryInfo.IconName = "053";
 			}
@@ -1547,18 +1547,18 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 
 				var eFullPowerGroup = new ParamGroupInfo("121b7f57-c47e-47bf-a7d2-339f179b2ecf", "Сумма мощностей");
 				eGroup.AddChilds(eFullPowerGroup);
-				var tclo = new DriverPropertyParamDataInfo("35ac5f6e-7d61-4001-9749-3c481d05403f", "Коэффициент", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.Empty, new(), "NetCommon", "CoeffPowerSumm");
-				eFullPowerGroup.AddChilds(tclo);
-				CoeffPowerSumm = new(tclo, CurrentValueKind.ReadOnly);
-				var tact = new DriverPropertyParamDataInfo("873e0f5d-4aa2-4cdf-b4fa-2d2259e0f61d", "Актив", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.Watt, new(), "NetCommon", "ActivePowerSumm");
-				eFullPowerGroup.AddChilds(tact);
-				ActivePowerSumm = new(tact, CurrentValueKind.ReadOnly);
-				var trea = new DriverPropertyParamDataInfo("cb0d8bc6-5c32-4450-b040-44b3f6fcace6", "Реактив", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.War, new(), "NetCommon", "ReactivePowerSumm");
-				eFullPowerGroup.AddChilds(trea);
-				ReactivePowerSumm = new(trea, CurrentValueKind.ReadOnly);
-				var tful = new DriverPropertyParamDataInfo("c47f3a59-4b45-4583-b96c-65f7a3881079", "Полная", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.WA, new(), "NetCommon", "FullPowerSumm");
-				eFullPowerGroup.AddChilds(tful);
-				FullPowerSumm = new(tful, CurrentValueKind.ReadOnly);
+				var sumCoeff = new DriverPropertyParamDataInfo("35ac5f6e-7d61-4001-9749-3c481d05403f", "Коэффициент", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.Empty, new(), "NetCommon", "CoeffPowerSumm");
+				eFullPowerGroup.AddChilds(sumCoeff);
+				CoeffPowerSumm = new(sumCoeff, CurrentValueKind.ReadOnly);
+				var sumActive = new DriverPropertyParamDataInfo("873e0f5d-4aa2-4cdf-b4fa-2d2259e0f61d", "Актив", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.Watt, new(), "NetCommon", "ActivePowerSumm");
+				eFullPowerGroup.AddChilds(sumActive);
+				ActivePowerSumm = new(sumActive, CurrentValueKind.ReadOnly);
+				var sumReactive = new DriverPropertyParamDataInfo("cb0d8bc6-5c32-4450-b040-44b3f6fcace6", "Реактив", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.War, new(), "NetCommon", "ReactivePowerSumm");
+				eFullPowerGroup.AddChilds(sumReactive);
+				ReactivePowerSumm = new(sumReactive, CurrentValueKind.ReadOnly);
+				var sumFull = new DriverPropertyParamDataInfo("c47f3a59-4b45-4583-b96c-65f7a3881079", "Полная", AccountValueGroup.Instant, RealValueFormat.Rank3, ValueUnit.WA, new(), "NetCommon", "FullPowerSumm");
+				eFullPowerGroup.AddChilds(sumFull);
+				FullPowerSumm = new(sumFull, CurrentValueKind.ReadOnly);
 
 				string[] phases = { "A", "B", "C" };
 
@@ -1873,15 +1873,15 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 					},
 				};
 
-				var ecq = new ParamGroupInfoFactory
+				var reverseGroup = new ParamGroupInfoFactory
 				{
 					IdText = "a1bc483e-4334-4e0a-8c81-5b7cd93deafa",
 					Name = "Реверс",
 				};
-				ecq.Childs.Add(teactive);
-				ecq.Childs.Add(trQ2);
-				ecq.Childs.Add(trQ3);
-				ecq.Build();
+				reverseGroup.Childs.Add(teactive);
+				reverseGroup.Childs.Add(trQ2);
+				reverseGroup.Childs.Add(trQ3);
+				reverseGroup.Build();
 
 				// The Build call above must run first, because Instance is filled only after the
 				// group is built.
@@ -1930,18 +1930,18 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 
 				// Настройка ЧРВ (TRM-53 + TRM-116)
 				DateTimeSettings = new List<ParamKindInfo>();
-				var gTimeSettings = new ParamGroupInfo("97c2de47-f697-4f57-a6ba-1965231c866f", "Настройка часов реального времени");
-				var tdaylightSaveAutomatic = new DriverPropertyParamDataInfo("afe99073-18ed-43d5-858b-7c90e0deb19c", "Автоперехода на зимнее/летнее время", ConfigValueGroup.Default, BoolValueFormat.OnOff, ValueUnit.Empty, new(1), "NetDaylightSwitchEnable");
-				gTimeSettings.AddChilds(tdaylightSaveAutomatic);
-				DateTimeSettings.Add(new(tdaylightSaveAutomatic, CurrentValueKind.ReadWrite));
-				var tdaylightSummerTimeShift = new DriverPropertyParamDataInfo("6594d633-5fe4-4c7d-ab3c-94394fdf63e1", "Сдвиг летнего времени", ConfigValueGroup.Default, new SignedValueFormat(null, (0, 255)), ValueUnit.Minute, new(1), "NetDaylightSummerTimeShift");
-				gTimeSettings.AddChilds(tdaylightSummerTimeShift);
-				DateTimeSettings.Add(new(tdaylightSummerTimeShift, CurrentValueKind.ReadWrite));
+				var clockSettingsGroup = new ParamGroupInfo("97c2de47-f697-4f57-a6ba-1965231c866f", "Настройка часов реального времени");
+				var daylightSavingAutoSwitch = new DriverPropertyParamDataInfo("afe99073-18ed-43d5-858b-7c90e0deb19c", "Автоперехода на зимнее/летнее время", ConfigValueGroup.Default, BoolValueFormat.OnOff, ValueUnit.Empty, new(1), "NetDaylightSwitchEnable");
+				clockSettingsGroup.AddChilds(daylightSavingAutoSwitch);
+				DateTimeSettings.Add(new(daylightSavingAutoSwitch, CurrentValueKind.ReadWrite));
+				var summerTimeShift = new DriverPropertyParamDataInfo("6594d633-5fe4-4c7d-ab3c-94394fdf63e1", "Сдвиг летнего времени", ConfigValueGroup.Default, new SignedValueFormat(null, (0, 255)), ValueUnit.Minute, new(1), "NetDaylightSummerTimeShift");
+				clockSettingsGroup.AddChilds(summerTimeShift);
+				DateTimeSettings.Add(new(summerTimeShift, CurrentValueKind.ReadWrite));
 				// The time zone is given in minutes over the full Int16 range, and the summer
 				// shift in minutes from 0 to 255.
-				var tdaylightTimeZone = new DriverPropertyParamDataInfo("ab3cbcf1-271f-4f2d-a580-05cadb0e55d6", "Часовой пояс", ConfigValueGroup.Default, new SignedValueFormat(null, (short.MinValue, short.MaxValue)), ValueUnit.Minute, new(1), "NetDaylightTimezone");
-				gTimeSettings.AddChilds(tdaylightTimeZone);
-				DateTimeSettings.Add(new(tdaylightTimeZone, CurrentValueKind.ReadWrite));
+				var timeZone = new DriverPropertyParamDataInfo("ab3cbcf1-271f-4f2d-a580-05cadb0e55d6", "Часовой пояс", ConfigValueGroup.Default, new SignedValueFormat(null, (short.MinValue, short.MaxValue)), ValueUnit.Minute, new(1), "NetDaylightTimezone");
+				clockSettingsGroup.AddChilds(timeZone);
+				DateTimeSettings.Add(new(timeZone, CurrentValueKind.ReadWrite));
 
 				//  Двунаправленность учета
 				BidirectionalAccountingParameters = new List<ParamKindInfo>();
@@ -1966,40 +1966,40 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter
 				{
 					tmonthArchiveDay.Add(day, day.ToString());
 				}
-				var tpmdn = new DriverPropertyParamDataInfo("68f7580f-44fc-40ac-8d7a-ef8801667a3a", "День архивирования месячного архива", ConfigValueGroup.Default, new VariantValueFormat(tmonthArchiveDay), ValueUnit.Empty, new(1), "NetMonthArchiveDay");
-				PulsarDeviceModel.SharedParamGroup.AddChilds(tpmdn);
-				SpecialMonthDaySettings = new(tpmdn, CurrentValueKind.ReadWrite);
+				var monthArchiveDayParam = new DriverPropertyParamDataInfo("68f7580f-44fc-40ac-8d7a-ef8801667a3a", "День архивирования месячного архива", ConfigValueGroup.Default, new VariantValueFormat(tmonthArchiveDay), ValueUnit.Empty, new(1), "NetMonthArchiveDay");
+				PulsarDeviceModel.SharedParamGroup.AddChilds(monthArchiveDayParam);
+				SpecialMonthDaySettings = new(monthArchiveDayParam, CurrentValueKind.ReadWrite);
 
 				// Время накопления средней мощности
 				var taccumTimeAveragePower = new DriverPropertyParamDataInfo("89b34db5-2f7f-4bdd-abe3-833512eb4c1a", "Время накопления средней мощности", ConfigValueGroup.Default, new UnsignedValueFormat("D", (1, 600)), ValueUnit.Second, new(1), "NetAccumTimeAveragePower");
 				PulsarDeviceModel.SharedParamGroup.AddChilds(taccumTimeAveragePower);
 				AccumTimeAveragePowerKind = new(taccumTimeAveragePower, CurrentValueKind.ReadWrite);
 
-				var gdlms = new ParamGroupInfo("147aa167-0229-42ad-8862-6d28898a4b37", "DLMS/СПОДЭС");
+				var dlmsGroup = new ParamGroupInfo("147aa167-0229-42ad-8862-6d28898a4b37", "DLMS/СПОДЭС");
 				DlmsPasswords = new List<ParamKindInfo>();
 				var tdlmsPasswordLls = new DriverPropertyParamDataInfo("b8e996ec-d2b2-408d-9010-86fcce4a1fc8", "Пароль LLS", ConfigValueGroup.Default, TextValueFormat.Default, ValueUnit.Empty, new(1), "NetDlmsLlsPassword");
-				gdlms.AddChilds(tdlmsPasswordLls);
+				dlmsGroup.AddChilds(tdlmsPasswordLls);
 				// DLMS passwords are write-only and are never read back from the meter.
 				DlmsPasswords.Add(new(tdlmsPasswordLls, CurrentValueKind.WriteOnly));
 				var tdlmsPasswordHls = new DriverPropertyParamDataInfo("272f0080-b23f-4960-b2c7-ae95cb2178f9", "Пароль HLS", ConfigValueGroup.Default, TextValueFormat.Default, ValueUnit.Empty, new(1), "NetDlmsHlsPassword");
-				gdlms.AddChilds(tdlmsPasswordHls);
+				dlmsGroup.AddChilds(tdlmsPasswordHls);
 				DlmsPasswords.Add(new(tdlmsPasswordHls, CurrentValueKind.WriteOnly));
 
 				//Коэффициенты трансформации
-				var ctc = new ParamGroupInfo("7e23be72-a9b4-4c07-b617-f7c3adaa5966", "Коэффициенты трансформации");
+				var transformCoefGroup = new ParamGroupInfo("7e23be72-a9b4-4c07-b617-f7c3adaa5966", "Коэффициенты трансформации");
 				VoltageTransformCoefParamKinds = new List<ParamKindInfo>();
 				var tvoltageTransformCoef = new DriverPropertyParamDataInfo("e6588196-d4c7-4aa1-aed3-529bd70216cd", "По напряжению", ConfigValueGroup.Default, new UnsignedValueFormat("D", (1, 10000)), ValueUnit.Empty, new(1), "NetVoltageTransformCoef");
-				ctc.AddChilds(tvoltageTransformCoef);
+				transformCoefGroup.AddChilds(tvoltageTransformCoef);
 				VoltageTransformCoefParamKinds.Add(new(tvoltageTransformCoef, CurrentValueKind.ReadWrite));
 				var tmLcdUsingTransformCoefVoltage = new DriverPropertyParamDataInfo("5e3c6df2-8416-4142-b79e-068e11693937", "Учёт по напряжению на ЖКИ", ConfigValueGroup.Default, BoolValueFormat.OnOff, ValueUnit.Empty, new(1), "NetLcdUsingTransformCoef", "Voltage");
-				ctc.AddChilds(tmLcdUsingTransformCoefVoltage);
+				transformCoefGroup.AddChilds(tmLcdUsingTransformCoefVoltage);
 				VoltageTransformCoefParamKinds.Add(new(tmLcdUsingTransformCoefVoltage, CurrentValueKind.ReadWrite));
 				CurrentTransformCoefParamKinds = new List<ParamKindInfo>();
 				var tcurrentTransformCoef = new DriverPropertyParamDataInfo("b93e1655-c2de-44cb-b63b-79cb8ca86493", "По току", ConfigValueGroup.Default, new UnsignedValueFormat("D", (1, 10000)), ValueUnit.Empty, new(1), "NetCurrentTransformCoef");
-				ctc.AddChilds(tcurrentTransformCoef);
+				transformCoefGroup.AddChilds(tcurrentTransformCoef);
 				CurrentTransformCoefParamKinds.Add(new(tcurrentTransformCoef, CurrentValueKind.ReadWrite));
 				var tmLcdUsingTransformCoefCurrent = new DriverPropertyParamDataInfo("abb3e342-3e9b-49ec-8f94-de11bc448801", "Учёт по току на ЖКИ", ConfigValueGroup.Default, BoolValueFormat.OnOff, ValueUnit.Empty, new(1), "NetLcdUsingTransformCoef", "Current");
-				ctc.AddChilds(tmLcdUsingTransformCoefCurrent);
+				transformCoefGroup.AddChilds(tmLcdUsingTransformCoefCurrent);
 				CurrentTransformCoefParamKinds.Add(new(tmLcdUsingTransformCoefCurrent, CurrentValueKind.ReadWrite));
 			}
 		}
