@@ -789,7 +789,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
         protected override void ExecuteParamTask(IList<ParamTaskInfo> source) {
             // These channels are handed to the power profile readers for the async path; their
             // hour and day kinds are built in Params.
-            var forasync = new[] {
+            var powerProfileChannels = new[] {
                 Params.PowerProfileActiveParam,
                 Params.PowerProfileReactiveQ1Param,
                 Params.PowerProfileReactiveQ4Param,
@@ -801,9 +801,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
             // Profiles come from a dedicated function on newer firmware and from the archive
             // otherwise; see IsPowerProfileFunctionSupport.
             if (IsPowerProfileFunctionSupport)
-                ExecutePowerProfileFunctionReadingTasks(source, forasync);
+                ExecutePowerProfileFunctionReadingTasks(source, powerProfileChannels);
             else
-                ExecutePowerProfileArchiveReadingTasks(source, forasync);
+                ExecutePowerProfileArchiveReadingTasks(source, powerProfileChannels);
 
             if (Version.Product is 49 or 115) {
                 // Special month archive tasks run before the base class sees the task list.
@@ -1786,8 +1786,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                     }
                     #endregion
 
-                    var forasync2 = new List<ParamKindInfo>();
-                    var forasync3 = new List<ParamKindInfo>();
+                    var activeProfileKinds = new List<ParamKindInfo>();
+                    var reactiveProfileKinds = new List<ParamKindInfo>();
 
                     PowerProfileActiveParam = new PulsarDeviceModel.ChannelParamDataInfo(
                         "89ca6fc0-0cbc-4970-8df0-a86c033dfd3e",
@@ -1796,7 +1796,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                     );
                     // Profile channels get only hour and day kinds; the interval kind is added in
                     // ParamSet when an interval archive type is known.
-                    forasync2.AddRange(new[] {
+                    activeProfileKinds.AddRange(new[] {
                         new ParamKindInfo(PowerProfileActiveParam, ArchiveValueKind.Hour1),
                         new ParamKindInfo(PowerProfileActiveParam, ArchiveValueKind.Day1)
                     });
@@ -1806,7 +1806,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                         "Реактив Q1", AccountValueGroup.Instant, RealValueFormat.Rank0, ValueUnit.War,
                         new(1.2), ElectroMeterDriver.Channels.TariffSumm.ReactiveQ1
                     );
-                    forasync3.AddRange(new[] {
+                    reactiveProfileKinds.AddRange(new[] {
                         new ParamKindInfo(PowerProfileReactiveQ1Param, ArchiveValueKind.Hour1),
                         new ParamKindInfo(PowerProfileReactiveQ1Param, ArchiveValueKind.Day1)
                     });
@@ -1816,14 +1816,14 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                         "Реактив Q4", AccountValueGroup.Instant, RealValueFormat.Rank0, ValueUnit.War,
                         new(1.2), ElectroMeterDriver.Channels.TariffSumm.ReactiveQ4
                     );
-                    forasync3.AddRange(new[] {
+                    reactiveProfileKinds.AddRange(new[] {
                         new ParamKindInfo(PowerProfileReactiveQ4Param, ArchiveValueKind.Hour1),
                         new ParamKindInfo(PowerProfileReactiveQ4Param, ArchiveValueKind.Day1)
                     });
 
                     // Stored as arrays, so later additions to the build lists have no effect.
-                    PowerProfileActive = forasync2.ToArray();
-                    PowerProfileReactive = forasync3.ToArray();
+                    PowerProfileActive = activeProfileKinds.ToArray();
+                    PowerProfileReactive = reactiveProfileKinds.ToArray();
 
                     #region Мощность
                     {
@@ -1907,15 +1907,15 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                     }
                     #endregion
 
-                    var forasync4 = new List<ParamKindInfo>();
-                    var forasync5 = new List<ParamKindInfo>();
+                    var reverseActiveProfileKinds = new List<ParamKindInfo>();
+                    var reverseReactiveProfileKinds = new List<ParamKindInfo>();
 
                     ReversePowerProfileActiveParam = new PulsarDeviceModel.ChannelParamDataInfo(
                         "66fab19d-e431-4c0c-822c-f5a58fd32244",
                         "Актив", AccountValueGroup.Instant, RealValueFormat.Rank0, ValueUnit.Watt,
                         new(1), ElectroMeterDriver.Channels.Reverse.Active
                     );
-                    forasync4.AddRange(new[] {
+                    reverseActiveProfileKinds.AddRange(new[] {
                         new ParamKindInfo(ReversePowerProfileActiveParam, ArchiveValueKind.Hour1),
                         new ParamKindInfo(ReversePowerProfileActiveParam, ArchiveValueKind.Day1)
                     });
@@ -1925,7 +1925,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                         "Реактив Q2", AccountValueGroup.Instant, RealValueFormat.Rank0, ValueUnit.War,
                         new(1.2), ElectroMeterDriver.Channels.Reverse.ReactiveQ2
                     );
-                    forasync5.AddRange(new[] {
+                    reverseReactiveProfileKinds.AddRange(new[] {
                         new ParamKindInfo(ReversePowerProfileReactiveQ2Param, ArchiveValueKind.Hour1),
                         new ParamKindInfo(ReversePowerProfileReactiveQ2Param, ArchiveValueKind.Day1)
                     });
@@ -1935,13 +1935,13 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.ElectroMeter {
                         "Реактив Q3", AccountValueGroup.Instant, RealValueFormat.Rank0, ValueUnit.War,
                         new(1.2), ElectroMeterDriver.Channels.Reverse.ReactiveQ3
                     );
-                    forasync5.AddRange(new[] {
+                    reverseReactiveProfileKinds.AddRange(new[] {
                         new ParamKindInfo(ReversePowerProfileReactiveQ3Param, ArchiveValueKind.Hour1),
                         new ParamKindInfo(ReversePowerProfileReactiveQ3Param, ArchiveValueKind.Day1)
                     });
 
-                    ReversePowerProfileActive = forasync4.ToArray();
-                    ReversePowerProfileReactive = forasync5.ToArray();
+                    ReversePowerProfileActive = reverseActiveProfileKinds.ToArray();
+                    ReversePowerProfileReactive = reverseReactiveProfileKinds.ToArray();
 
                     #region Мощность реверс
                     {
