@@ -138,7 +138,7 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         public const int LEGACY_SEASON_BLOCKS_PER_PACKET = 5;
 
-        [FunctionCode(0x84)]
+        [FunctionCode(FunctionCodes.LEGACY_READ_TARIFF_SEASON_DATES)]
         public sealed class LegacyReadTariffSeasonDatesOutgoingPacket : OutgoingPacket
         {
         }
@@ -159,7 +159,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x84)]
+        [FunctionCode(FunctionCodes.LEGACY_READ_TARIFF_SEASON_DATES)]
         public sealed class LegacyReadTariffSeasonDatesIncomingPacket : IncomingPacket
         {
             public LegacySeasonDate[] Dates { get; private set; }
@@ -185,7 +185,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x85)]
+        [FunctionCode(FunctionCodes.LEGACY_WRITE_TARIFF_SEASON_DATES)]
         public sealed class LegacyWriteTariffSeasonDatesOutgoingPacket : OutgoingPacket
         {
             public LegacySeasonDate[] Dates { get; set; }
@@ -216,7 +216,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x85)]
+        [FunctionCode(FunctionCodes.LEGACY_WRITE_TARIFF_SEASON_DATES)]
         public sealed class LegacyWriteTariffSeasonDatesIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -249,12 +249,12 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x86)]
+        [FunctionCode(FunctionCodes.LEGACY_READ_TARIFF_SPECIAL_DATES)]
         public sealed class LegacyReadTariffSpecialDatesOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x86)]
+        [FunctionCode(FunctionCodes.LEGACY_READ_TARIFF_SPECIAL_DATES)]
         public sealed class LegacyReadTariffSpecialDatesIncomingPacket : IncomingPacket
         {
             public LegacySpecialDate[] Dates { get; private set; }
@@ -285,7 +285,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x87)]
+        [FunctionCode(FunctionCodes.LEGACY_WRITE_TARIFF_SPECIAL_DATES)]
         public sealed class LegacyWriteTariffSpecialDatesOutgoingPacket : OutgoingPacket
         {
             public LegacySpecialDate[] Dates { get; set; }
@@ -321,7 +321,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x87)]
+        [FunctionCode(FunctionCodes.LEGACY_WRITE_TARIFF_SPECIAL_DATES)]
         public sealed class LegacyWriteTariffSpecialDatesIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -374,7 +374,7 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // ----------------------------
 
-        [FunctionCode(0x82)]
+        [FunctionCode(FunctionCodes.LEGACY_READ_TARIFF_SEASON_BLOCK)]
         public sealed class LegacyReadTariffSeasonBlockOutgoingPacket : OutgoingPacket
         {
             public ushort Mask { get; private set; }
@@ -391,7 +391,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x82)]
+        [FunctionCode(FunctionCodes.LEGACY_READ_TARIFF_SEASON_BLOCK)]
         public sealed class LegacyReadTariffSeasonBlockIncomingPacket : IncomingPacket
         {
             public LegacySeasonBlock[] Seasons { get; private set; }
@@ -466,7 +466,7 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // -------------------------------------
 
-        [FunctionCode(0x83)]
+        [FunctionCode(FunctionCodes.LEGACY_WRITE_TARIFF_SEASON_BLOCK)]
         public sealed class LegacyWriteTariffSeasonBlockOutgoingPacket : OutgoingPacket
         {
             public LegacySeasonBlock[] Seasons { get; set; }
@@ -526,7 +526,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x83)]
+        [FunctionCode(FunctionCodes.LEGACY_WRITE_TARIFF_SEASON_BLOCK)]
         public sealed class LegacyWriteTariffSeasonBlockIncomingPacket : IncomingPacket
         {
             public ushort Mask { get; private set; }
@@ -692,12 +692,12 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x90)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_TIME_ZONES)]
         public sealed class DlmsReadTariffTimeZonesOutgoingPacket : DlmsTariffTimeZonesOutgoingPacket
         {
         }
 
-        [FunctionCode(0x90)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_TIME_ZONES)]
         public sealed class DlmsReadTariffTimeZonesIncomingPacket : IncomingPacket
         {
             public DlmsTimeZone[] TimeZones { get; private set; }
@@ -723,7 +723,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x91)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_TIME_ZONES)]
         public sealed class DlmsWriteTariffTimeZonesOutgoingPacket : DlmsTariffTimeZonesOutgoingPacket
         {
             public DlmsTimeZone[] TimeZones { get; set; }
@@ -749,7 +749,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x91)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_TIME_ZONES)]
         public sealed class DlmsWriteTariffTimeZonesIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -763,12 +763,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // ------------------------------
 
-        [FunctionCode(0x92)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_SEASONS)]
         public sealed class DlmsReadTariffSeasonsOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x92)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_SEASONS)]
         public sealed class DlmsReadTariffSeasonsIncomingPacket : IncomingPacket
         {
             public DlmsSeason[] Seasons { get; private set; }
@@ -793,7 +793,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x93)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_SEASONS)]
         public sealed class DlmsWriteTariffSeasonsOutgoingPacket : OutgoingPacket
         {
             public DlmsSeason[] Seasons { get; set; }
@@ -816,7 +816,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x93)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_SEASONS)]
         public sealed class DlmsWriteTariffSeasonsIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -830,12 +830,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // --------------------------------
 
-        [FunctionCode(0x94)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_SPECIAL_DAYS)]
         public sealed class DlmsReadTariffSpecialDaysOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x94)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_SPECIAL_DAYS)]
         public sealed class DlmsReadTariffSpecialDaysIncomingPacket : IncomingPacket
         {
             public DlmsSpecialDay[] Days { get; private set; }
@@ -856,7 +856,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x95)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_SPECIAL_DAYS)]
         public sealed class DlmsWriteTariffSpecialDaysOutgoingPacket : OutgoingPacket
         {
             public DlmsSpecialDay[] Days { get; set; }
@@ -876,7 +876,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x95)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_SPECIAL_DAYS)]
         public sealed class DlmsWriteTariffSpecialDaysIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -889,12 +889,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // --------------------------------
 
-        [FunctionCode(0x96)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_DAY_ID)]
         public sealed class DlmsReadTariffDayIdOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x96)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_DAY_ID)]
         public sealed class DlmsReadTariffDayIdIncomingPacket : IncomingPacket
         {
             public int[] DayId { get; private set; }
@@ -917,7 +917,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x97)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_DAY_ID)]
         public sealed class DlmsWriteTariffDayIdOutgoingPacket : OutgoingPacket
         {
             public int[] DayId { get; set; }
@@ -937,7 +937,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x97)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_DAY_ID)]
         public sealed class DlmsWriteTariffDayIdIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -950,12 +950,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // ------------------------------------------
 
-        [FunctionCode(0x98)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_WEEKS)]
         public sealed class DlmsReadTariffWeeksOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x98)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_WEEKS)]
         public sealed class DlmsReadTariffWeeksIncomingPacket : IncomingPacket
         {
             public string[] Weeks { get; private set; }
@@ -976,7 +976,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x99)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_WEEKS)]
         public sealed class DlmsWriteTariffWeeksOutgoingPacket : OutgoingPacket
         {
             public string[] Weeks { get; set; }
@@ -996,7 +996,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x99)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_WEEKS)]
         public sealed class DlmsWriteTariffWeeksIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -1009,12 +1009,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // -----------------------------------------
 
-        [FunctionCode(0x9A)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_SEASON_WEEKS)]
         public sealed class DlmsReadTariffSeasonWeeksOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x9A)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_SEASON_WEEKS)]
         public sealed class DlmsReadTariffSeasonWeeksIncomingPacket : IncomingPacket
         {
             public string[] Weeks { get; private set; }
@@ -1035,7 +1035,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x9B)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_SEASON_WEEKS)]
         public sealed class DlmsWriteTariffSeasonWeeksOutgoingPacket : OutgoingPacket
         {
             public string[] Weeks { get; set; }
@@ -1055,7 +1055,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x9B)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_SEASON_WEEKS)]
         public sealed class DlmsWriteTariffSeasonWeeksIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -1068,12 +1068,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // -------------------------------------
 
-        [FunctionCode(0x9C)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_DAY_ID_WEEKS)]
         public sealed class DlmsReadTariffDayIdWeeksOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x9C)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_DAY_ID_WEEKS)]
         public sealed class DlmsReadTariffDayIdWeeksIncomingPacket : IncomingPacket
         {
             public DlmsWeek[] Weeks { get; private set; }
@@ -1102,7 +1102,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x9D)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_DAY_ID_WEEKS)]
         public sealed class DlmsWriteTariffDayIdWeeksOutgoingPacket : OutgoingPacket
         {
             public DlmsWeek[] Weeks { get; set; }
@@ -1125,7 +1125,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x9D)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_DAY_ID_WEEKS)]
         public sealed class DlmsWriteTariffDayIdWeeksIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -1138,12 +1138,12 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // -------------------------------------------
 
-        [FunctionCode(0x9E)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_NAME)]
         public sealed class DlmsReadTariffNameOutgoingPacket : OutgoingPacket
         {
         }
 
-        [FunctionCode(0x9E)]
+        [FunctionCode(FunctionCodes.DLMS_READ_TARIFF_NAME)]
         public sealed class DlmsReadTariffNameIncomingPacket : IncomingPacket
         {
             public string Name { get; private set; }
@@ -1160,7 +1160,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x9F)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_NAME)]
         public sealed class DlmsWriteTariffNameOutgoingPacket : OutgoingPacket
         {
             public string Name { get; set; }
@@ -1176,7 +1176,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x9F)]
+        [FunctionCode(FunctionCodes.DLMS_WRITE_TARIFF_NAME)]
         public sealed class DlmsWriteTariffNameIncomingPacket : IncomingPacket
         {
             protected override void Decode(byte[] data, ref int offset)
@@ -1257,7 +1257,7 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // ======================================
 
-        [FunctionCode(0x88)]
+        [FunctionCode(FunctionCodes.READ_JOURNAL)]
         public sealed class ReadJournalOutgoingPacket : OutgoingPacket
         {
             public int Type { get; private set; }
@@ -1292,7 +1292,7 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0x88)]
+        [FunctionCode(FunctionCodes.READ_JOURNAL)]
         public sealed class ReadJournalIncomingPacket : IncomingPacket
         {
             public JournalRecord[] Records { get; private set; }
@@ -1324,7 +1324,7 @@ namespace Obbelix.Protocols.Adapters.Devices
         }
 
 
-        [FunctionCode(0xF4)]
+        [FunctionCode(FunctionCodes.READ_MONTH_ARCHIVE)]
         public sealed class ReadMonthArchiveIncomingPacket : IncomingPacket
         {
             public uint ChannelMask { get; private set; }
@@ -1383,7 +1383,7 @@ namespace Obbelix.Protocols.Adapters.Devices
 
         // =======================================================================================
 
-        [FunctionCode(0xF4)]
+        [FunctionCode(FunctionCodes.READ_MONTH_ARCHIVE)]
         public sealed class ReadMonthArchiveOutgoingPacket : OutgoingPacket
         {
             public readonly uint ChannelMask;
@@ -1423,12 +1423,12 @@ namespace Obbelix.Protocols.Adapters.Devices
             }
         }
 
-        [FunctionCode(0xF5)]
+        [FunctionCode(FunctionCodes.READ_POWER_PROFILE)]
         public sealed class ReadPowerProfileIncomingPacket : ReadArchiveIncomingPacket
         {
         }
 
-        [FunctionCode(0xF5)]
+        [FunctionCode(FunctionCodes.READ_POWER_PROFILE)]
         public sealed class ReadPowerProfileOutgoingPacket : ReadArchiveOutgoingPacket
         {
             public ReadPowerProfileOutgoingPacket(int channelIndex, ArchiveType archive, DateTime startDateTime, DateTime endDateTime)
