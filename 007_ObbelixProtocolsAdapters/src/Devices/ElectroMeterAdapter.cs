@@ -709,10 +709,10 @@ namespace Obbelix.Protocols.Adapters.Devices
                 var count = data.Length - offset;
                 // Each zone is 3 bytes: hour, minute, tariff. An empty payload gives an empty
                 // array.
-                if (count % 3 != 0)
+                if (count % DlmsTimeZone.RAW_SIZE != 0)
                     throw new BadContentException();
 
-                TimeZones = new DlmsTimeZone[count / 3];
+                TimeZones = new DlmsTimeZone[count / DlmsTimeZone.RAW_SIZE];
 
                 for (var z = 0; z < TimeZones.Length; z++)
                 {
