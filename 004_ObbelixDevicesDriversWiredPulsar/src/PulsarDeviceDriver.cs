@@ -68,7 +68,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         /// </summary>
         protected string ParameterDataToString(byte[] data)
         {
-            if (data.Length != 8)
+            if (data.Length != PulsarAdapter.PARAMETER_SIZE)
             {
                 throw new ArgumentOutOfRangeException();
             }
@@ -83,7 +83,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar
         protected byte[] ParameterDataFromString(string data)
         {
             var dataBytes = Encoding.GetEncoding(1251).GetBytes(data);
-            var result = new byte[8];
+            var result = new byte[PulsarAdapter.PARAMETER_SIZE];
             Array.Copy(dataBytes, result, Math.Min(result.Length, dataBytes.Length));
             return result;
         }
