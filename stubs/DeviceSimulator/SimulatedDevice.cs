@@ -315,7 +315,7 @@ namespace Obbelix.Stubs.DeviceSimulator
 
                 case 0x21:
                     // GSM modem settings write: 132, 136, 138 or 142 bytes.
-                    if (data.Length != 132 && data.Length != 136 && data.Length != 138 && data.Length != 142)
+                    if (data.Length != GSM_SETTINGS_SIZE && data.Length != 136 && data.Length != 138 && data.Length != GSM_SETTINGS_EXTENDED_SIZE)
                         return ERROR_BAD_LENGTH;
                     GsmSettings = data;
                     return 0;
