@@ -676,42 +676,42 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             /// <summary>
             /// Частота сети, Гц
             /// </summary>
-            public double Frequency { get { return this.driver.NetReadParameter<UInt16>((UInt32)ParamCaptions.Frequency) / 100.0; } }
+            public double Frequency { get { return this.driver.NetReadParameter<UInt16>(ParamCaptions.Frequency) / 100.0; } }
 
             /// <summary>
             /// Ток в нулевом проводе, А
             /// </summary>
-            public double NeturalCurrent { get { return this.driver.NetReadParameter<UInt32>((UInt32)ParamCaptions.NeturalCurrent) / 10000.0; } }
+            public double NeturalCurrent { get { return this.driver.NetReadParameter<UInt32>(ParamCaptions.NeturalCurrent) / 10000.0; } }
 
             /// <summary>
             /// Суммарная активная мощность, кВт
             /// </summary>
-            public double ActivePowerSumm { get { return this.driver.NetReadParameter<Int32>((UInt32)ParamCaptions.ActivePowerSumm) / 1000.0; } }
+            public double ActivePowerSumm { get { return this.driver.NetReadParameter<Int32>(ParamCaptions.ActivePowerSumm) / 1000.0; } }
 
             /// <summary>
             /// Суммарная реактивная мощность, кВар
             /// </summary>
-            public double ReactivePowerSumm { get { return this.driver.NetReadParameter<Int32>((UInt32)ParamCaptions.ReactivePowerSumm) / 1000.0; } }
+            public double ReactivePowerSumm { get { return this.driver.NetReadParameter<Int32>(ParamCaptions.ReactivePowerSumm) / 1000.0; } }
 
             /// <summary>
             /// Суммарная полная мощность, кВа
             /// </summary>
-            public double FullPowerSumm { get { return this.driver.NetReadParameter<Int32>((UInt32)ParamCaptions.FullPowerSumm) / 1000.0; } }
+            public double FullPowerSumm { get { return this.driver.NetReadParameter<Int32>(ParamCaptions.FullPowerSumm) / 1000.0; } }
 
             /// <summary>
             /// Суммарный коэффициент мощности
             /// </summary>
-            public double CoeffPowerSumm { get { return this.driver.NetReadParameter<Int16>((UInt32)ParamCaptions.CoeffPowerSumm) / 1000.0; } }
+            public double CoeffPowerSumm { get { return this.driver.NetReadParameter<Int16>(ParamCaptions.CoeffPowerSumm) / 1000.0; } }
 
             /// <summary>
             /// Суммарный коэффициент реактивной мощности
             /// </summary>
-            public double CoeffReactPower { get { return this.driver.NetReadParameter<UInt16>((UInt32)ParamCaptions.CoeffReactPower) / 1000.0; } }
+            public double CoeffReactPower { get { return this.driver.NetReadParameter<UInt16>(ParamCaptions.CoeffReactPower) / 1000.0; } }
 
             /// <summary>
             /// Коэффициенты несимметрии напряжений, %
             /// </summary>
-            public double CoeffAsymmetriesVoltage { get { return this.driver.NetReadParameter<UInt16>((UInt32)ParamCaptions.CoeffAsymmetriesVoltage) / 100.0; } }
+            public double CoeffAsymmetriesVoltage { get { return this.driver.NetReadParameter<UInt16>(ParamCaptions.CoeffAsymmetriesVoltage) / 100.0; } }
 
 
             /// <summary>

@@ -68,8 +68,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         public Double NetRelayCriteriaActivePowerTariff1
         {
             // Watts are sent as signed watts, rounded to the whole watt.
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff1, (Int32)Math.Round(value)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff1); }
+            set { NetWriteParameter(ParamCaptions.RelayCriteriaActivePowerTariff1, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>(ParamCaptions.RelayCriteriaActivePowerTariff1); }
         }
 
         /// <summary>
@@ -77,8 +77,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff2
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff2, (Int32)Math.Round(value)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff2); }
+            set { NetWriteParameter(ParamCaptions.RelayCriteriaActivePowerTariff2, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>(ParamCaptions.RelayCriteriaActivePowerTariff2); }
         }
 
         /// <summary>
@@ -86,8 +86,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff3
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff3, (Int32)Math.Round(value)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff3); }
+            set { NetWriteParameter(ParamCaptions.RelayCriteriaActivePowerTariff3, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>(ParamCaptions.RelayCriteriaActivePowerTariff3); }
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public Double NetRelayCriteriaActivePowerTariff4
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff4, (Int32)Math.Round(value)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.RelayCriteriaActivePowerTariff4); }
+            set { NetWriteParameter(ParamCaptions.RelayCriteriaActivePowerTariff4, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>(ParamCaptions.RelayCriteriaActivePowerTariff4); }
         }
 
         /// <summary>
@@ -119,8 +119,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         {
             // Amperes are sent as units of 0.0001 A, so 5.25 A becomes 52500, rounded to the
             // nearest unit.
-            set { NetWriteParameter((UInt32)ParamCaptions.CurrentJournalLimit, (UInt32)Math.Round(value * 10000.0)); }
-            get { return NetReadParameter<UInt32>((UInt32)ParamCaptions.CurrentJournalLimit) / 10000.0; }
+            set { NetWriteParameter(ParamCaptions.CurrentJournalLimit, (UInt32)Math.Round(value * 10000.0)); }
+            get { return NetReadParameter<UInt32>(ParamCaptions.CurrentJournalLimit) / 10000.0; }
         }
 
         /// <summary>
@@ -129,8 +129,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         public Double NetPowerJournalLimit
         {
             // Watts are sent as signed watts, rounded to the whole watt.
-            set { NetWriteParameter((UInt32)ParamCaptions.PowerJournalLimit, (Int32)Math.Round(value)); }
-            get { return NetReadParameter<Int32>((UInt32)ParamCaptions.PowerJournalLimit); }
+            set { NetWriteParameter(ParamCaptions.PowerJournalLimit, (Int32)Math.Round(value)); }
+            get { return NetReadParameter<Int32>(ParamCaptions.PowerJournalLimit); }
         }
 
         /// <summary>
@@ -138,8 +138,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public Byte NetCheckingIntervalForRelayActivation
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.CheckingIntervalForRelayActivation, value); }
-            get { return NetReadParameter<Byte>((UInt32)ParamCaptions.CheckingIntervalForRelayActivation); }
+            set { NetWriteParameter(ParamCaptions.CheckingIntervalForRelayActivation, value); }
+            get { return NetReadParameter<Byte>(ParamCaptions.CheckingIntervalForRelayActivation); }
         }
 
         /// <summary>
@@ -149,8 +149,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         {
             // Volts are sent in hundredths. The getter divides as integers, so a stored 23050
             // reads back as 230 and the fraction is lost.
-            set { NetWriteParameter((UInt32)ParamCaptions.RatedVoltage, value * 100); }
-            get { return (UInt16)(NetReadParameter<UInt16>((UInt32)ParamCaptions.RatedVoltage) / 100); }
+            set { NetWriteParameter(ParamCaptions.RatedVoltage, value * 100); }
+            get { return (UInt16)(NetReadParameter<UInt16>(ParamCaptions.RatedVoltage) / 100); }
         }
 
         /// <summary>
@@ -160,8 +160,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         {
             // Percent is sent in hundredths. Reading back uses integer division, which truncates
             // toward zero, so a stored -550 reads as -5.
-            set { NetWriteParameter((UInt32)ParamCaptions.ThresholdDeviationRatedVoltage, value * 100); }
-            get { return (Int16)(NetReadParameter<Int16>((UInt32)ParamCaptions.ThresholdDeviationRatedVoltage) / 100); }
+            set { NetWriteParameter(ParamCaptions.ThresholdDeviationRatedVoltage, value * 100); }
+            get { return (Int16)(NetReadParameter<Int16>(ParamCaptions.ThresholdDeviationRatedVoltage) / 100); }
         }
 
         /// <summary>
@@ -169,8 +169,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public UInt16 NetVoltageTransformCoef
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.VoltageTransformCoef, value); }
-            get { return NetReadParameter<UInt16>((UInt32)ParamCaptions.VoltageTransformCoef); }
+            set { NetWriteParameter(ParamCaptions.VoltageTransformCoef, value); }
+            get { return NetReadParameter<UInt16>(ParamCaptions.VoltageTransformCoef); }
         }
 
         /// <summary>
@@ -178,8 +178,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
         /// </summary>
         public UInt16 NetCurrentTransformCoef
         {
-            set { NetWriteParameter((UInt32)ParamCaptions.CurrentTransformCoef, value); }
-            get { return NetReadParameter<UInt16>((UInt32)ParamCaptions.CurrentTransformCoef); }
+            set { NetWriteParameter(ParamCaptions.CurrentTransformCoef, value); }
+            get { return NetReadParameter<UInt16>(ParamCaptions.CurrentTransformCoef); }
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
             get
             {
                 // Bit 0 is the voltage flag and bit 1 is the current flag.
-                var raw = NetReadParameter<Byte>((UInt32)ParamCaptions.LcdUsingTransformCoef);
+                var raw = NetReadParameter<Byte>(ParamCaptions.LcdUsingTransformCoef);
                 return new LcdUsingTransformCoef
                 {
                     Voltage = (raw & 1) != 0,
