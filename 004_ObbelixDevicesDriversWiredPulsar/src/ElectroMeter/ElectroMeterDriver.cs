@@ -152,7 +152,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 		/// <summary>
 		/// The raw byte is signed, so temperatures below zero are kept.
 		/// </summary>
-		public float NetMcuTemperature { get { return ((sbyte)NetReadParameter<sbyte>(462)); } }
+		public float NetMcuTemperature { get { return NetReadParameter<sbyte>(462); } }
 
 		public float NetBatteryVoltage { get { return NetReadParameter<ushort>(468) / 1000f; } }
 
@@ -215,7 +215,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter
 			}
 		}
 
-		public short NetTempCorrectionCoef { get { return (short)NetReadParameter<short>(463); } }
+		public short NetTempCorrectionCoef { get { return NetReadParameter<short>(463); } }
 
 		public enum EepromCapacity
 		{

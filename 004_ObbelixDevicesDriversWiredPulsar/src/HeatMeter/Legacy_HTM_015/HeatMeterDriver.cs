@@ -568,7 +568,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 				_isMaskActual = true;
 
-				return _mask = (byte)_driver.NetReadParameter<byte>(_parameterAddress);
+				return _mask = _driver.NetReadParameter<byte>(_parameterAddress);
 			}
 
 			private void ChangeParameter<T>(ref T field, T value)
@@ -926,7 +926,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 				isMaskActual = true;
 
-				return mask = (byte)driver.NetReadParameter<byte>(15);
+				return mask = driver.NetReadParameter<byte>(15);
 			}
 
 			protected void ChangeParameter<T>(ref T field, T value)
