@@ -180,7 +180,7 @@ namespace Obbelix.Software.DeviceAdjuster.Model.Main.Tree.Nodes
         private static readonly InteractionActionFactory.Execute addDeviceFromBusExecute = async context =>
         {
             var connection = App.Model.Connection.Provider;
-            var group = (ContainerTreeNodeModel)context.Cast<ContainerTreeNodeModel>().First();
+            var group = context.Cast<ContainerTreeNodeModel>().First();
             IList<PropertyDeviceInfoStorage> storages = null;
             // The preloader stays visible while the search task runs and is hidden after the
             // await.
