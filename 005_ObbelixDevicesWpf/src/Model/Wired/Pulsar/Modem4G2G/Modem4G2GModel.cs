@@ -149,13 +149,13 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Modem4G2G
 
 						//если заводской номер не записан, то получим его из адреса
 						if (status == 0)
-							status = ((PulsarDeviceDriver)driver).Address;
+							status = driver.Address;
 
 						// The value stored here is the one later read by the constructor through
 						// storage.Get(serialNumberProperty).
 						propertyScope.Set(serialNumberProperty, status);
 
-						propertyScope.Set(AddressProperty, ((PulsarDeviceDriver)driver).NetAddress);
+						propertyScope.Set(AddressProperty, driver.NetAddress);
 					});
 			}
 		}
