@@ -19,7 +19,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.ParametrJournal
         /// Invariant culture keeps output stable across locales; version 3.7 prints as "003-07",
         /// and values wider than the padding print in full.
         /// </summary>
-        public override string ToString() => string.Format((IFormatProvider)CultureInfo.InvariantCulture, "{0:000}-{1:00}", (object)Major, (object)Minor);
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0:000}-{1:00}", Major, Minor);
         public int CompareTo(FirmwareVersion other)
         {
             int num = Major.CompareTo(other.Major);
