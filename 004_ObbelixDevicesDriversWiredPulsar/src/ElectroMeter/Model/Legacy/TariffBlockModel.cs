@@ -87,18 +87,18 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy
         {
             string err = null;
             SortSeasons();
-            int cou = Seasons.Count;
-            if (cou <= 0)
+            int seasonCount = Seasons.Count;
+            if (seasonCount <= 0)
                 err = "Должен быть минимум 1 сезон";
             else
-            if (cou > 12)
+            if (seasonCount > 12)
                 err = "Допустимо максимум 12 сезонов";
             else
-            if (Seasons[cou - 1].IsFinal == false)
+            if (Seasons[seasonCount - 1].IsFinal == false)
                 err = "Дата последнего сезона не соответствует 31 декабря";
             else
             {
-                for (int i = 0; i < cou; i++)
+                for (int i = 0; i < seasonCount; i++)
                 {
                     if (err != null)
                         break;
@@ -115,7 +115,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.ElectroMeter.Model.Legacy
                         break;
                     }
                     // Поиск дубликатов сезонов по дате
-                    for (int j = i + 1; j < cou; j++)
+                    for (int j = i + 1; j < seasonCount; j++)
                     {
                         var b = Seasons[j];
                         if ((a.DayEnd == b.DayEnd) && (a.MonthEnd == b.MonthEnd))

@@ -19,8 +19,8 @@ namespace Obbelix.Devices.Drivers
             {
                 // Members are compared as long so enumerations of any underlying integer type
                 // match the same raw value.
-                long ivalue = Obbelix.Helpers.DataHelper.ChangeType<long>(current);
-                if (value == ivalue)
+                long memberValue = Obbelix.Helpers.DataHelper.ChangeType<long>(current);
+                if (value == memberValue)
                 {
                     return current;
                 }

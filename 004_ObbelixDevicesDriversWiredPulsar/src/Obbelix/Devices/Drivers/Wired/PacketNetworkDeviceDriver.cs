@@ -39,12 +39,12 @@ namespace Obbelix.Devices.Drivers.Wired
             {
                 throw new ArgumentNullException(nameof(packet));
             }
-            var npacket = packet as PacketAdapter.NetworkErrorPacket;
-            if (npacket == null)
+            var errorPacket = packet as PacketAdapter.NetworkErrorPacket;
+            if (errorPacket == null)
             {
                 return;
             }
-            switch (npacket.Error)
+            switch (errorPacket.Error)
             {
                 case PacketTransferError.Cancel:
                     throw new OperationCanceledDeviceException();
