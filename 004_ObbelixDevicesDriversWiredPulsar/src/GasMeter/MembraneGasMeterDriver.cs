@@ -24,8 +24,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.GasMeter
 		public string NetVersionInPassport => System.Text.Encoding.ASCII.GetString(NetReadParameter(12));
 		public uint NetAccumulatedErrors { get => NetReadParameter<uint>(13); set => NetWriteParameter(13, value); }
 		public byte NetOpticalPortShutdownTime { get => NetReadParameter<byte>(241); set => NetWriteParameter(241, value); }
-		public float NetСonsumption => NetReadParameter<float>(256);
-		public float NetСonsumptionWithoutCorrection => NetReadParameter<float>(303);
+		public float NetConsumption => NetReadParameter<float>(256);
+		public float NetConsumptionWithoutCorrection => NetReadParameter<float>(303);
 		public float NetFlowControlLowerLimit { get => NetReadParameter<float>(259); set => NetWriteParameter(259, value); }
 		public float NetSubstitutionGasTemperature { get => NetReadParameter<float>(315); set => NetWriteParameter(315, value); }
 		public float NetSubstitutionGasPressure { get => NetReadParameter<float>(338); set => NetWriteParameter(338, value); }

@@ -210,14 +210,14 @@ public abstract class GasMeterModelBase : PulsarIotDeviceModel, IPulsarSerialRes
 
                     {
                         BaseDeviceModel.DriverPropertyParamDataInfo info = new BaseDeviceModel.DriverPropertyParamDataInfo("705e9fb2-533d-4e46-ba59-9b4486daea50", "Расход стандартный", AccountValueGroup.Integral,
-                            RealValueFormat.Rank3, ValueUnit.CubicMeterPerHour, new ParamVisualInfo(1.3), "NetСonsumption");
+                            RealValueFormat.Rank3, ValueUnit.CubicMeterPerHour, new ParamVisualInfo(1.3), "NetConsumption");
                         subgroup.AddChilds(info);
                         Parameters.Add(new ParamKindInfo(info, CurrentValueKind.ReadOnly));
                     }
 
                     {
                         BaseDeviceModel.DriverPropertyParamDataInfo info = new BaseDeviceModel.DriverPropertyParamDataInfo("713681fc-6791-47d5-a9a8-ae8d24dfda25", "Расход рабочий", AccountValueGroup.Integral,
-                            RealValueFormat.Rank3, ValueUnit.CubicMeterPerHour, new ParamVisualInfo(2), "NetСonsumptionWithoutCorrection");
+                            RealValueFormat.Rank3, ValueUnit.CubicMeterPerHour, new ParamVisualInfo(2), "NetConsumptionWithoutCorrection");
                         subgroup.AddChilds(info);
                         Parameters.Add(new ParamKindInfo(info, CurrentValueKind.ReadOnly));
                     }
