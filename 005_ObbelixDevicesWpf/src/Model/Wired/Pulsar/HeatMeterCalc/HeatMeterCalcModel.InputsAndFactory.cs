@@ -71,12 +71,12 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
           IList<ParamKindInfo> volumeByPipes,
           IList<ParamKindInfo> temperatureByPipes,
           IList<ParamKindInfo> timeNormalWork,
+          IList<ParamKindInfo> timeError,
           IList<ParamKindInfo> powerError,
           IList<ParamKindInfo> minError,
           IList<ParamKindInfo> maxError,
           IList<ParamKindInfo> deltaError,
           IList<ParamKindInfo> refusalError,
-          IList<ParamKindInfo> totalTimeSpentWorkingWithErrors,
           IList<ParamKindInfo> volumesSensors,
           IList<ParamKindInfo> temperaturesSensors,
           IList<ParamKindInfo> errors)
@@ -87,12 +87,12 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
           VolumeByPipes = volumeByPipes;
           TemperatureByPipes = temperatureByPipes;
           TimeNormalWork = timeNormalWork;
+          TimeError = timeError;
           PowerError = powerError;
           MinError = minError;
           MaxError = maxError;
           DeltaError = deltaError;
           RefusalError = refusalError;
-          TotalTimeSpentWorkingWithErrors = totalTimeSpentWorkingWithErrors;
           VolumesSensors = volumesSensors;
           TemperaturesSensors = temperaturesSensors;
           Errors = errors;
@@ -110,21 +110,21 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 
         public IList<ParamKindInfo> TimeNormalWork { get; }
 
+        public IList<ParamKindInfo> TimeError { get; }
+
         public IList<ParamKindInfo> PowerError { get; }
 
         public IList<ParamKindInfo> MinError { get; }
 
         public IList<ParamKindInfo> MaxError { get; }
 
-        public IList<ParamKindInfo> DeltaError { get; }
-
         /// <summary>
         /// This is the only property with a setter, private and unused in this class, so the list
         /// is fixed after construction like the rest.
         /// </summary>
-        public IList<ParamKindInfo> RefusalError { get; private set; }
+        public IList<ParamKindInfo> DeltaError { get; private set; }
 
-        public IList<ParamKindInfo> TotalTimeSpentWorkingWithErrors { get; }
+        public IList<ParamKindInfo> RefusalError { get; }
 
         public IList<ParamKindInfo> Errors { get; }
 
@@ -162,7 +162,11 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
           {
             yield return i;
           }
-          foreach (var i in TotalTimeSpentWorkingWithErrors)
+          foreach (var i in RefusalError)
+          {
+            yield return i;
+          }
+          foreach (var i in TimeError)
           {
             yield return i;
           }
@@ -179,10 +183,6 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
             yield return i;
           }
           foreach (var i in DeltaError)
-          {
-            yield return i;
-          }
-          foreach (var i in RefusalError)
           {
             yield return i;
           }
