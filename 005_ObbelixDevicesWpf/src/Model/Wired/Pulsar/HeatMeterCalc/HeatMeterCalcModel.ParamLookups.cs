@@ -81,18 +81,18 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 // templates below.
                 templates.templateGroupTV.Build();
 
-                List<ParamKindInfo> pressures
+                List<ParamKindInfo> masses
                     = new List<ParamKindInfo>();
 
                 // Pipes are appended in order 1, 2, 3, so an item's position in the list reflects
                 // its pipe and its order within that template.
-                pressures.AddRange(templates.templatePipeMass1.ParamKinds
+                masses.AddRange(templates.templatePipeMass1.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                pressures.AddRange(templates.templatePipeMass2.ParamKinds
+                masses.AddRange(templates.templatePipeMass2.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                pressures.AddRange(templates.templatePipeMass3.ParamKinds
+                masses.AddRange(templates.templatePipeMass3.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
                 List<ParamKindInfo> volumes
@@ -174,7 +174,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                     = new HeatInput(
                             templates.templateThermalPowerHeating.ParamKinds[0].Instance,
                             templates.templateThermalPowerGVS.ParamKinds[0].Instance,
-                            pressures, volumes, temperatures,
+                            masses, volumes, temperatures,
                             templates.templateTimeNormalWork.ParamKinds
                                 .Select(parameter => parameter.Instance).ToList(),
                             templates.templateTimeError.ParamKinds
