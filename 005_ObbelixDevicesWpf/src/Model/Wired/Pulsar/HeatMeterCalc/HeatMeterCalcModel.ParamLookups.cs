@@ -121,51 +121,51 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 
                 // Spends and increments are appended as all volume spends, then all mass spends,
                 // then all volume increments, each group in pipe order 1 to 3.
-                List<ParamKindInfo> betweeDatetimeParameters
+                List<ParamKindInfo> sensorFlowParameters
                    = new List<ParamKindInfo>();
 
-                betweeDatetimeParameters.AddRange(templates.templateVolumeSpend1.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateVolumeSpend1.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateVolumeSpend2.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateVolumeSpend2.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateVolumeSpend3.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateVolumeSpend3.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateMassSpend1.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateMassSpend1.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateMassSpend2.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateMassSpend2.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateMassSpend3.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateMassSpend3.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateVolumeIncrement1.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateVolumeIncrement1.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateVolumeIncrement2.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateVolumeIncrement2.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeDatetimeParameters.AddRange(templates.templateVolumeIncrement3.ParamKinds
+                sensorFlowParameters.AddRange(templates.templateVolumeIncrement3.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
                 // Temperatures for pipes 1 to 3 come first, followed by the temperature difference
                 // parameters.
-                List<ParamKindInfo> betweeIncrementParameters
+                List<ParamKindInfo> sensorTemperatureParameters
                    = new List<ParamKindInfo>();
 
-                betweeIncrementParameters.AddRange(templates.templateTemperature1.ParamKinds
+                sensorTemperatureParameters.AddRange(templates.templateTemperature1.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeIncrementParameters.AddRange(templates.templateTemperature2.ParamKinds
+                sensorTemperatureParameters.AddRange(templates.templateTemperature2.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeIncrementParameters.AddRange(templates.templateTemperature3.ParamKinds
+                sensorTemperatureParameters.AddRange(templates.templateTemperature3.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
-                betweeIncrementParameters.AddRange(templates.templateDeltaTemperature.ParamKinds
+                sensorTemperatureParameters.AddRange(templates.templateDeltaTemperature.ParamKinds
                     .Select(parameter => parameter.Instance).ToList());
 
                 // The order of the constructor arguments is positional, so a swapped list would
@@ -189,7 +189,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                                 .Select(parameter => parameter.Instance).ToList(),
                             templates.templateRefusalError.ParamKinds
                                 .Select(parameter => parameter.Instance).ToList(),
-                        betweeDatetimeParameters, betweeIncrementParameters,
+                        sensorFlowParameters, sensorTemperatureParameters,
                         templates.templateMaskError.ParamKinds
                             .Select(parameter => parameter.Instance).ToList());
             }
