@@ -262,7 +262,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
         {
           return new PropertyIdentifyDeviceFeedback(VersionProperty);
         }
-        if (version.Product != HeatMeterCalcModel.SOFTWARE_VERSION)
+        if (version.Product != HeatMeterCalcModel.PRODUCT_CODE)
         {
           return null;
         }
@@ -296,7 +296,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
 
         // The product was checked against the same constant above, so at this point the result is
         // always a success.
-        return version.Product == HeatMeterCalcModel.SOFTWARE_VERSION
+        return version.Product == HeatMeterCalcModel.PRODUCT_CODE
           ? new SuccessIdentifyDeviceFeedback(Info)
           : null;
       }

@@ -56,7 +56,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
         private readonly DashboardModel BattaryDashboard = new DashboardModel() { Name = "Напряжение батареи" };
         private readonly DashboardModel ChecksumDashboard = new DashboardModel() { Name = "Контрольные суммы" };
         private readonly DashboardModel TypeVolumeSensorsDashboard = new DashboardModel() { Name = "Типы датчиков давления" };
-        private const int SOFTWARE_VERSION = 18;
+        private const int PRODUCT_CODE = 18;
         #endregion
 
 
