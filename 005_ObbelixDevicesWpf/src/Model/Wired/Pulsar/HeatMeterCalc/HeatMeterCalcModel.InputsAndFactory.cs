@@ -40,14 +40,14 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
       /// share a numeric value, Add throws on the duplicate key. TEnum must have an underlying type
       /// that unboxes to int, or the cast fails.
       /// </summary>
-      internal static Dictionary<int, string> Enum2File<TEnum>() where TEnum : struct
+      internal static Dictionary<int, string> EnumVariants<TEnum>() where TEnum : struct
       {
-        var _return = new Dictionary<int, string>();
+        var variants = new Dictionary<int, string>();
         foreach (var i in System.Enum.GetValues(typeof(TEnum)))
         {
-          _return.Add((int)i, EnumHelper<TEnum>.FriendlyName((TEnum)i));
+          variants.Add((int)i, EnumHelper<TEnum>.FriendlyName((TEnum)i));
         }
-        return _return;
+        return variants;
       }
 
       public sealed class HeatInput
@@ -274,14 +274,14 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
         device.DriverProcessing(() =>
         {
           Log.Message("Чтение единиц измерения энергии устройства «{0}»...", LoggerLevel.Hard, device);
-          var result = driver.NetCommon.EnergyMeasurementUnits;
-          Log.Message("Успешно прочитан единицы измерения энергии «{0}»", LoggerLevel.Good, EnumHelper.FriendlyName(result));
-          propertyScope.Set(energyUnitProperty, result);
+          var energyUnits = driver.NetCommon.EnergyMeasurementUnits;
+          Log.Message("Успешно прочитан единицы измерения энергии «{0}»", LoggerLevel.Good, EnumHelper.FriendlyName(energyUnits));
+          propertyScope.Set(energyUnitProperty, energyUnits);
 
           Log.Message("Чтение единиц измерения давления устройства «{0}»...", LoggerLevel.Hard, device);
-          var result1 = driver.NetCommon.PressureMeasurementUnits;
-          Log.Message("Успешно прочитан единицы давления энергии «{0}»", LoggerLevel.Good, EnumHelper.FriendlyName(result1));
-          propertyScope.Set(pressureUnitProperty, result1);
+          var pressureUnits = driver.NetCommon.PressureMeasurementUnits;
+          Log.Message("Успешно прочитан единицы давления энергии «{0}»", LoggerLevel.Good, EnumHelper.FriendlyName(pressureUnits));
+          propertyScope.Set(pressureUnitProperty, pressureUnits);
 
           Log.Message("Чтение сетевого адреса устройства «{0}»...", LoggerLevel.Hard, device);
           var address = driver.NetAddress;

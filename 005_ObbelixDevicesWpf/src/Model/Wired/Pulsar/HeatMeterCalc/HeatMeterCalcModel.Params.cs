@@ -313,7 +313,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                     pulseInputs.Add(new ParamKindInfo(weight, CurrentValueKind.ReadWrite));
 
                     var mode = new DriverPropertyParamDataInfo(nextId(), $"Режим входа {i + 1}", ConfigValueGroup.Default,
-                        new VariantValueFormat(Enum2File<HeatMeterCalcDriver.PulseInputMode>()), ValueUnit.Empty, new ParamVisualInfo(1.5), "NetCommon", $"PulseInput{i + 1}", "SettingMode");
+                        new VariantValueFormat(EnumVariants<HeatMeterCalcDriver.PulseInputMode>()), ValueUnit.Empty, new ParamVisualInfo(1.5), "NetCommon", $"PulseInput{i + 1}", "SettingMode");
                     pulse.AddChilds(mode);
                     pulseInputs.Add(new ParamKindInfo(mode, CurrentValueKind.ReadWrite));
                 }
@@ -349,7 +349,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 systems.Add(new ParamKindInfo(errors, CurrentValueKind.ReadWrite));
 
                 var sensors = new DriverPropertyParamDataInfo(nextId(), "Тип термодатчиков", ConfigValueGroup.Default,
-                    new VariantValueFormat(Enum2File<HeatMeterCalcDriver.TypeTemperatureSensor>()), ValueUnit.Empty, new ParamVisualInfo(1.5), "NetCommon", "TypeThermalSensors");
+                    new VariantValueFormat(EnumVariants<HeatMeterCalcDriver.TypeTemperatureSensor>()), ValueUnit.Empty, new ParamVisualInfo(1.5), "NetCommon", "TypeThermalSensors");
                 system.AddChilds(sensors);
                 TypeTemperatureSensors = new ParamKindInfo(sensors, CurrentValueKind.ReadOnly);
                 systems.Add(TypeTemperatureSensors);
