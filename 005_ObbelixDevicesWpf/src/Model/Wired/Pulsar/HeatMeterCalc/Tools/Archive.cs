@@ -120,9 +120,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc.Tools
             byte[] data = CutArray(source, pointer, length);
             pointer += length;
             var first = data.First();
-            var temp1 = data.Skip(1);
-            var temp2 = this.Chunk(temp1, 4);
-            return Build(archiveType, this.Chunk(temp2, countChannels), ToParameters);
+            var payload = data.Skip(1);
+            var fourByteValues = this.Chunk(payload, 4);
+            return Build(archiveType, this.Chunk(fourByteValues, countChannels), ToParameters);
         }
 
         /// <summary>
