@@ -162,9 +162,9 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 // Only scheme driver value 10 carries editable formula settings; for every other
                 // scheme all eight rows print the "Не исп." placeholder and
                 // SettingsMeasurementScheme is never touched, so it may be null there.
-                bool condChecking = heatInput.SelectedMeasurementScheme.DriverValue == 10;
+                bool hasCustomScheme = heatInput.SelectedMeasurementScheme.DriverValue == 10;
                 SettingsMeasurementSchemeModel selectedSettingMeasScheme = null;
-                if (condChecking)
+                if (hasCustomScheme)
                 {
                     selectedSettingMeasScheme = heatInput.SelectedMeasurementScheme.SettingsMeasurementScheme;
                 }
@@ -181,7 +181,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeterCalc
                 // Runs only when the scheme check passed, so selectedSettingMeasScheme is set
                 // here. ThermalEnergies must hold at least two entries, each with two summands,
                 // mapped to E1/E2 and E3/E4.
-                if (condChecking)
+                if (hasCustomScheme)
                 {
                     m1 = ReplaceSign(selectedSettingMeasScheme.MassFormula.MassCoolant1.ToString());
                     m2 = ReplaceSign(selectedSettingMeasScheme.MassFormula.MassCoolant2.ToString());
