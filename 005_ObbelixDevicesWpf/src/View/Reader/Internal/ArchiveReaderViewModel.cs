@@ -80,42 +80,42 @@ namespace Obbelix.Devices.Wpf.View.Reader.Internal {
 
         private void UpdateArchives() {
             var columns = ActiveValueColumns;
-            bool integralOnly = false;
-            ArchiveType? minimum = null;
+            bool hasNonIntegralColumn = false;
+            ArchiveType? coarsestBaseType = null;
             foreach (DataColumnModel c in columns) {
                 var vc = c.Info.Group as AccountValueGroup;
-                // A single non-integral column is enough to set integralOnly.
+                // A single non-integral column is enough to set hasNonIntegralColumn.
                 if (vc == null || vc.Type != AccountValueGroup.ValueType.Integral)
-                    integralOnly = true;
+                    hasNonIntegralColumn = true;
 
                 // Throws KeyNotFoundException if a column's Info is not among the params passed to
                 // the constructor.
                 ArchiveType t = GetArchiveTypeByKind(kindsByParam[c.Info].First());
-                // Despite its name, minimum ends as the highest of the columns' lowest types, so
+                // coarsestBaseType ends as the highest of the columns' lowest types, so
                 // every offered type is derivable for every column.
-                if (minimum == null)
-                    minimum = t;
-                else if (minimum < t)
-                    minimum = t;
+                if (coarsestBaseType == null)
+                    coarsestBaseType = t;
+                else if (coarsestBaseType < t)
+                    coarsestBaseType = t;
             }
 
             Archives.Clear();
             // With no active columns the list stays empty and Archive keeps its current value.
-            if (minimum == null)
+            if (coarsestBaseType == null)
                 return;
 
             foreach (ArchiveType type in EnumHelper<ArchiveType>.Values.Where(t =>
-                ArchiveTypeHelper.CanImitateFrom(t, (ArchiveType)minimum))) {
+                ArchiveTypeHelper.CanImitateFrom(t, (ArchiveType)coarsestBaseType))) {
 
                 int count = columns.Count(c => kindsByParam[c.Info].Any(k =>
                     GetArchiveTypeByKind(k) == type));
 
                 // With any non-integral column, only types that every column stores are offered;
                 // derived and partial entries are skipped.
-                if (integralOnly && count != columns.Count)
+                if (hasNonIntegralColumn && count != columns.Count)
                     continue;
 
-                // Implict means no column stores this type and it is only derived from minimum.
+                // Implict means no column stores this type and it is only derived from coarsestBaseType.
                 ArchiveKind kind = ArchiveKind.Implict;
                 if (count == columns.Count)
                     kind = ArchiveKind.Full;
@@ -125,8 +125,8 @@ namespace Obbelix.Devices.Wpf.View.Reader.Internal {
             }
 
             // Raises the current choice to at least the base type all columns can supply.
-            if (Archive < minimum)
-                Archive = minimum.Value;
+            if (Archive < coarsestBaseType)
+                Archive = coarsestBaseType.Value;
 
             // Switches to the first offered type when the current one is not listed; otherwise it
             // re-announces Archive so bindings pick it up again after the list was rebuilt.
