@@ -33,13 +33,12 @@ namespace Obbelix.Devices.Wpf.View.Config.Models
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            // Despite the name, this is true when the width is finite. With a finite width every
-            // narrow item is sized to exactly half, whatever it asks for.
-            var infinity = !Double.IsInfinity(availableSize.Width);
+            // With a finite width every narrow item is sized to exactly half, whatever it asks for.
+            var isWidthFinite = !Double.IsInfinity(availableSize.Width);
             // Example: 600 available gives 300 per narrow item and 600 for a wide one; with
             // unbounded width both are unbounded.
-            var itemMaxWidth = infinity ? availableSize.Width / 2 : Double.PositiveInfinity;
-            var rowMaxWidth = infinity ? availableSize.Width : Double.PositiveInfinity;
+            var itemMaxWidth = isWidthFinite ? availableSize.Width / 2 : Double.PositiveInfinity;
+            var rowMaxWidth = isWidthFinite ? availableSize.Width : Double.PositiveInfinity;
 
             var desiredWidth = 0.0;
             var desiredHeight = 0.0;
@@ -64,7 +63,7 @@ namespace Obbelix.Devices.Wpf.View.Config.Models
                     child.Measure(new Size(itemMaxWidth, Double.PositiveInfinity));
                     // With a finite width the row counts its full half-width slot, so two items
                     // make exactly the available width.
-                    rowWidth += infinity ? itemMaxWidth : child.DesiredSize.Width;
+                    rowWidth += isWidthFinite ? itemMaxWidth : child.DesiredSize.Width;
                     rowHeight = Math.Max(rowHeight, child.DesiredSize.Height);
                     column++;
 
@@ -80,7 +79,7 @@ namespace Obbelix.Devices.Wpf.View.Config.Models
             FlushMeasuredRow(ref desiredWidth, ref desiredHeight, ref rowWidth, ref rowHeight, ref column);
             // With a finite width the panel always claims all of it, so the columns line up with
             // what arrange will use.
-            return new Size(infinity ? availableSize.Width : desiredWidth, desiredHeight);
+            return new Size(isWidthFinite ? availableSize.Width : desiredWidth, desiredHeight);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
