@@ -119,14 +119,13 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                 foreach (var row in Rows.Select(row => row.Header)) row.HighlightWidth = 0;
                 for (var p = 0; p < parameters.Count; p++)
                 {
-                    var day = Rows;
                     // This is a deferred query, so each loop below walks Rows again and reads the
                     // same cells.
-                    var g = day.Select(row => row[parameters[p]]);
+                    var cells = Rows.Select(row => row[parameters[p]]);
                     // Only numeric values are supported
                     if (parameters[p].Format is not NumericValueFormat format)
                     {
-                        foreach (var cell in g)
+                        foreach (var cell in cells)
                         {
                             cell.HighlightWidth = 0;
                         }
@@ -135,7 +134,7 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                     // Finding min and max
                     var max = double.MinValue;
                     var min = double.MaxValue;
-                    foreach (var cell in g)
+                    foreach (var cell in cells)
                     {
                         if (cell.Data is null) continue;
                         var value = format.ToDouble(cell.Data.Value);
@@ -144,7 +143,7 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                     }
                     // Setting colors and widths
                     var color = highlightColors[p % highlightColors.Length];
-                    foreach (var cell in g)
+                    foreach (var cell in cells)
                     {
                         if (cell.Data is not null)
                         {
@@ -170,13 +169,12 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                 foreach (var row in Rows.Select(row => row.Header)) row.HighlightWidth = 0;
                 for (var p = 0; p < parameters.Count; p++)
                 {
-                    var day = Rows;
                     // Materialized with ToList so cells can be indexed pairwise as i-1 and i.
-                    var g = day.Select(row => row[parameters[p]]).ToList();
+                    var cells = Rows.Select(row => row[parameters[p]]).ToList();
                     // Only numeric values are supported
                     if (parameters[p].Format is not NumericValueFormat format)
                     {
-                        foreach (var cell in g)
+                        foreach (var cell in cells)
                         {
                             cell.HighlightWidth = 0;
                         }
@@ -187,11 +185,11 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                     var min = double.MaxValue;
                     // Changes are counted only between neighbouring rows that both have non-NaN
                     // values.
-                    for (var i = 1; i < g.Count; i++)
+                    for (var i = 1; i < cells.Count; i++)
                     {
-                        if (g[i - 1].Data is null || g[i].Data is null) continue;
-                        var v1 = format.ToDouble(g[i - 1].Data!.Value);
-                        var v2 = format.ToDouble(g[i].Data!.Value);
+                        if (cells[i - 1].Data is null || cells[i].Data is null) continue;
+                        var v1 = format.ToDouble(cells[i - 1].Data!.Value);
+                        var v2 = format.ToDouble(cells[i].Data!.Value);
                         if (double.IsNaN(v1) || double.IsNaN(v2)) continue;
                         var value = Math.Abs(v1 - v2);
                         if (value > max) max = value;
@@ -201,33 +199,33 @@ class ArchivesSingleDeviceDataTableViewModel : DataTableViewModel<DateColumn>
                     var color = highlightColors[p % highlightColors.Length];
                     // The first row never gets a change bar of its own. It is only reset when it
                     // is null or NaN.
-                    for (var i = 1; i < g.Count; i++)
+                    for (var i = 1; i < cells.Count; i++)
                     {
-                        if (g[i - 1].Data is null)
+                        if (cells[i - 1].Data is null)
                         {
-                            g[i - 1].HighlightWidth = 0;
-                            g[i].HighlightWidth = 0;
+                            cells[i - 1].HighlightWidth = 0;
+                            cells[i].HighlightWidth = 0;
                             continue;
                         }
-                        if (g[i].Data is null)
+                        if (cells[i].Data is null)
                         {
-                            g[i].HighlightWidth = 0;
+                            cells[i].HighlightWidth = 0;
                             continue;
                         }
-                        var v1 = format.ToDouble(g[i - 1].Data!.Value);
-                        var v2 = format.ToDouble(g[i].Data!.Value);
+                        var v1 = format.ToDouble(cells[i - 1].Data!.Value);
+                        var v2 = format.ToDouble(cells[i].Data!.Value);
                         if (double.IsNaN(v1) || double.IsNaN(v2))
                         {
-                            g[i - 1].HighlightWidth = 0;
-                            g[i].HighlightWidth = 0;
+                            cells[i - 1].HighlightWidth = 0;
+                            cells[i].HighlightWidth = 0;
                             continue;
                         }
                         var value = Math.Abs(v1 - v2);
-                        g[i].HighlightColor = color;
+                        cells[i].HighlightColor = color;
                         // Bars scale against the largest change. For readings 10, 14, 12 the
                         // changes are 4 and 2, so the widths are 1 and 0.5. If every change is 0,
                         // or no valid pair exists, max is not above 0 and the width is 0.
-                        g[i].HighlightWidth = max > 0 ? value / max : 0;
+                        cells[i].HighlightWidth = max > 0 ? value / max : 0;
                     }
                 }
                 break;
