@@ -515,15 +515,15 @@ namespace Obbelix.Devices.Wpf.View.Reader.Internal
             for(var c = 0; c < columns.Length; c++)
             {
                 var column = columns[c];
-                Action setup = () =>
+                Action resetHighlight = () =>
                     {
-                        foreach(var cell in Rows)
-                            cell.Cells[c].Highlight = 0;
+                        foreach(var row in Rows)
+                            row.Cells[c].Highlight = 0;
                     };
                 if (column.Kind == ColumnKind.Item)
                 {
                     // Сброс подсветки для столбца элементов.
-                    setup();
+                    resetHighlight();
                     continue;
                 }
                 var vc = (DataColumnModel) column;
@@ -532,14 +532,14 @@ namespace Obbelix.Devices.Wpf.View.Reader.Internal
                 var format = vc.Info.Format as NumericValueFormat;
                 if (format == null)
                 {
-                    setup();
+                    resetHighlight();
                     continue;
                 }
 
                 // Только аккаунтовые данные.
                 if (!(vc.Info.Group is AccountValueGroup))
                 {
-                    setup();
+                    resetHighlight();
                     continue;
                 }
 
@@ -586,7 +586,7 @@ namespace Obbelix.Devices.Wpf.View.Reader.Internal
                 if (emptyOrNonnumeric)
                 {
                     // Пустое или неколичественное.
-                    setup();
+                    resetHighlight();
                     continue;
                 }
                 
