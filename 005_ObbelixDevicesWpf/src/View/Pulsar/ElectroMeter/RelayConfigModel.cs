@@ -53,7 +53,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter {
 
                 this.Name = name;
                 // The value starts at the minimum, and Clear returns it there.
-                this.xvalue = minimum;
+                this.currentValue = minimum;
 
                 this.fracRanks = fracRanks;
                 this.minimum = minimum;
@@ -66,10 +66,10 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter {
 
             public string Name { get; private set; }
 
-            private double xvalue;
+            private double currentValue;
             public double Value {
                 get {
-                    return this.xvalue;
+                    return this.currentValue;
                 }
                 set {
                     // NaN is ignored, so the last valid value remains.
@@ -81,11 +81,11 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter {
                     // 100, an input of 150 becomes 100.
                     value = Math.Max(value, this.minimum);
                     value = Math.Min(value, this.maximum);
-                    if (this.xvalue == value) {
+                    if (this.currentValue == value) {
                         return;
                     }
 
-                    this.xvalue = value;
+                    this.currentValue = value;
                     this.DoPropertyChanged(nameof(this.Value));
                     this.DoPropertyChanged(nameof(this.Text));
                 }

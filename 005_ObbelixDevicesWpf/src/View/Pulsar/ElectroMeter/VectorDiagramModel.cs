@@ -384,7 +384,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter
 		{
 			private ValueState state;
 
-			private Obbelix.Devices.Wpf.Value.ValueData? xvalue;
+			private Obbelix.Devices.Wpf.Value.ValueData? currentValue;
 
 			public ValueState State
 			{
@@ -412,7 +412,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter
 			{
 				get
 				{
-					return xvalue;
+					return currentValue;
 				}
 				set
 				{
@@ -423,18 +423,18 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter
 					else if (!this.Value.HasValue)
 					{
 						State = ValueState.Normal;
-						xvalue = value;
+						currentValue = value;
 						DoPropertyChanged("Value");
 						DoPropertyChanged(() => ValueText);
 					}
-					else if (Obbelix.Devices.Wpf.Value.ValueFormatHelper.EqualsNullable(ParamKind.Parent.Format, value, xvalue))
+					else if (Obbelix.Devices.Wpf.Value.ValueFormatHelper.EqualsNullable(ParamKind.Parent.Format, value, currentValue))
 					{
 						State = ValueState.Normal;
 					}
 					else
 					{
 						State = ValueState.Changed;
-						xvalue = value;
+						currentValue = value;
 						DoPropertyChanged("Value");
 						DoPropertyChanged(() => ValueText);
 					}

@@ -10,7 +10,7 @@ namespace Obbelix.Devices.Wpf.View.Config.Models.ParameterPanelModels
     {
         private readonly IValueFormatRange formatRange;
 
-        private ValueData xvalue;
+        private ValueData currentValue;
         private ParameterPanelState state;
 
         /// <summary>
@@ -25,9 +25,9 @@ namespace Obbelix.Devices.Wpf.View.Config.Models.ParameterPanelModels
             ParamKind = kind;
             // The starting value is the format's default, pulled into its range when the format
             // has one.
-            xvalue = Format.NewData();
+            currentValue = Format.NewData();
             if (formatRange != null)
-                xvalue = formatRange.Range.Normalize(formatRange, xvalue);
+                currentValue = formatRange.Range.Normalize(formatRange, currentValue);
 
             Standard = new StandardParameterModel(this);
 
@@ -60,7 +60,7 @@ namespace Obbelix.Devices.Wpf.View.Config.Models.ParameterPanelModels
 
         public ValueData Value
         {
-            get { return xvalue; }
+            get { return currentValue; }
             set
             {
                 // Values are forced into range before anything else, so an out-of-range input is
@@ -74,10 +74,10 @@ namespace Obbelix.Devices.Wpf.View.Config.Models.ParameterPanelModels
 
                 // Equal values are ignored so the notifications below, and the re-entry from the
                 // mask and substitution models, do not loop.
-                if (Format.Equals(xvalue, value))
+                if (Format.Equals(currentValue, value))
                     return;
 
-                Set(ref xvalue, value);
+                Set(ref currentValue, value);
                 // ValueText is derived from Value, so it must be refreshed on its own.
                 DoPropertyChanged("ValueText");
                 // Mask checkboxes and the substitution flag read Value, so they must re-read it

@@ -449,15 +449,15 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.DLMS
             public TariffDayOfWeek Kind { get; }
             public string Name => EnumHelper<TariffDayOfWeek>.FriendlyName(Kind);
 
-            private DayModel xvalue;
+            private DayModel currentValue;
             public DayModel Value
             {
-                get => xvalue;
+                get => currentValue;
                 set
                 {
-                    if (xvalue == value)
+                    if (currentValue == value)
                         return;
-                    xvalue = value;
+                    currentValue = value;
                     DoPropertyChanged("Value");
                 }
             }
@@ -775,10 +775,9 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.ElectroMeter.TariffPanel.DLMS
             get => dateNext;
             set
             {
-                var vv = value;
-                if (dateNext == vv)
+                if (dateNext == value)
                     return;
-                dateNext = vv;
+                dateNext = value;
                 DoPropertyChanged("DateNext");
             }
         }
