@@ -327,9 +327,7 @@ namespace Obbelix.Helpers
             if (list.IsReadOnly)
                 return list;
 
-            var source = new ReadOnlyCollection<T>(list);
-
-            return source;
+            return new ReadOnlyCollection<T>(list);
         }
 
         /// <summary>

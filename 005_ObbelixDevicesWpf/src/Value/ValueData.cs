@@ -165,8 +165,7 @@ namespace Obbelix.Devices.Wpf.Value
         {
             if (value == null) throw new ArgumentNullException("value");
             // Primitive bytes stay zero here, so two objects differ only through obj.
-            ValueData dest = new ValueData() { obj = value };
-            return dest;
+            return new ValueData() { obj = value };
         }
 
         /// <summary>Создать булевы данные.</summary>
@@ -174,8 +173,7 @@ namespace Obbelix.Devices.Wpf.Value
         /// <returns>Булевы данные.</returns>
         public static ValueData FromBool(bool value)
         {
-            ValueData dest = new ValueData() { @bool = value };
-            return dest;
+            return new ValueData() { @bool = value };
         }
 
         /// <summary>Создать булевы данные из значения.</summary>
@@ -197,8 +195,7 @@ namespace Obbelix.Devices.Wpf.Value
         /// <returns>Вещественные данные.</returns>
         public static ValueData FromReal(double value)
         {
-            ValueData dest = new ValueData() { real = value };
-            return dest;
+            return new ValueData() { real = value };
         }
 
         /// <summary>Создать вещественные данные из значения.</summary>
@@ -232,8 +229,7 @@ namespace Obbelix.Devices.Wpf.Value
         /// <returns>Беззнаковые данные.</returns>
         public static ValueData FromUnsigned(UInt64 value)
         {
-            ValueData dest = new ValueData() { unsigned = value };
-            return dest;
+            return new ValueData() { unsigned = value };
         }
 
         /// <summary>Создать беззнаковые данные из значения.</summary>
@@ -260,8 +256,7 @@ namespace Obbelix.Devices.Wpf.Value
         /// <returns>Знаковые данные.</returns>
         public static ValueData FromSigned(Int64 value)
         {
-            ValueData dest = new ValueData() { signed = value };
-            return dest;
+            return new ValueData() { signed = value };
         }
 
         /// <summary>Создать знаковые данные из значения.</summary>
@@ -290,8 +285,7 @@ namespace Obbelix.Devices.Wpf.Value
         /// <returns>Данные отметки времени.</returns>
         public static ValueData FromDateTime(DateTime value)
         {
-            ValueData dest = new ValueData() { datetime = value };
-            return dest;
+            return new ValueData() { datetime = value };
         }
 
         /// <summary>Создать данные из значения с заданным форматом.</summary>

@@ -530,8 +530,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools
 
             GsmConnectionExtraStatistic DetermineIsExtraStatisticSupported()
             {
-                GsmConnectionExtraStatistic v = TryRead(() => driver.NetGsmConnectionExtraStatistic);
-                return v;
+                return TryRead(() => driver.NetGsmConnectionExtraStatistic);
             }
 
             // Product 51 uses the old schedule-mode register and product 99 uses the newer one.

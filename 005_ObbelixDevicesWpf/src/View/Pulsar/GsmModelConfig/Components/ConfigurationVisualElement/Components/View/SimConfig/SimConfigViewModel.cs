@@ -107,8 +107,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.GsmModelConfig.Components.Configuratio
 
                 try
                 {
-                    var value = uint.Parse(this.MccMncCodeText);
-                    return value;
+                    return uint.Parse(this.MccMncCodeText);
                 }
                 catch
                 {
