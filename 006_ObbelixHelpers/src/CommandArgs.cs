@@ -346,7 +346,7 @@ namespace Obbelix.Helpers
                 key = key.Substring(KeyPrefix.Length);
 
                 // Try to get registred arg for this key
-                if (!this.args.TryGetValue(key, out Arg represent))
+                if (!this.args.TryGetValue(key, out Arg registeredArg))
                 {
                     // report issie about this received key string
                     append($"Key \"{key}\" is unknown, ignored",
@@ -357,11 +357,11 @@ namespace Obbelix.Helpers
                 }
 
                 // Is this arg has value (to parse)?
-                if (represent.Parse == null)
+                if (registeredArg.Parse == null)
                 {
                     // no! append parse result and continue next args iteration
                     // its all with this key for this case
-                    result.Args.Add(new ArgData(represent));
+                    result.Args.Add(new ArgData(registeredArg));
                     // A flag arg has no parser, so it takes no following value and the next
                     // element is read as a key.
                     continue;
@@ -380,7 +380,7 @@ namespace Obbelix.Helpers
                 }
 
                 // get parsed value
-                var value = represent.Parse(represent, args[i]);
+                var value = registeredArg.Parse(registeredArg, args[i]);
                 // A parser must return null to reject text, since any non-null object, including a
                 // boxed zero or false, counts as a parsed value.
                 if (value == null)
@@ -392,7 +392,7 @@ namespace Obbelix.Helpers
                 }
 
                 // add arg value to args collection in parse result
-                result.Args.Add(new ArgData(represent, value));
+                result.Args.Add(new ArgData(registeredArg, value));
             }
 
             // required arg 'help' wasn't found,

@@ -57,9 +57,9 @@ namespace Obbelix.Devices.Wpf.Value
         {
             // FromValue throws on a null source, so null never reaches the null return; that
             // return covers values the format rejects.
-            ValueData? me = FromValue(source);
-            if (me == null) return null;
-            return ToString(me.Value);
+            ValueData? data = FromValue(source);
+            if (data == null) return null;
+            return ToString(data.Value);
         }
 
         /// <summary>Создать данные из значения с заданным форматом.</summary>

@@ -684,7 +684,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 					async () =>
 					{
 						bool success = false;
-						uint naddress = summaryInfo.Address;
+						uint newAddress = summaryInfo.Address;
 						await CreateConnectionTask(() =>
 						{
 							Log.Message(
@@ -692,7 +692,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 								LoggerLevel.Progress,
 								this);
 
-							DriverProcessingPrivileged(() => CreatePulsarDriver().NetAddress = naddress);
+							DriverProcessingPrivileged(() => CreatePulsarDriver().NetAddress = newAddress);
 
 							Log.Message("Успешно записан новый сетевой адрес", LoggerLevel.Success);
 							success = true;
@@ -702,10 +702,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar
 						// completion.
 						if (success)
 						{
-							Address = naddress;
+							Address = newAddress;
 							Storage.Set(
 								AddressProperty,
-								naddress);
+								newAddress);
 						}
 					});
 			}

@@ -100,10 +100,10 @@ namespace Obbelix.Devices.Wpf.View.Config.Models.ParameterPanelModels
             }
             set
             {
-                ValueData nvalue;
-                if (Format.FromString(value ?? string.Empty, out nvalue))
+                ValueData parsed;
+                if (Format.FromString(value ?? string.Empty, out parsed))
                 {
-                    Value = nvalue;
+                    Value = parsed;
                     return;
                 }
 
