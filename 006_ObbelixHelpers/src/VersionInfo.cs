@@ -262,7 +262,7 @@ namespace Obbelix.Helpers
                 if (String.IsNullOrEmpty(preffix))
                     throw new ArgumentNullException("preffix");
 
-                if (preffix.Length != 3)
+                if (preffix.Length != PREFFIX_CHAR_COUNT)
                     throw new ArgumentOutOfRangeException("preffix");
 
                 if (product.HasValue)
