@@ -20,7 +20,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 	{
 		static ElectroWaterMeterModel()
 		{
-			ChannelParamDataInfo statVolumeParamData = new ChannelParamDataInfo(
+			ChannelParamDataInfo volumeParam = new ChannelParamDataInfo(
 					id: "30ac503e-1d6f-47da-b8a9-86d0383264d2",
 					name: "Объём",
 					group: AccountValueGroup.Integral,
@@ -29,7 +29,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					visual: new ParamVisualInfo(1),
 					channel: ElectroWaterMeterDriver.VolumeChannelInfo);
 
-			ChannelParamDataInfo statWaterUsingVelocityParamData = new ChannelParamDataInfo(
+			ChannelParamDataInfo flowRateParam = new ChannelParamDataInfo(
 					id: "a56142e8-4f47-45df-b43d-aa50a6f7c5f2",
 					name: "Расход",
 					group: AccountValueGroup.Instant,
@@ -52,7 +52,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 			ParamGroupInfo thresholdParamsGroup = new ParamGroupInfo(
 					id: "3b32bc33-6b17-4860-83a3-791ea89bad78",
 					name: "Порог контроля расхода");
-			DriverPropertyParamDataInfo mfctParamData = new DriverPropertyParamDataInfo(
+			DriverPropertyParamDataInfo minFlowThresholdParam = new DriverPropertyParamDataInfo(
 					id: "f708db31-5714-4fe6-9c78-76132877ed89",
 					name: "Минимум",
 					group: ConfigValueGroup.Default,
@@ -60,7 +60,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					unit: ValueUnit.CubicMeterPerHour,
 					visual: new ParamVisualInfo(1),
 					driverPropertyName: new string[] { nameof(ElectroWaterMeterDriver.NetMinimumFlowControlThreshold) });
-			DriverPropertyParamDataInfo mxfctParamData = new DriverPropertyParamDataInfo(
+			DriverPropertyParamDataInfo maxFlowThresholdParam = new DriverPropertyParamDataInfo(
 					id: "0803b502-9b2d-4682-a8e4-9d3054b365c5",
 					name: "Максимум",
 					group: ConfigValueGroup.Default,
@@ -69,8 +69,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 					visual: new ParamVisualInfo(1),
 					driverPropertyName: new string[] { nameof(ElectroWaterMeterDriver.NetMaximumFlowControlThreshold) });
 
-			thresholdParamsGroup.AddChilds(mfctParamData);
-			thresholdParamsGroup.AddChilds(mxfctParamData);
+			thresholdParamsGroup.AddChilds(minFlowThresholdParam);
+			thresholdParamsGroup.AddChilds(maxFlowThresholdParam);
 
 
 			ParamGroupInfo interfaceParamsGroup = new ParamGroupInfo(
@@ -94,20 +94,20 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 			{
 				// Архивы
 				new ParamKindInfo(
-						statVolumeParamData,
+						volumeParam,
 						CurrentValueKind.ReadOnly),
 				new ParamKindInfo(
-						statVolumeParamData,
+						volumeParam,
 						ArchiveValueKind.Hour1),
 				new ParamKindInfo(
-						statVolumeParamData,
+						volumeParam,
 						ArchiveValueKind.Day1),
 				new ParamKindInfo(
-						statVolumeParamData,
+						volumeParam,
 						ArchiveValueKind.Month1),
 				// Мгновенные значения
 				new ParamKindInfo(
-						statWaterUsingVelocityParamData,
+						flowRateParam,
 						CurrentValueKind.ReadOnly),
 				// Состояние
 				new ParamKindInfo(
@@ -115,10 +115,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Legacy_WHM_Projects
 						CurrentValueKind.ReadOnly),
 				// Настройка
 				new ParamKindInfo(
-						mfctParamData,
+						minFlowThresholdParam,
 						CurrentValueKind.ReadWrite),
 				new ParamKindInfo(
-						mxfctParamData,
+						maxFlowThresholdParam,
 						CurrentValueKind.ReadWrite),
 			};
 
