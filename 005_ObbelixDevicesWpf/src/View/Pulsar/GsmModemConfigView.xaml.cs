@@ -36,7 +36,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar
         public ICommand WriteCommand { get; set; }
 
         private bool isClientModeEnabled = true;
-        public bool IsClientModeEnаbled
+        public bool IsClientModeEnabled
         {
             get => this.isClientModeEnabled;
             set
@@ -48,7 +48,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar
             }
         }
 
-        public bool IsServerModeEnabled => !IsClientModeEnаbled;
+        public bool IsServerModeEnabled => !IsClientModeEnabled;
 
         private bool isPPPauthUsed;
         public bool IsPPPauthUsed
