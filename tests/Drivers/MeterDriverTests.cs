@@ -35,6 +35,9 @@ namespace Obbelix.Tests.Drivers
                 Assert.Equal(HeatMeterCalcDriver.PipelineConfiguration.EnergyCalculation, read.PipelineConfiguration);
                 Assert.Equal(HeatMeterCalcDriver.VolumeControlOption.ControlOutsideBordersAndSubstitution, read.VolumeControlOption);
                 Assert.Equal(0.6f, read.Pipe2.ContractualPressure);
+                // The first mass summand of DB2's second heat input: its density byte at 1536 + 128 + 2.
+                line.Device.SetParameter<byte>(1666, 3);
+                Assert.Equal(HeatMeterCalcDriver.DensitySummand.Px, line.Driver.NetDataBases[1].HeatInputs[1].Scheme.MassSummands1.Summand1.Density);
 
                 // A value the enumeration doesn't hold is bad content, not a silent cast.
                 line.Device.SetParameter<byte>(1536, 7);
@@ -73,6 +76,23 @@ namespace Obbelix.Tests.Drivers
                 line.Driver.NetLoraParameters.Keys.NetAppKey = "00112233445566778899AABBCCDDEEFF";
                 Assert.Equal(0x7766554433221100UL, line.Device.GetParameter<ulong>(0x1103));
                 Assert.Equal(0xFFEEDDCCBBAA9988UL, line.Device.GetParameter<ulong>(0x1102));
+            }
+        }
+
+        [Fact]
+        public void HeatMeterPackedSettingWriteKeepsTheSettingsNeverRead()
+        {
+            using (var line = new DriverLine<HeatMeterDriver>(280))
+            {
+                // Hourly 1440, daily 180, monthly 36, event log 100.
+                line.Device.SetParameter(28, (100UL << 48) | (36UL << 32) | (180UL << 16) | 1440UL);
+                line.Driver.NetArchivingDepthInfo.DailyArchiveDepth = 60;
+                Assert.Equal((100UL << 48) | (36UL << 32) | (60UL << 16) | 1440UL, line.Device.GetParameter<ulong>(28));
+
+                // English, model 2, energy unit 3, power unit 4; the language is set back to Russian (0).
+                line.Device.SetParameter<short>(26, 0x4309);
+                line.Driver.NetDisplayConfiguration.NetLanguage = HeatMeterDriver.DisplayConfiguration.Language.Russian;
+                Assert.Equal(0x4308, line.Device.GetParameter<short>(26));
             }
         }
 

@@ -28,7 +28,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
             ///ρₓ
             /// </summary> 
             [Description("ρₓ")]
-            Px = 4
+            Px = 3
         }
     }
 }

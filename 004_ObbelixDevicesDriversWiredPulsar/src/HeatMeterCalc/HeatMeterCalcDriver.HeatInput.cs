@@ -382,8 +382,6 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeterCalc
                         /// </summary>
                         public DensitySummand Density
                         {
-                            // DensitySummand has no value 3; its defined values are 0, 1, 2 and 4.
-                            // A device byte of 3 therefore throws.
                             get => EnumHelper.ParseToEnum<DensitySummand, Byte>(driver.NetReadParameter<Byte>(paramOffset + 2), () => throw new NetworkDeviceBadContentException("Получено не корректное значение номера канала плотности слагаемого формулы расчёта массы"));
                             set => driver.NetWriteParameter<Byte>(paramOffset + 2, (Byte)value);
                         }

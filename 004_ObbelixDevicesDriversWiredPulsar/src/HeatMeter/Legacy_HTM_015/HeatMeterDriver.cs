@@ -203,8 +203,7 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 			public ushort HourlyArchiveDepth
 			{
 				// The getter also stores the decoded value in the backing field. ChangeParameter
-				// rebuilds the mask from all four fields, so fields that were never read go out as
-				// 0.
+				// rebuilds the mask from all four fields, first read from the device.
 				get => _hourlyArchiveDepth = (ushort)GetActualMask();
 				set => ChangeParameter(ref _hourlyArchiveDepth, value);
 			}
@@ -248,11 +247,12 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 			}
 
 			/// <summary>
-			/// Setting a value equal to the backing field writes nothing, so no device traffic is
-			/// sent for an unchanged value.
+			/// The depths not set keep what the device holds: all four are read first. Setting a
+			/// value equal to the device's writes nothing.
 			/// </summary>
 			private void ChangeParameter<T>(ref T field, T value)
 			{
+				_ = (HourlyArchiveDepth, DailyArchiveDepth, MonthlyArchiveDepth, EventLogDepth);
 				if (field.Equals(value))
 					return;
 				field = value;
@@ -500,6 +500,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 			private void ChangeParameter<T>(ref T field, T value)
 			{
+				// The settings not set keep what the device holds: all four are read first.
+				_ = (NetLanguage, NetModel, NetEnergyUnit, NetPowerUnit);
 				if (field.Equals(value))
 					return;
 				field = value;
@@ -573,6 +575,8 @@ namespace Obbelix.Devices.Drivers.Wired.Pulsar.HeatMeter.Legacy_HTM_015
 
 			private void ChangeParameter<T>(ref T field, T value)
 			{
+				// The settings not set keep what the device holds: all four are read first.
+				_ = (ReceiveTransmitSpeed, DataBitsCount, StopBitsCount, EvenCheck);
 				if (field.Equals(value))
 					return;
 				field = value;
