@@ -39,6 +39,24 @@ namespace Obbelix.Tests.Devices
         }
 
         [Fact]
+        public void LegacyFlatHeatMeterNamesEachErrorEventOnItsOwnBit()
+        {
+            var events = (List<EventModel>)typeof(PulsarDeviceModel).GetMethod("GetEvents", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Identified(new SimulatedDevice(15, 15, new VersionInfo(15, 1, 1, 0, 10))), null);
+            var errors = events.Where(e => e.StartCode >> 8 == 0xF8).Select(e => e.StartCode).ToList();
+            Assert.Equal(errors.Distinct(), errors);
+        }
+
+        [Fact]
+        public void WaterMeterOnMBusOffersItsMBusAddress()
+        {
+            var device = new SimulatedDevice(72, 72);
+            device.SetParameter<byte>(240, 0x42); // 2400 8E1
+            var model = (IParamProvider)Identified(device);
+            Assert.Contains(model.ParamSet, p => p.Parent.Name == "Сетевой адрес M-bus");
+        }
+
+        [Fact]
         public void GasMeterNamesSettingsChangeBit31()
         {
             var model = (PulsarDeviceModel)Identified(new SimulatedDevice(51, 51, new VersionInfo(51, 1, 3), DeviceKind.GasMeter));

@@ -157,8 +157,8 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.HeatMeter.Legacy_HTM_015.Ultras
 				EventModel.CreateError("Расходомер", "Высокий расход расходомера 2", 23, CategoryKind.Warning),
 				EventModel.CreateError("Датчики", "Нет воды", 24, CategoryKind.Warning),
 				EventModel.CreateError("Прибор", "Аппаратный сбой", 25, CategoryKind.Alarm),
-				EventModel.CreateError("Расходомер", "Низкий расход расходомера 3", 22, CategoryKind.Warning),
-				EventModel.CreateError("Расходомер", "Высокий расход расходомера 3", 23, CategoryKind.Warning)
+				EventModel.CreateError("Расходомер", "Низкий расход расходомера 3", 26, CategoryKind.Warning),
+				EventModel.CreateError("Расходомер", "Высокий расход расходомера 3", 27, CategoryKind.Warning)
 			});
 			return events;
 		}

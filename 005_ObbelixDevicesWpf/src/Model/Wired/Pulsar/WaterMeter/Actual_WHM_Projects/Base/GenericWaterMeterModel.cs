@@ -242,6 +242,18 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.Actual_WHM_Projects.
                                 (uint) pulseOutputsCount);
                         });
 
+                    MayThrow(
+                        () =>
+                        {
+                            Log.Message(
+                                "Чтение конфигурации UART устройства «{0}»...",
+                                LoggerLevel.Main,
+                                device);
+                            propertyScope.Set(
+                                uartConfigProperty,
+                                driver.NetUartConfig);
+                        });
+
                     // The flow limits are read without MayThrow because the pipe-diameter lookup
                     // and the "About" panel depend on all three.
                     Log.Message(
