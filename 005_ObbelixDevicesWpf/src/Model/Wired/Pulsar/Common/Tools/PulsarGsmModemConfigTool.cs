@@ -982,7 +982,7 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.Common.Tools
             // count mismatch stops the write before anything is sent.
             if (viewModel.Configurations.Count != viewModel.ConnectedDevice.GsmModemConfigurationsCount)
             {
-                throw new Exception("Неверная конфигурация вьюмодели может привести к ошибке записи конфигураций");
+                errorMessage = "Неверная конфигурация вьюмодели может привести к ошибке записи конфигураций";
             }
             errorMessage = errorMessage.TrimEnd();
 
