@@ -48,12 +48,10 @@ namespace Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter
 		protected override Obbelix.Devices.Wpf.Model.Wired.Pulsar.WaterMeter.ElectroWaterMeterModel.Errors EncodeErrors(uint errorMask)
 		{
 			bool[] bits = Obbelix.Helpers.Bitmask.Parse32(errorMask);
-			// Bit 3 is not used by this product, and bit 2 is listed twice in HardwareMalfunction,
-			// so only bits 2 and 6 raise it. Example: a mask of 0x44 sets bits 2 and 6, giving
-			// HardwareMalfunction only.
+			// Example: a mask of 0x44 sets bits 2 and 6, giving HardwareMalfunction only.
 			return new Errors
 			{
-				HardwareMalfunction = bits[2] || bits[2] || bits[6],
+				HardwareMalfunction = bits[2] || bits[3] || bits[6],
 				LowBatteryVoltage = bits[1],
 				Transceiver = bits[5],
 				FlowMeter = bits[7] || bits[8],
