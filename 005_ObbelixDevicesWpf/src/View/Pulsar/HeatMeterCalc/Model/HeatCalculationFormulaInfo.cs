@@ -202,7 +202,7 @@ namespace Obbelix.Devices.Wpf.View.Pulsar.HeatMeterCalc.Model
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1. Измерение объёма. Формула 3   
         /// </summary>
         public static HeatCalculationFormulaInfo HeatingSystemWithCirculationVolume2 => 
-            new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula2, EnergyFormula.GVSFormula1);
+            new HeatCalculationFormulaInfo(2, null, EnergyFormula.HeatFormula6, EnergyFormula.GVSFormula1);
         /// <summary>
         ///     Кольцевые циркуляции закрытых и открытых систем отоплении. Ввод 1. Измерение объёма. Формула 6   
         /// </summary>
