@@ -284,7 +284,7 @@ namespace Obbelix.Helpers
             }
             if (group == ArchiveGroup.Months)
             {
-                return y * 12 + datetime.Month / step - 1;
+                return y * (12 / step) + (datetime.Month - 1) / step;
             }
             // Day number via the March-based calendar formula: a is 1 for January and February,
             // moving them to the end of the prior year.

@@ -63,6 +63,16 @@ namespace Obbelix.Tests.Helpers
         }
 
         [Theory]
+        [InlineData(ArchiveType.Month1, "2024-03-10 00:00:00", 24 * 12 + 2)]
+        [InlineData(ArchiveType.Month3, "2024-01-01 00:00:00", 24 * 4)]
+        [InlineData(ArchiveType.Month3, "2024-03-31 00:00:00", 24 * 4)]
+        [InlineData(ArchiveType.Month3, "2024-04-01 00:00:00", 24 * 4 + 1)]
+        public void ToJdNumbersMonthPeriodsFromTheirFloor(ArchiveType type, string time, int expected)
+        {
+            Assert.Equal(expected, type.ToJd(D(time)));
+        }
+
+        [Theory]
         [InlineData(ArchiveType.Current)]
         [InlineData(ArchiveType.Second15)]
         [InlineData(ArchiveType.Year12)]
