@@ -42,28 +42,38 @@ namespace Obbelix.Helpers
                 // awaited.
                 awaitable.Bind(result =>
                 {
-                    if (IsCompleted)
+                    lock (this)
                     {
-                        return;
+                        if (IsCompleted)
+                        {
+                            return;
+                        }
+                        // Result is stored before IsCompleted is set, so an awaiter seeing
+                        // completion always has the value.
+                        this.result = result;
+                        IsCompleted = true;
                     }
-                    // Result is stored before IsCompleted is set, so an awaiter seeing completion
-                    // always has the value.
-                    this.result = result;
-                    IsCompleted = true;
                     continuation?.Invoke();
                 });
             }
 
             public bool IsCompleted { get; private set; }
 
+            /// <summary>
+            /// The check and the store share the callback's lock, so the continuation is never
+            /// lost to a value delivered on another thread in between.
+            /// </summary>
             public void OnCompleted(System.Action continuation)
             {
-                if (IsCompleted)
+                lock (this)
                 {
-                    continuation();
-                    return;
+                    if (!IsCompleted)
+                    {
+                        this.continuation = continuation;
+                        return;
+                    }
                 }
-                this.continuation = continuation;
+                continuation();
             }
 
             /// <summary>

@@ -42,11 +42,14 @@ namespace Obbelix.Helpers
                 awaitable.Bind(() =>
                 {
                     // Only the first call completes the awaiter; later calls are ignored.
-                    if (IsCompleted)
+                    lock (this)
                     {
-                        return;
+                        if (IsCompleted)
+                        {
+                            return;
+                        }
+                        IsCompleted = true;
                     }
-                    IsCompleted = true;
                     continuation?.Invoke();
                 });
             }
@@ -54,17 +57,20 @@ namespace Obbelix.Helpers
             public bool IsCompleted { get; private set; }
 
             /// <summary>
-            /// If completion lands between the IsCompleted check and this call, the continuation
-            /// runs here so it is not lost.
+            /// The check and the store share the callback's lock: a completion before it runs the
+            /// continuation here, one after it finds the stored continuation.
             /// </summary>
             public void OnCompleted(System.Action continuation)
             {
-                if (IsCompleted)
+                lock (this)
                 {
-                    continuation();
-                    return;
+                    if (!IsCompleted)
+                    {
+                        this.continuation = continuation;
+                        return;
+                    }
                 }
-                this.continuation = continuation;
+                continuation();
             }
             public void GetResult()
             {
