@@ -42,8 +42,13 @@ namespace Obbelix.Helpers.Tasks.Schedulers
                     Task task;
                     lock (queueTasks)
                     {
+                        // The slot is given back under the same lock as this check, so a task
+                        // queued after it starts a new worker.
                         if (queueTasks.Count <= 0)
+                        {
+                            allocatedThreadCount--;
                             return;
+                        }
 
                         task = queueTasks.First.Value;
                         queueTasks.RemoveFirst();
@@ -55,10 +60,6 @@ namespace Obbelix.Helpers.Tasks.Schedulers
             finally
             {
                 isOurThread = false;
-                // Decremented under the queue lock, the same lock QueueTask checks the count
-                // under.
-                lock (queueTasks)
-                    allocatedThreadCount--;
             }
         }
 
