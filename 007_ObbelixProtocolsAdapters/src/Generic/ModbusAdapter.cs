@@ -148,14 +148,14 @@ namespace Obbelix.Protocols.Adapters.Generic
 
 			protected override void AfterDecode()
 			{
-				// This mapping mirrors WriteSingleCoilStatusOutgoingPacket.Payload. Any other
-				// payload value is rejected.
+				// The payload is read low byte first, so the wire's FF 00 (on) reads 0x00ff and
+				// 00 00 (off) reads 0. Any other payload value is rejected.
 				switch (Payload)
 				{
 					case 0x00ff:
 						State = true;
 						break;
-					case 0xff00:
+					case 0x0000:
 						State = false;
 						break;
 					default:
@@ -318,9 +318,9 @@ namespace Obbelix.Protocols.Adapters.Generic
 			{
 				get
 				{
-					if (!State)
+					if (State)
 					{ return 0xff00; }
-					return 0x00ff;
+					return 0x0000;
 				}
 			}
 		}
