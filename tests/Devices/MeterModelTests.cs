@@ -26,24 +26,24 @@ namespace Obbelix.Tests.Devices
                 return line.Identify(line.Search()).Single().CreateDevice();
         }
 
+        /// <summary>The error events (0xF8xx) the event journal console is given.</summary>
+        static IEnumerable<EventModel> ErrorEvents(SimulatedDevice device) =>
+            ((List<EventModel>)typeof(PulsarDeviceModel).GetMethod("GetEvents", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Identified(device), null)).Where(e => e.StartCode >> 8 == 0xF8);
+
         [Fact]
         public void Whm89NamesEachErrorEventOnItsBit()
         {
-            // The events the event journal console is given.
-            var events = (List<EventModel>)typeof(PulsarDeviceModel).GetMethod("GetEvents", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(Identified(new SimulatedDevice(89, 89)), null);
             Assert.Equal(new[] { "0 Сброс", "1 Внутренняя память", "2 Внешняя память", "3 Батарея питания разрядилась",
                     "4 Неисправность часового кварца", "5 Неисправность RF трансивера", "6 Магнит", "7 Реверсивный поток воды",
                     "9 Низкий расход", "10 Высокий расход", "13 Дроссель 1", "14 Дроссель 2", "31 Вскрытие корпуса" },
-                events.Where(e => e.StartCode >> 8 == 0xF8).Select(e => $"{e.StartCode - 0xF800} {e.Name}"));
+                ErrorEvents(new SimulatedDevice(89, 89)).Select(e => $"{e.StartCode - 0xF800} {e.Name}"));
         }
 
         [Fact]
         public void LegacyFlatHeatMeterNamesEachErrorEventOnItsOwnBit()
         {
-            var events = (List<EventModel>)typeof(PulsarDeviceModel).GetMethod("GetEvents", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(Identified(new SimulatedDevice(15, 15, new VersionInfo(15, 1, 1, 0, 10))), null);
-            var errors = events.Where(e => e.StartCode >> 8 == 0xF8).Select(e => e.StartCode).ToList();
+            var errors = ErrorEvents(new SimulatedDevice(15, 15, new VersionInfo(15, 1, 1, 0, 10))).Select(e => e.StartCode).ToList();
             Assert.Equal(errors.Distinct(), errors);
         }
 
