@@ -96,9 +96,10 @@ namespace Obbelix.Protocols.Adapters.Generic
 				// dropping a byte.
 				if (Raw.Length % 0x02 != 0)
 				{ throw new BadContentException(); }
+				// Each register arrives high byte first.
 				Registers = new UInt16[Raw.Length / 0x02];
 				for (var i = 0; i < Registers.Length; i++)
-				{ Registers[i] = DataHelper.ConvertFrom<UInt16>(Raw, i * 0x02); }
+				{ Registers[i] = (UInt16)((Raw[i * 0x02] << 8) | Raw[i * 0x02 + 1]); }
 			}
 		}
 
@@ -127,11 +128,12 @@ namespace Obbelix.Protocols.Adapters.Generic
 				base.Decode(data, ref offset);
 				if (data.Length - offset != 0x04)
 				{ throw new BadContentException(); }
-				// Only the address bytes are swapped in place here. The payload is converted as it
-				// stands.
-				DataHelper.Swap(data, offset, 0x02);
+				// Both fields arrive high byte first, so each is swapped in place before it is
+				// converted.
+				DataHelper.Swap(data, 0x02, offset);
 				Address = DataHelper.ConvertFrom<UInt16>(data, offset);
 				offset += 0x02;
+				DataHelper.Swap(data, 0x02, offset);
 				Payload = DataHelper.ConvertFrom<UInt16>(data, offset);
 				offset += 0x02;
 				AfterDecode();
@@ -148,11 +150,11 @@ namespace Obbelix.Protocols.Adapters.Generic
 
 			protected override void AfterDecode()
 			{
-				// The payload is read low byte first, so the wire's FF 00 (on) reads 0x00ff and
-				// 00 00 (off) reads 0. Any other payload value is rejected.
+				// The wire's FF 00 (on) reads 0xff00 and 00 00 (off) reads 0. Any other payload
+				// value is rejected.
 				switch (Payload)
 				{
-					case 0x00ff:
+					case 0xff00:
 						State = true;
 						break;
 					case 0x0000:
@@ -429,7 +431,7 @@ namespace Obbelix.Protocols.Adapters.Generic
 				Raw = raw;
 				Values = new UInt16[Raw.Length / 0x02];
 				for (var i = 0; i < Values.Length; i++)
-				{ Values[i] = DataHelper.ConvertFrom<UInt16>(Raw, i * 0x02); }
+				{ Values[i] = (UInt16)((Raw[i * 0x02] << 8) | Raw[i * 0x02 + 1]); }
 			}
 
 			public WriteMultipleHoldingRegistersOutgoingPacket(int address, params int[] values) : base(address)
@@ -446,7 +448,7 @@ namespace Obbelix.Protocols.Adapters.Generic
 					if (val < 0 || val > UInt16.MaxValue)
 					{ throw new ArgumentOutOfRangeException(nameof(values)); }
 					Values[i] = (UInt16)val;
-					temp.AddRange(DataHelper.ConvertTo(Values[i]));
+					temp.AddRange(DataHelper.ConvertTo(Values[i]).Reverse());
 				}
 				Raw = temp.ToArray();
 			}
